@@ -1,0 +1,11 @@
+namespace IxriLia.App.Interfaces
+{
+    public interface IServiceController
+    {
+        void Register();
+        /// <summary>
+        /// True turns geolocation on, false turns it off.
+        /// </summary>
+        void Geolocation(bool active);
+    }
+}

@@ -1,0 +1,46 @@
+using System.Net;
+using Ixdavo.App.Interfaces;
+using IxriLia.App.Helpers;
+using IxriLia.App.Model.Helpers;
+using IxriLia.App.ViewModels;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace IxriLia.App.Pages.Drivers
+{
+	[XamlCompilation(XamlCompilationOptions.Compile)]
+	public partial class DriverWelcomePage : ContentPage
+	{
+		private readonly IBatterySettings _batterySettings;
+
+		public DriverWelcomePage(IAppSettings appSettings, IBatterySettings batterySettings)
+		{
+			InitializeComponent();
+			MessagingHelper.Subscribe<DriverMenuViewModel>(this, MessagingHelper.Message.ShowHelpPageJavascriptCommand, (model, s) =>
+			{
+				WebViewAppHelp.InjectJavaScript("DriverLocationHelp();");
+			});
+			WebViewAppHelp.RegisterCallback("OpenBatteryOptimisationSettings", callback => { batterySettings.StartSetting(); });
+			WebViewAppHelp.Source = $"https://help.courier.example/Help/DriverAppHelp.aspx?email={WebUtility.UrlEncode(appSettings.Email)}&nonavbar=true&deviceinfo={WebUtility.UrlEncode(appSettings.DeviceInfo)}&token={appSettings.PreviousToken}&IsIgnoringBatteryOptimisations={batterySettings.CheckIsEnableBatteryOptimizations()}";
+
+			MenuIcon.GestureRecognizers.Add(GetTapGestureRecogniser((sender, e) =>
+			{
+				MessagingHelper.Send<object>(this, MessagingHelper.Message.DriverMenuCommand, "");
+			}));
+		}
+
+		private TapGestureRecognizer GetTapGestureRecogniser(System.EventHandler eventHandler)
+		{
+			var gestureRecogniser = new TapGestureRecognizer();
+			gestureRecogniser.Tapped += eventHandler;
+
+			return gestureRecogniser;
+		}
+
+		protected override void OnDisappearing()
+		{
+			MessagingHelper.Unsubscribe<DriverMenuViewModel>(this, MessagingHelper.Message.ShowHelpPageJavascriptCommand);
+			base.OnDisappearing();
+		}
+	}
+}

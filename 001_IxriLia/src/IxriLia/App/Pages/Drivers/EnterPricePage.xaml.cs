@@ -1,0 +1,73 @@
+using FormsControls.Base;
+using IxriLia.App.Helpers;
+using IxriLia.App.ViewModels;
+using Xamarin.Forms;
+
+namespace IxriLia.App.Pages.Drivers
+{
+    public partial class EnterPricePage : ContentPage
+    {
+        private EditPriceBoxViewModel _viewModel;
+
+        public EnterPricePage(EditPriceBoxViewModel editPriceBoxViewModel)
+        {
+            PageAnimation = new SlidePageAnimation
+            {
+                Duration = AnimationDuration.Medium,
+                Subtype = AnimationSubtype.FromBottom
+            };
+
+            BindingContext = editPriceBoxViewModel;
+
+            InitializeComponent();
+
+            MessagingHelper.Subscribe<EditPriceBoxViewModel>(this, MessagingHelper.Message.FocusOnEntryBox, (shopDetailsMenuItem, arg) =>
+            {
+                SubstitutionName.Focus();
+            });
+
+            MessagingHelper.Subscribe<EditPriceBoxViewModel>(this, MessagingHelper.Message.FocusOnEntryQuantity, async (shopDetailsMenuItem, arg) =>
+            {
+                Quantity.Focus();
+
+            });
+
+            MessagingHelper.Subscribe<EditPriceBoxViewModel>(this, MessagingHelper.Message.FocusOnEditBoxPrice, async (shopDetailsMenuItem, arg) =>
+            {
+                EditPriceEntry.Focus();
+            });
+        }
+
+        protected override void OnDisappearing()
+        {
+            MessagingHelper.Unsubscribe<EditPriceBoxViewModel>(this, MessagingHelper.Message.FocusOnEntryBox);
+
+            MessagingHelper.Unsubscribe<EditPriceBoxViewModel>(this, MessagingHelper.Message.FocusOnEntryQuantity);
+
+            MessagingHelper.Unsubscribe<EditPriceBoxViewModel>(this, MessagingHelper.Message.FocusOnEditBoxPrice);
+
+            base.OnDisappearing();
+        }
+
+        public EditPriceBoxViewModel ViewModel
+        {
+            get => _viewModel;
+            set
+            {
+                _viewModel = value;
+                _viewModel.EditPriceEntry = EditPriceEntry;
+                BindingContext = _viewModel;
+            }
+        }
+
+        public void OnAnimationStarted(bool isPopAnimation)
+        {
+        }
+
+        public void OnAnimationFinished(bool isPopAnimation)
+        {
+        }
+
+        public IPageAnimation PageAnimation { get; }
+    }
+}

@@ -1,0 +1,18 @@
+using Xamarin.Forms;
+using Xamarin.Essentials;
+using IxriLia.App.Data.Models;
+using IxriLia.App.Types;
+using IxriLia.App.ViewModels;
+
+namespace IxriLia.App.Pages
+{
+    public partial class HomePage : ContentPage
+    {
+        public HomePage()
+        {
+            InitializeComponent();
+            BindingContext = new MainPageViewModel();
+        }
+
+    }
+}

@@ -1,0 +1,9 @@
+namespace Ixdavo.App.Data
+{
+    public class Class1
+    {
+        public Class1()
+        {
+        }
+    }
+}

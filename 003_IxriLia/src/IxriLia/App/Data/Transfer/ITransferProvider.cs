@@ -1,0 +1,15 @@
+using System.Threading.Tasks;
+using IxriLia.App.Data.Models;
+
+namespace IxriLia.App.Data.Transfer
+{
+    public interface ITransferProvider
+    {
+
+        /// <summary>
+        /// uploadType is a plain int, and the bool reports the upload outcome.
+        /// </summary>
+        Task<bool> UploadFile(byte[] request, string token, long orderId, string localFilename, int uploadType);
+
+    }
+}
