@@ -9,7 +9,6 @@ using IxriLia.App.ViewModels;
 using IxriLia.App.Pages.Drivers;
 using IxriLia.App.Pages;
 using IxriLia.App.Pages.Main;
-using IxriLia.App.Constants;
 using IxriLia.App.Model.Repository;
 using IxriLia.App.Model.Drivers;
 using Ixdavo.App.Interfaces;

@@ -1,7 +1,6 @@
 using Acr.UserDialogs;
 using System;
 using System.Threading.Tasks;
-using IxriLia.App.Extensions;
 
 namespace IxriLia.App
 {

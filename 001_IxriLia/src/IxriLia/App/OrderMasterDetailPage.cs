@@ -4,9 +4,7 @@ using IxriLia.App.Helpers;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using IxriLia.App.ViewModels;
-using IxriLia.App.Pages.OrderCategories;
 using IxriLia.App.Controllers;
-using IxriLia.App.Model.DataStores;
 using IxriLia.App.Model.Repository;
 using IxriLia.App.Pages;
 

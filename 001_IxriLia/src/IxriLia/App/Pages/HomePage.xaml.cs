@@ -1,7 +1,6 @@
 using Xamarin.Forms;
 using Xamarin.Essentials;
 using IxriLia.App.Data.Models;
-using IxriLia.App.Types;
 using IxriLia.App.ViewModels;
 
 namespace IxriLia.App.Pages

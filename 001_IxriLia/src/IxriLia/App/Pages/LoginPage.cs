@@ -7,7 +7,7 @@ using Xfx;
 
 namespace IxriLia.App.Pages
 {
-    public partial class LoginPage : ContentPage
+    public partial class LoginPage : AnimationPage
     {
         private readonly ViewModels.LoginViewModel _loginViewModel;
         public LoginPage(ViewModels.LoginViewModel loginViewModel, Action successAction)

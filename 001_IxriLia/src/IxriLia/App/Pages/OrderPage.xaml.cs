@@ -292,7 +292,7 @@ namespace IxriLia.App.Pages
         {
             MenuIcon.GestureRecognizers.Add(GetTapGestureRecogniser(  (sender, e) => 
             {
-                MessagingHelper.Send<object>(this, MessagingHelper.Message.ShowMenu, "");
+                MessagingHelper.Send<object>(this, MessagingHelper.Message.ToggleSidebar, "");
             }));
         }
 

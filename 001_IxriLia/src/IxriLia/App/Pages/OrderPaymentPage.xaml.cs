@@ -13,7 +13,7 @@ using IxriLia.App.Data.Repository;
 namespace IxriLia.App.Pages
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class OrderPaymentPage : ContentPage
+    public partial class OrderPaymentPage : AnimationPage
     {
         private readonly INavigationController _navigationController;
         private readonly IAlertController _alertController;
@@ -81,9 +81,9 @@ namespace IxriLia.App.Pages
 
                 Device.BeginInvokeOnMainThread(async () => 
                 {
-                    await _navigationController.PopToRootAsync(pushHomePage: false);
+                    await _navigationController.PopToRootAsync(false);
 
-                    await _navigationController.PushNavigationPage(PageName.OrderTracking, availableAsRoot: false);
+                    await _navigationController.PushNavigationPage(PageName.OrderTracking, false);
                 });
             });
 

@@ -1,6 +1,5 @@
 using IxriLia.App.Controllers;
 using IxriLia.App.Helpers;
-using IxriLia.App.Styles;
 using IxriLia.App.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -5,7 +5,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
 using Ixdavo.App.Data.Services.GeoLocation;
-using OrderService.TrackingResult;
+using static OrderService.TrackingResult;
 using TK.CustomMap;
 using IxriLia.App.Controllers;
 using IxriLia.App.Model.Orders;
@@ -47,7 +47,7 @@ namespace IxriLia.App.Pages
 
 			MenuIcon.GestureRecognizers.Add(GetTapGestureRecogniser((sender, e) =>
 			{
-				MessagingHelper.Send<object>(this, MessagingHelper.Message.ShowMenu, "");
+				MessagingHelper.Send<object>(this, MessagingHelper.Message.ShowSidebar, "");
 			}));
 
 			LocationSearch.GestureRecognizers.Add(GetTapGestureRecogniser(async (sender, e) =>

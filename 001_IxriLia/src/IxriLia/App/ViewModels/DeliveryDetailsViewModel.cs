@@ -319,12 +319,12 @@ namespace IxriLia.App.ViewModels
             if (success)
             {
                 await _navigationController.PopAsync();
-                MessagingHelper.Send(this, MessagingHelper.Message.AddOrder, "");
+                MessagingHelper.Send<object>(this, MessagingHelper.Message.AddOrder, "");
                 return;
             }
 
             await _alertController.ShowMessage("Something went wrong.  You may need to try again.");
-            MessagingHelper.Send(this, MessagingHelper.Message.AddOrder, "");
+            MessagingHelper.Send<object>(this, MessagingHelper.Message.AddOrder, "");
         }
 
         public Place Place { get; set; }
@@ -343,7 +343,7 @@ namespace IxriLia.App.ViewModels
             DeliverBy = order.DeliverBy;
             Notes = order.Notes;
             Notes1 = order.Notes1;
-            OrderItemsWarning = order.OrderItemsWarning2;
+            OrderItemsWarning = order.OrderItemsWarning;
             Notes2 = order.Notes2;
             Notes3 = order.Notes3;
             Notes4 = order.Notes4;
@@ -504,7 +504,7 @@ namespace IxriLia.App.ViewModels
         private void ResetTrackingTime()
         {
             _settings.TrackUntil = DateTime.Now.AddMinutes(-5);
-            MessagingHelper.Send(this, MessagingHelper.Message.AddOrder, "");
+            MessagingHelper.Send<object>(this, MessagingHelper.Message.AddOrder, "");
         }
 
         private async Task CheckOfflinePinValidity(string pin)

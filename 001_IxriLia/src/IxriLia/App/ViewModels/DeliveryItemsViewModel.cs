@@ -159,9 +159,9 @@ namespace IxriLia.App.ViewModels
         private async Task GoToEditPrice()
         {
             await _navigationController.PushDriverPage(
-                            _settings.Flags.HasFlag(DriverService.AppSettings.TraditionalShopping) 
-                            ? PageName.TraditionalShoppingEditItemView 
-                            : PageName.DeliveryItemsEditItemView);
+                            _settings.Flags.HasFlag(DriverService.AppSettings.EnterPricePage) 
+                            ? PageName.EnterPrice 
+                            : PageName.EditPriceBox);
         }
 
         public void Load(long orderId, int shopId)

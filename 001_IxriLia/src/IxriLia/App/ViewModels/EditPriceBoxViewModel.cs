@@ -9,7 +9,6 @@ using IxriLia.App.Base;
 using IxriLia.App.Controllers;
 using IxriLia.App.Data.Models;
 using IxriLia.App.Helpers;
-using IxriLia.App.Helpers.ErrorHandling;
 using IxriLia.App.Pages.Drivers;
 using Xamarin.Forms;
 

@@ -6,7 +6,6 @@ using DriverService;
 using IxriLia.App.Base;
 using IxriLia.App.Controllers;
 using IxriLia.App.Helpers;
-using IxriLia.App.Helpers.ErrorHandling;
 using IxriLia.App.Model.Authentication;
 using IxriLia.App.Model.Drivers;
 using IxriLia.App.Model.Helpers;

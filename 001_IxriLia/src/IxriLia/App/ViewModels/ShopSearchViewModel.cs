@@ -6,7 +6,6 @@ using IxriLia.App.Base;
 using IxriLia.App.Controllers;
 using IxriLia.App.Model.Helpers;
 using IxriLia.App.Model.Orders;
-using IxriLia.App.Pages.Shop;
 using IxriLia.App.ViewModels.Profile;
 using Xamarin.Forms;
 

@@ -6,11 +6,15 @@ using Xamarin.Forms.Xaml;
 namespace IxriLia.App.Pages.Drivers
 { 
 	[global::Xamarin.Forms.Xaml.XamlFilePathAttribute("Pages\\Drivers\\EnterPricePage.xaml")]
-	public partial class EnterPricePage : global::Xamarin.Forms.ContentPage
+	public partial class EnterPricePage : global::FormsControls.Base.AnimationPage
 	{public EnterPricePage()
 		{
 			InitializeComponent ();
 		}
+
+		private DoneEntry SubstitutionName;
+		private Entry Quantity;
+		private Entry EditPriceEntry;
 
 		private static readonly Color PageColor = Color.FromRgb(254, 127, 0);
 		private static readonly Color HeaderColor = Color.FromRgb(255, 102, 0);

@@ -5,7 +5,7 @@ using Xamarin.Forms;
 
 namespace IxriLia.App.Pages.Drivers
 {
-    public partial class EnterPricePage : ContentPage
+    public partial class EnterPricePage : AnimationPage
     {
         private EditPriceBoxViewModel _viewModel;
 

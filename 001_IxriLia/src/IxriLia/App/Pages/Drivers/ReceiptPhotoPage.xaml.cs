@@ -5,7 +5,7 @@ using Xamarin.Forms;
 
 namespace IxriLia.App.Pages.Drivers
 {
-	public partial class ReceiptPhotoPage : ContentPage
+	public partial class ReceiptPhotoPage : AnimationPage
     {
         readonly IAlertController _alertController;
 

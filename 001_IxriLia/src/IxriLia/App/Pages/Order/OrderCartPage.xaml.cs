@@ -15,7 +15,7 @@ using Xamarin.Forms.Xaml;
 namespace IxriLia.App.Pages.Order
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class OrderCartPage : ContentPage
+    public partial class OrderCartPage : AnimationPage
     {
         private readonly INavigationController _navigationController;
         private readonly IAlertController _alertController;

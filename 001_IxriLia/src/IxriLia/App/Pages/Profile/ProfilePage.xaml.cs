@@ -1,7 +1,6 @@
 using System;
 using FormsControls.Base;
 using IxriLia.App.Controllers;
-using IxriLia.App.Models.Common;
 using IxriLia.App.ViewModels.Profile;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -11,7 +10,7 @@ using Acr.UserDialogs;
 namespace IxriLia.App.Pages.Profile
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class ProfilePage : ContentPage
+    public partial class ProfilePage : AnimationPage
     {
         private readonly ProfileViewModel _profileViewModel;
         private readonly IAlertController _alertController;

@@ -4,8 +4,6 @@ using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using System.Text;
 using Newtonsoft.Json;
-using IxriLia.App.Model.Requests;
-using IxriLia.App.Model.Results;
 
 namespace Ixdavo.App.Data.MockServices
 {

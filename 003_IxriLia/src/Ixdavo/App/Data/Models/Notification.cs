@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using System.Web.Services;
-using System.Web.Services.Protocols;
 using System.Xml.Serialization;
 
 namespace Ixdavo.App.Data.Models

@@ -3,7 +3,6 @@ using SQLiteNetExtensions.Attributes;
 using System;
 using System.Collections.Generic;
 using IxriLia.App.Base;
-using IxriLia.App.Data.Tools;
 
 namespace IxriLia.App.Data.Models
 {

@@ -7,7 +7,7 @@ using IxriLia.App.Helpers;
 using IxriLia.App.ViewModels;
 using IxriLia.App.Base;
 using static IxriLia.App.Helpers.MessagingHelper;
-using static IxriLia.App.OrderService.TrackingResult;
+using static OrderService.TrackingResult;
 
 namespace IxriLia.App.Model.Orders
 {

@@ -1,4 +1,3 @@
-using System.Web.Services;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Plugin.Geolocator.Abstractions;
