@@ -133,6 +133,7 @@ namespace Ixdavo.App.Droid
             OrderHistoryPageFactory.CreationClosure = () => kernel.Get<OrderHistoryPage>();
             ProfilePageFactory.CreationClosure = () => kernel.Get<ProfilePage>();
             MyMessagesPageFactory.CreationClosure = () => kernel.Get<MyMessagesPage>();
+            Page1Factory.CreationClosure = () => kernel.Get<Page1>();
 
             kernel.Bind<IServiceController>().To<ServiceController>().WithConstructorArgument("context", this);
 

@@ -20,7 +20,9 @@ namespace IxriLia.App.Droid
         /// </summary>
         public bool SendLocationSync(string token, double latitude, double longitude, double? accuracy, double? heading, int secondsLeft,bool https = true)
         {
-            string url = "https://www.ixrilia.co.uk/Services/Mobile.asmx/SetLocationAndBattery";
+            // IXDAVO_API, when set, points the sender at that server instead.
+            var api = Environment.GetEnvironmentVariable("IXDAVO_API");
+            string url = (string.IsNullOrEmpty(api) ? "https://www.ixrilia.co.uk/" : api.TrimEnd('/') + "/") + "Services/Mobile.asmx/SetLocationAndBattery";
 
             // A missing accuracy or heading is sent as 0.0, so the server cannot tell absent from
             // zero.

@@ -3,6 +3,8 @@ using IxriLia.App.Model.Repository;
 using System;
 using System.IO;
 
+[assembly: Xamarin.Forms.Dependency(typeof(IxriLia.App.Droid.SQLite_Android))]
+
 namespace IxriLia.App.Droid
 {
     public class SQLite_Android : ISQLite

@@ -9,6 +9,8 @@ using System.ComponentModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(IxriLia.App.Controls.ScrollViewNoBar), typeof(IxriLia.App.Droid.ScrollViewNoBarExRenderer))]
+
 namespace IxriLia.App.Droid
 {
     public class ScrollViewNoBarExRenderer : ScrollViewRenderer

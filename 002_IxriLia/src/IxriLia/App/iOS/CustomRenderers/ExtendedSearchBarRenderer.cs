@@ -3,6 +3,8 @@ using System.ComponentModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(IxriLia.App.Controls.CustomSearchBar), typeof(IxriLia.App.iOS.CustomRenderers.ExtendedSearchBarRenderer))]
+
 namespace IxriLia.App.iOS.CustomRenderers
 {
     public class ExtendedSearchBarRenderer : SearchBarRenderer
