@@ -9,6 +9,7 @@ using Ixdavo.App.Droid;
 using IxriLia.App.Data.Helpers;
 using IxriLia.App.Model.Helpers;
 using Plugin.Geolocator;
+using Notification = Android.App.Notification;
 
 namespace IxriLia.App.Droid
 {

@@ -7,6 +7,7 @@ using Plugin.Geolocator;
 using Plugin.Geolocator.Abstractions;
 using IxriLia.App.Data.Services.GeoLocation;
 using IxriLia.App.Model.Helpers;
+using PositionEventArgs = Plugin.Geolocator.Abstractions.PositionEventArgs;
 
 namespace IxriLia.App.Droid.Services
 {
