@@ -30,7 +30,9 @@
 //   AndroidHost.Activities / TopActivity / Services   what is running; Application: the app object.
 //   AndroidHost.Log                       lifecycle lines ("create SplashScreen", "start service ..."), also
 //                                         raised as the Logged event.
-// Intents that leave the app (settings screens, browser) are reported with PhoneDevice.Report("open ...").
+// Intents that leave the app (settings screens, browser) are reported with PhoneDevice.Report("open ...");
+// the splash clip played is reported as "video NAME". Launch once per process: the platform state
+// (running components, Forms.Init, the shade) is static, as on a phone.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,5 +1,8 @@
-// Stand-in for Plugin.GoogleAnalytics: configuration and tracker start-up (Android side) and the
-// tracker's SendView. Nothing is sent anywhere; views sent are written to the host's log.
+// Stand-in for Plugin.GoogleAnalytics: configuration and tracker start-up (called by the Android
+// head) and the tracker's SendView (called by the shared pages). Nothing is sent anywhere; the views
+// sent are kept in Tracker.Views.
+using System.Collections.Generic;
+
 namespace Plugin.GoogleAnalytics
 {
     public class GoogleAnalytics
@@ -23,8 +26,14 @@ namespace Plugin.GoogleAnalytics
 
     public class Tracker
     {
-        internal bool Started { get; set; }
+        public bool Started { get; internal set; }
 
-        public void SendView(string screenName) => Android.App.AndroidHost.Write("analytics view " + screenName);
+        /// <summary>Screen names sent, oldest first.</summary>
+        public List<string> Views { get; } = new List<string>();
+
+        public void SendView(string screenName)
+        {
+            lock (Views) Views.Add(screenName);
+        }
     }
 }
