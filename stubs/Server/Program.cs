@@ -211,6 +211,6 @@ namespace Ixdavo.Server
         }
 
         public static string[] Channels(string list) =>
-            list.Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+            list.Split(',', StringSplitOptions.RemoveEmptyEntries);
     }
 }

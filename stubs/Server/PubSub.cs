@@ -10,7 +10,7 @@ public class PubSub
     readonly object _gate = new();
     readonly List<PubMessage> _messages = new();
     readonly Dictionary<string, SortedSet<string>> _push = new();
-    long _last;
+    long _last = DateTime.UtcNow.Ticks / 10000; // above 0 ("from now") and rising across restarts
     TaskCompletionSource _signal = NewSignal();
 
     static TaskCompletionSource NewSignal() => new(TaskCreationOptions.RunContinuationsAsynchronously);
