@@ -17,6 +17,8 @@ namespace Ixdavo.Stubs
         public string OkText { get; set; }
         public string CancelText { get; set; }
         public string[] Options { get; set; }
+        /// <summary>For a Prompt: the hint shown in its empty text box.</summary>
+        public string Placeholder { get; set; }
         public TaskCompletionSource<(bool Ok, string Text)> Answer { get; } =
             new TaskCompletionSource<(bool Ok, string Text)>(TaskCreationOptions.RunContinuationsAsynchronously);
     }

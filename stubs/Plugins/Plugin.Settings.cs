@@ -1,0 +1,107 @@
+// Stand-in for Plugin.Settings (CrossSettings.Current / ISettings): a real store. Values are kept as text
+// in settings.json in the app's data folder (Ixdavo.Stubs.PhoneDevice.DataDir, by default Environment
+// Personal), written on every change, so they survive restarts.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Text.Encodings.Web;
+using System.Text.Json;
+using Ixdavo.Stubs;
+using Plugin.Settings.Abstractions;
+
+namespace Plugin.Settings.Abstractions
+{
+    public interface ISettings
+    {
+        string GetValueOrDefault(string key, string defaultValue, string fileName = null);
+        long GetValueOrDefault(string key, long defaultValue, string fileName = null);
+        DateTime GetValueOrDefault(string key, DateTime defaultValue, string fileName = null);
+
+        bool AddOrUpdateValue(string key, string value, string fileName = null);
+        bool AddOrUpdateValue(string key, long value, string fileName = null);
+        bool AddOrUpdateValue(string key, DateTime value, string fileName = null);
+    }
+}
+
+namespace Plugin.Settings
+{
+    public static class CrossSettings
+    {
+        public static ISettings Current { get; } = new FileSettings();
+    }
+
+    /// <summary>Settings kept in {DataDir}/settings.json (or {DataDir}/{fileName}.json for a named file).</summary>
+    public class FileSettings : ISettings
+    {
+        public const string FileName = "settings.json";
+
+        private static readonly JsonSerializerOptions WriteOptions =
+            new JsonSerializerOptions { WriteIndented = true, Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
+
+        private readonly object _lock = new object();
+
+        /// <summary>Where the default settings file is.</summary>
+        public static string DefaultPath => Path.Combine(PhoneDevice.DataDir, FileName);
+
+        private static string PathFor(string fileName) =>
+            string.IsNullOrEmpty(fileName) ? DefaultPath : Path.Combine(PhoneDevice.DataDir, fileName + ".json");
+
+        // Read from the file each time, so a file changed or removed between runs is always seen.
+        private static Dictionary<string, string> Values(string path)
+        {
+            if (!File.Exists(path)) return new Dictionary<string, string>();
+            try
+            {
+                return JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(path))
+                       ?? new Dictionary<string, string>();
+            }
+            catch (JsonException)
+            {
+                // A damaged file counts as empty; the next write replaces it.
+                return new Dictionary<string, string>();
+            }
+        }
+
+        private string Read(string key, string fileName)
+        {
+            lock (_lock)
+            {
+                return Values(PathFor(fileName)).TryGetValue(key, out var text) ? text : null;
+            }
+        }
+
+        private bool Write(string key, string text, string fileName)
+        {
+            lock (_lock)
+            {
+                var path = PathFor(fileName);
+                var values = Values(path);
+                values[key] = text;
+                Directory.CreateDirectory(Path.GetDirectoryName(path));
+                var temp = path + ".tmp";
+                File.WriteAllText(temp, JsonSerializer.Serialize(values, WriteOptions));
+                File.Move(temp, path, true);
+                return true;
+            }
+        }
+
+        public string GetValueOrDefault(string key, string defaultValue, string fileName = null) =>
+            Read(key, fileName) ?? defaultValue;
+
+        public long GetValueOrDefault(string key, long defaultValue, string fileName = null) =>
+            long.TryParse(Read(key, fileName), NumberStyles.Integer, CultureInfo.InvariantCulture, out var value) ? value : defaultValue;
+
+        public DateTime GetValueOrDefault(string key, DateTime defaultValue, string fileName = null) =>
+            DateTime.TryParse(Read(key, fileName), CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out var value) ? value : defaultValue;
+
+        public bool AddOrUpdateValue(string key, string value, string fileName = null) =>
+            Write(key, value, fileName);
+
+        public bool AddOrUpdateValue(string key, long value, string fileName = null) =>
+            Write(key, value.ToString(CultureInfo.InvariantCulture), fileName);
+
+        public bool AddOrUpdateValue(string key, DateTime value, string fileName = null) =>
+            Write(key, value.ToString("o", CultureInfo.InvariantCulture), fileName);
+    }
+}
