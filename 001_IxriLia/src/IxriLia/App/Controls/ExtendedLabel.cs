@@ -42,10 +42,19 @@ namespace IxriLia.App.Controls
             set { SetValue(SearchStyleProperty, value); }
         }
 
+        public static readonly BindableProperty BarTintProperty =
+            BindableProperty.Create(nameof(BarTint), typeof(Color), typeof(CustomSearchBar), Color.Default);
+
         public string BarStyle
         {
             get { return (string)GetValue(BarStyleProperty); }
             set { SetValue(BarStyleProperty, value); }
+        }
+
+        public Color BarTint
+        {
+            get { return (Color)GetValue(BarTintProperty); }
+            set { SetValue(BarTintProperty, value); }
         }
     }
 

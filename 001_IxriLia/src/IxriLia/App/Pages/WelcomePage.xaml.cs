@@ -18,7 +18,8 @@ using Plugin.Permissions.Abstractions;
 
 namespace IxriLia.App.Pages
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
+	// Loaded at run time: XamlC cannot compile its OnPlatform layout bounds.
+	[XamlCompilation(XamlCompilationOptions.Skip)]
 	public partial class WelcomePage
 	{
 		private readonly IIxdavoGeolocator _geolocator;

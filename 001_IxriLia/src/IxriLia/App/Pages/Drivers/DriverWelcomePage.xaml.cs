@@ -8,7 +8,8 @@ using Xamarin.Forms.Xaml;
 
 namespace IxriLia.App.Pages.Drivers
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
+	// Loaded at run time: XamlC cannot compile its OnPlatform layout bounds.
+	[XamlCompilation(XamlCompilationOptions.Skip)]
 	public partial class DriverWelcomePage : ContentPage
 	{
 		private readonly IBatterySettings _batterySettings;
