@@ -13,10 +13,10 @@ namespace Ixdavo.App.Data.MockServices
 		private readonly HttpClient _client;
 
 		#if DEBUG
-			public static string Host = "https://www.groceries-api.example/";
+			public static string Host = Environment.GetEnvironmentVariable("IXDAVO_API") ?? "https://www.groceries-api.example/";
 
 		#else
-		public static string Host = "https://www.groceries-api.example/";
+		public static string Host = Environment.GetEnvironmentVariable("IXDAVO_API") ?? "https://www.groceries-api.example/";
 
 		#endif
 
