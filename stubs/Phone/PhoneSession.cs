@@ -10,6 +10,7 @@ using Android.App;
 using Android.Content;
 using Ixdavo.Stubs;
 using Xamarin.Forms;
+using Application = Xamarin.Forms.Application;
 using XLabs.Forms.Controls;
 using FormsActivity = Xamarin.Forms.Platform.Android.FormsAppCompatActivity;
 
@@ -66,7 +67,7 @@ namespace Ixdavo.Phone
                     var rest = line.Split(' ', 3);
                     return OnMain(() => Type(Element(args), rest.Length > 2 ? rest[2] : ""));
                 case "pick": return OnMain(() => ((Picker)Element(args)).SelectedIndex = int.Parse(args[1]));
-                case "back": return OnMain(AndroidHost.Back);
+                case "back": return OnMain(Back);
                 case "menu": return OnMain(ToggleMenu);
                 case "ok": return Answer(true, null);
                 case "cancel": return Answer(false, null);
@@ -133,9 +134,15 @@ namespace Ixdavo.Phone
             switch (element)
             {
                 case InputView input: input.Text = text; return;
-                case SearchBar search: search.Text = text; return;
                 default: throw new InvalidOperationException("that does not take text");
             }
+        }
+
+        /// <summary>The back key: a renderer closes an open side menu first, else Android handles it.</summary>
+        private void Back()
+        {
+            if (App?.MainPage != null && Screen.OpenMenu(App) is MasterDetailPage open) open.IsPresented = false;
+            else AndroidHost.Back();
         }
 
         private void ToggleMenu()

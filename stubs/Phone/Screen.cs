@@ -23,6 +23,23 @@ namespace Ixdavo.Phone
             return Inner(modal ?? root);
         }
 
+        /// <summary>The side menu on the screen now, if one is open.</summary>
+        public static MasterDetailPage OpenMenu(Application app)
+        {
+            var root = app.MainPage;
+            Page page = root.Navigation.ModalStack.LastOrDefault() ?? root;
+            while (true)
+            {
+                switch (page)
+                {
+                    case NavigationPage navigation: page = navigation.CurrentPage; continue;
+                    case MasterDetailPage masterDetail when masterDetail.IsPresented: return masterDetail;
+                    case MasterDetailPage masterDetail: page = masterDetail.Detail; continue;
+                    default: return null;
+                }
+            }
+        }
+
         private static Page Inner(Page page)
         {
             switch (page)
@@ -134,10 +151,35 @@ namespace Ixdavo.Phone
                     var cell = CreateCell(list.ItemTemplate, item);
                     Elements.Add(new ListRow(list, groupIndex, inGroup, cell, item));
                     _text.AppendLine($"{Elements.Count,3}. > {CellText(cell, item)}");
+                    if (cell is ViewCell viewCell) RowControls(viewCell.View);
                     inGroup++;
                 }
                 groupIndex++;
             }
+        }
+
+        /// <summary>Buttons, switches and tappable views inside a row get numbers of their own.</summary>
+        private void RowControls(Element element)
+        {
+            if (element == null || element is VisualElement visual && !visual.IsVisible) return;
+            switch (element)
+            {
+                case Button button:
+                    Line(button, "    [" + button.Text + "]");
+                    return;
+                case Switch toggle:
+                    Line(toggle, "    (switch " + (toggle.IsToggled ? "on" : "off") + ")");
+                    return;
+                case Entry entry:
+                    Line(entry, "    <" + (entry.Placeholder ?? "entry") + ": " + entry.Text + ">");
+                    return;
+                case View view when view.GestureRecognizers.OfType<TapGestureRecognizer>().Any():
+                    var parts = new List<string>();
+                    Collect(view, parts);
+                    Line(view, "    (tap " + string.Join(" | ", parts) + ")");
+                    return;
+            }
+            foreach (var child in element.LogicalChildren) RowControls(child);
         }
 
         private static Cell CreateCell(DataTemplate template, object item)

@@ -18,8 +18,7 @@ using Plugin.Permissions.Abstractions;
 
 namespace IxriLia.App.Pages
 {
-	// Loaded at run time: XamlC cannot compile its OnPlatform layout bounds.
-	[XamlCompilation(XamlCompilationOptions.Skip)]
+	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class WelcomePage
 	{
 		private readonly IIxdavoGeolocator _geolocator;

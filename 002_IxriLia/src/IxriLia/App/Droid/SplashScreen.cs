@@ -90,7 +90,7 @@ namespace IxriLia.App.Droid
             {
                 _page = page;
 
-                MessagingHelper.Send(this, MessagingHelper.Message.NAVIGATE, page);
+                MessagingHelper.Send<object>(this, MessagingHelper.Message.NAVIGATE, page);
             }
         }
 

@@ -8,8 +8,7 @@ using Xamarin.Forms.Xaml;
 
 namespace IxriLia.App.Pages.Drivers
 {
-	// Loaded at run time: XamlC cannot compile its OnPlatform layout bounds.
-	[XamlCompilation(XamlCompilationOptions.Skip)]
+	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class DriverWelcomePage : ContentPage
 	{
 		private readonly IBatterySettings _batterySettings;
