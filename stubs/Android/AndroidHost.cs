@@ -4,7 +4,7 @@
 // How to drive it (every entry point only queues its work on Ixdavo.Stubs.MainThread.Current, the
 // phone's one main thread; pump it with MainThread.Current.RunUntilIdle() after each call):
 //   AndroidHost.Launch(typeof(SomeDroidType).Assembly, dataDir)
-//       sets PhoneDevice.DataDir and HOME (Environment Personal) to dataDir, reads the
+//       sets PhoneDevice.DataDir and HOME to dataDir (Environment Personal: dataDir/Documents), reads the
 //       AndroidManifest.xml and Assets beside the assembly, creates the [Application] class
 //       (its (IntPtr, JniHandleOwnership) constructor or a parameterless one), calls OnCreate, then
 //       starts the [Activity(MainLauncher = true)] class with an ACTION_MAIN intent.
@@ -124,8 +124,10 @@ namespace Android.App
             if (string.IsNullOrEmpty(AppDirectory)) AppDirectory = AppContext.BaseDirectory;
             Directory.CreateDirectory(dataDir);
             PhoneDevice.DataDir = dataDir;
-            // The app's own folder is Environment.SpecialFolder.Personal, as on Android.
+            // The app's own folder is Environment.SpecialFolder.Personal, as on Android: on Linux
+            // that is $HOME/Documents, and "" (the working folder) while it does not exist.
             Environment.SetEnvironmentVariable("HOME", dataDir);
+            Directory.CreateDirectory(Path.Combine(dataDir, "Documents"));
             ReadManifest(Path.Combine(AppDirectory, "AndroidManifest.xml"));
             Assets = new AssetManager(Path.Combine(AppDirectory, "Assets"));
 

@@ -338,7 +338,7 @@ namespace Android.App
     }
 
     /// <summary>The phone's notification shade: posted notifications (Notify with the id of one
-    /// already shown replaces it in place) and the channels created.</summary>
+    /// already shown replaces it in place) and the channels created (reported as "channel ID (NAME)").</summary>
     public class NotificationManager : Java.Lang.Object
     {
         private readonly List<PostedNotification> _posted = new List<PostedNotification>();
@@ -353,6 +353,7 @@ namespace Android.App
                 _channels.RemoveAll(c => c.Id == channel.Id);
                 _channels.Add(channel);
             }
+            Ixdavo.Stubs.PhoneDevice.Report("channel " + channel.Id + " (" + channel.Name + ")");
         }
 
         public NotificationChannel GetNotificationChannel(string channelId)
