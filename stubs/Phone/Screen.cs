@@ -107,6 +107,9 @@ namespace Ixdavo.Phone
                 case Picker picker:
                     Line(picker, "{" + (picker.Title ?? "picker") + ": " + (picker.SelectedIndex >= 0 && picker.SelectedIndex < picker.Items.Count ? picker.Items[picker.SelectedIndex] : "") + "} " + string.Join(" | ", picker.Items.Select((s, i) => i + "=" + s)));
                     return;
+                case TK.CustomMap.TKCustomMap map:
+                    Line(map, "(map " + map.MapRegion?.Center + ", " + (map.Pins?.Count() ?? 0) + " pins)");
+                    return;
                 case Switch toggle:
                     Line(toggle, "(switch " + (toggle.IsToggled ? "on" : "off") + ")");
                     return;

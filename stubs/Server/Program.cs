@@ -69,7 +69,7 @@ const string os = "api/OrderService/";
 app.MapGet(os + "ShopSearch", (HttpContext c) => Run(() => store.ShopSearch(Q(c, "postcode"))));
 app.MapGet(os + "ShopSearchPosition", (HttpContext c) => Run(() => store.ShopSearchPosition(D(c, "latitude"), D(c, "longitude"))));
 app.MapGet(os + "ShopByName", (HttpContext c) => Run(() => store.ShopByName(Q(c, "name"))));
-app.MapGet(os + "AreaPins", (HttpContext c) => Run(() => store.AreaPins(D(c, "latitude"), D(c, "longitude"), D(c, "radiuskm"))));
+app.MapGet(os + "AreaPins", (HttpContext c) => Run(() => store.AreaPins(D(c, "latitude"), D(c, "longitude"), D(c, "radiuskm"), $"{c.Request.Scheme}://{c.Request.Host}/")));
 app.MapGet(os + "Categories", (HttpContext c) => Run(() => store.Categories(I(c, "shopgroupId"))));
 app.MapGet(os + "Products", (HttpContext c) => Run(() =>
     store.Products(I(c, "shopgroupId"), NI(c, "categoryid"), NI(c, "subcategoryid"), Q(c, "search"), NI(c, "page") ?? 1)));

@@ -239,9 +239,10 @@ public partial class Store
         return shop == null ? null : ShopAnswer(shop);
     }
 
-    public object AreaPins(double lat, double lng, double radiusKm) =>
+    // The app makes each Icon a Uri, so it is an absolute address on this server.
+    public object AreaPins(double lat, double lng, double radiusKm, string iconBase) =>
         Data.Shops.Where(s => Km(lat, lng, s.Latitude, s.Longitude) <= radiusKm)
-            .Select(s => new { Icon = "shop.png", Lat = s.Latitude, Lng = s.Longitude, Size = 40, Title = s.Name })
+            .Select(s => new { Icon = iconBase + "shop.png", Lat = s.Latitude, Lng = s.Longitude, Size = 40, Title = s.Name })
             .ToList();
 
     // ---------------------------------------------------------------- api/OrderService: catalogue
