@@ -1,7 +1,8 @@
 // Stand-in for Xamarin.Forms.Platform.Android: FormsAppCompatActivity (LoadApplication, the
 // layout resources), Forms.Init (platform services on the phone's main thread, device info,
 // system styles, registration of [assembly: ExportRenderer] and [assembly: Dependency]), the
-// renderer base classes the Droid renderers derive from, ExportRendererAttribute and ToAndroid.
+// renderer base classes the Droid renderers derive from, ExportRendererAttribute, ToAndroid and
+// app indexing (a link to a host the app registered opens the app).
 // Renderers are registered as Forms would register them; the phone does not draw with them.
 using System;
 using System.Collections.Generic;
@@ -86,6 +87,7 @@ namespace Xamarin.Forms.Platform.Android
             _application = application;
             Current = this;
             LoadedApplication = application;
+            application.SetAppIndexingProvider(new PhoneAppLinks());
             application.SendStart();
             CheckForAppLink(Intent);
             ApplicationLoaded?.Invoke(application);
@@ -100,8 +102,9 @@ namespace Xamarin.Forms.Platform.Android
         private void CheckForAppLink(Intent intent)
         {
             if (_application == null || intent?.Action != Intent.ActionView || intent.Data == null) return;
-            if (Uri.TryCreate(intent.Data.ToString(), UriKind.Absolute, out var link))
-                _application.SendOnAppLinkRequestReceived(link);
+            if (!Uri.TryCreate(intent.Data.ToString(), UriKind.Absolute, out var link)) return;
+            if (PhoneAppLinks.Handles(link)) _application.SendOnAppLinkRequestReceived(link);
+            else PhoneDevice.Report("open " + link);
         }
 
         protected override void OnPause()
@@ -298,6 +301,32 @@ namespace Xamarin.Forms.Platform.Android
     }
 
     // ------------------------------------------------------------------ platform services
+
+    /// <summary>App indexing: the links the app registers. A link to the host of one of them
+    /// opens the app; any other link opens in the browser.</summary>
+    internal class PhoneAppLinks : IAppIndexingProvider, IAppLinks
+    {
+        private static readonly HashSet<string> Hosts = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+
+        public IAppLinks AppLinks => this;
+
+        public static bool Handles(Uri link)
+        {
+            lock (Hosts) return Hosts.Contains(link.Host);
+        }
+
+        public void RegisterLink(IAppLinkEntry appLink)
+        {
+            lock (Hosts) Hosts.Add(appLink.AppLinkUri.Host);
+        }
+
+        public void DeregisterLink(IAppLinkEntry appLink) => DeregisterLink(appLink.AppLinkUri);
+
+        public void DeregisterLink(Uri appLinkUri)
+        {
+            lock (Hosts) Hosts.Remove(appLinkUri.Host);
+        }
+    }
 
     /// <summary>Forms' link to the phone: the main thread is Ixdavo.Stubs.MainThread.</summary>
     internal class PhonePlatformServices : IPlatformServices

@@ -74,6 +74,7 @@ namespace Ixdavo.Phone
                 case "answer": return Answer(true, line.Substring(line.IndexOf(' ') + 1));
                 case "notification": return OnMain(() => AndroidHost.OpenNotification(int.Parse(args[0]) - 1));
                 case "link": return OnMain(() => AndroidHost.OpenLink(args[0]));
+                case "pull": return OnMain(() => ((ListRow)Element(args)).List.BeginRefresh());
                 case "js": return OnMain(() => CallJs(args[0]));
                 case "location":
                     return OnMain(() => PhoneDevice.MoveTo(double.Parse(args[0], CultureInfo.InvariantCulture), double.Parse(args[1], CultureInfo.InvariantCulture)));
@@ -112,7 +113,7 @@ namespace Ixdavo.Phone
             {
                 case Button button: button.SendClicked(); return;
                 case ListRow row: row.List.NotifyRowTapped(row.Group, row.Index, row.Cell); return;
-                case ToolbarItem item: ((IMenuItemController)item).Activate(); return;
+                case MenuItem item: ((IMenuItemController)item).Activate(); return;
                 case Switch toggle: toggle.IsToggled = !toggle.IsToggled; return;
                 case SearchBar search: search.OnSearchButtonPressed(); return;
                 case Entry entry: entry.SendCompleted(); return;

@@ -152,6 +152,7 @@ namespace Ixdavo.Phone
                     Elements.Add(new ListRow(list, groupIndex, inGroup, cell, item));
                     _text.AppendLine($"{Elements.Count,3}. > {CellText(cell, item)}");
                     if (cell is ViewCell viewCell) RowControls(viewCell.View);
+                    foreach (var action in cell.ContextActions) Line(action, "    [" + action.Text + "]");
                     inGroup++;
                 }
                 groupIndex++;

@@ -102,6 +102,7 @@ namespace Ixdavo.App
         protected override void OnStart()
         {
             base.OnStart();
+            CreateDeepLinks();
             if (Device.RuntimePlatform == "Android")
             {
                 AppCenter.Start("android=<android-app-secret>;"+

@@ -117,6 +117,8 @@ namespace IxriLia.App.ViewModels.Profile
         });
 
         public bool NoConnection { get => _noConnection; set => SetProperty(ref _noConnection, value); }
+        [DependsUpon(nameof(NoConnection))]
+        public bool HasConnection => !NoConnection;
         public bool ProgressBarIsVisible { get => _progressBarIsVisible; set => SetProperty(ref _progressBarIsVisible, value); }
         public string ProgressBarImage { get => _progressBarImage; set => SetProperty(ref _progressBarImage, value); }
         public string Title { get => _title; set => SetProperty(ref _title, value); }
