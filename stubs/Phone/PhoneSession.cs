@@ -183,7 +183,15 @@ namespace Ixdavo.Phone
             return Show();
         }
 
-        private bool RaiseRendererEvents()
+        /// <summary>As a renderer does, a pushed page appears before the push completes.</summary>
+        private async System.Threading.Tasks.Task<bool> Pushing()
+        {
+            await System.Threading.Tasks.Task.Yield();
+            SendAppearances();
+            return true;
+        }
+
+        private bool SendAppearances()
         {
             var changed = false;
             var now = new List<Page>();
@@ -197,9 +205,16 @@ namespace Ixdavo.Phone
             }
             foreach (var page in now.Where(p => _appeared.Add(p)))
             {
+                if (page is NavigationPage navigation) ((INavigationPageController)navigation).PushRequested += (s, e) => e.Task = Pushing();
                 page.SendAppearing();
                 changed = true;
             }
+            return changed;
+        }
+
+        private bool RaiseRendererEvents()
+        {
+            var changed = SendAppearances();
             var visible = VisiblePage;
             foreach (var web in visible is ContentPage content ? Descendants(content.Content).OfType<WebView>() : Enumerable.Empty<WebView>())
             {
