@@ -77,6 +77,19 @@ namespace Ixdavo.Tests.Support
     {
         public static string Run(ServerProcess server, string dataDir, params string[] commands)
         {
+            using var process = Start(server, dataDir);
+            var error = process.StandardError.ReadToEndAsync();
+            foreach (var command in commands.Concat(new[] { "quit" }))
+                process.StandardInput.WriteLine(command);
+            process.StandardInput.Close();
+            var output = process.StandardOutput.ReadToEndAsync();
+            if (!process.WaitForExit(180000)) { process.Kill(true); throw new TimeoutException("phone did not quit:\n" + output.Result); }
+            return output.Result;
+        }
+
+        /// <summary>Starts the phone with its streams redirected; the caller writes the commands.</summary>
+        public static Process Start(ServerProcess server, string dataDir)
+        {
             var info = new ProcessStartInfo("dotnet")
             {
                 RedirectStandardInput = true,
@@ -88,14 +101,7 @@ namespace Ixdavo.Tests.Support
             info.ArgumentList.Add("--data");
             info.ArgumentList.Add(dataDir ?? Build.TempDir());
             if (server != null) info.Environment["IXDAVO_API"] = server.Address;
-            using var process = Process.Start(info);
-            var error = process.StandardError.ReadToEndAsync();
-            foreach (var command in commands.Concat(new[] { "quit" }))
-                process.StandardInput.WriteLine(command);
-            process.StandardInput.Close();
-            var output = process.StandardOutput.ReadToEndAsync();
-            if (!process.WaitForExit(180000)) { process.Kill(true); throw new TimeoutException("phone did not quit:\n" + output.Result); }
-            return output.Result;
+            return Process.Start(info);
         }
 
         /// <summary>The part of a transcript after the command given, up to the next command.</summary>
