@@ -55,7 +55,7 @@ namespace Ixdavo.Tests
             using var server = new ServerProcess();
             var data = Build.TempDir();
             var first = SignedIn(server, data, "menu", "tap 5", "type 2 Cara Smith", "type 4 07700 123456", "tap 12");
-            var profile = PhoneProcess.After(first, "tap 5", 2);
+            var profile = PhoneProcess.After(first, "tap 5", 3);
             Assert.Contains("£5.00", profile);
             Assert.Equal(5, profile.Split("(image star.png)").Length - 1);
             Assert.Contains("[Alert] Ixdavo Credit can be used as payment", PhoneProcess.After(first, "tap 12"));
