@@ -74,6 +74,7 @@ namespace Ixdavo.Phone
                 case "answer": return Answer(true, line.Substring(line.IndexOf(' ') + 1));
                 case "notification": return OnMain(() => AndroidHost.OpenNotification(int.Parse(args[0]) - 1));
                 case "link": return OnMain(() => AndroidHost.OpenLink(args[0]));
+                case "pull": return OnMain(() => ((ListRow)Element(args)).List.BeginRefresh());
                 case "js": return OnMain(() => CallJs(args[0]));
                 case "location":
                     return OnMain(() => PhoneDevice.MoveTo(double.Parse(args[0], CultureInfo.InvariantCulture), double.Parse(args[1], CultureInfo.InvariantCulture)));
@@ -112,7 +113,7 @@ namespace Ixdavo.Phone
             {
                 case Button button: button.SendClicked(); return;
                 case ListRow row: row.List.NotifyRowTapped(row.Group, row.Index, row.Cell); return;
-                case ToolbarItem item: ((IMenuItemController)item).Activate(); return;
+                case MenuItem item: ((IMenuItemController)item).Activate(); return;
                 case Switch toggle: toggle.IsToggled = !toggle.IsToggled; return;
                 case SearchBar search: search.OnSearchButtonPressed(); return;
                 case Entry entry: entry.SendCompleted(); return;
@@ -182,7 +183,15 @@ namespace Ixdavo.Phone
             return Show();
         }
 
-        private bool RaiseRendererEvents()
+        /// <summary>As a renderer does, a pushed page appears before the push completes.</summary>
+        private async System.Threading.Tasks.Task<bool> Pushing()
+        {
+            await System.Threading.Tasks.Task.Yield();
+            SendAppearances();
+            return true;
+        }
+
+        private bool SendAppearances()
         {
             var changed = false;
             var now = new List<Page>();
@@ -196,9 +205,16 @@ namespace Ixdavo.Phone
             }
             foreach (var page in now.Where(p => _appeared.Add(p)))
             {
+                if (page is NavigationPage navigation) ((INavigationPageController)navigation).PushRequested += (s, e) => e.Task = Pushing();
                 page.SendAppearing();
                 changed = true;
             }
+            return changed;
+        }
+
+        private bool RaiseRendererEvents()
+        {
+            var changed = SendAppearances();
             var visible = VisiblePage;
             foreach (var web in visible is ContentPage content ? Descendants(content.Content).OfType<WebView>() : Enumerable.Empty<WebView>())
             {
