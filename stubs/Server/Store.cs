@@ -263,10 +263,14 @@ public partial class Store
         }).ToList();
     }
 
+    const string ImageHost = "https://www.ixdavo.example/images/";
+
     object ProductAnswer(Product p, string symbol) => new
     {
         p.ProductId, ProductName = p.Name, p.Description, p.Price,
-        PriceFormat = Money(symbol, p.Price) + (p.PriceByWeight ? "/" + p.Unit : ""), p.Image, Quantity = 0,
+        PriceFormat = Money(symbol, p.Price) + (p.PriceByWeight ? "/" + p.Unit : ""),
+        Image = ImageHost + p.Image, Quantity = 0, // the app binds it to a UriImageSource, which takes absolute addresses only
+
     };
 
     public object Products(int shopGroupId, int? categoryId, int? subcategoryId, string search, int page)

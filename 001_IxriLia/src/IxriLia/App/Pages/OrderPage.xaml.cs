@@ -333,6 +333,7 @@ namespace IxriLia.App.Pages
         async void Category_Clicked(object sender, EventArgs e)
         {
             var label = (ExtendedLabel) sender;
+            (label.BindingContext as CategoryNavButton)?.CategoryCommand.Execute(null);
             label.TextColor = Color.Black;
             await Task.Delay(100);
             label.TextColor = Color.FromHex("ff7f00");
