@@ -126,6 +126,7 @@ namespace Android.App
             PhoneDevice.DataDir = dataDir;
             // The app's own folder is Environment.SpecialFolder.Personal, as on Android.
             Environment.SetEnvironmentVariable("HOME", dataDir);
+            Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", dataDir); // .NET reads Personal from here on Linux
             ReadManifest(Path.Combine(AppDirectory, "AndroidManifest.xml"));
             Assets = new AssetManager(Path.Combine(AppDirectory, "Assets"));
 

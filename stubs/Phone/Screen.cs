@@ -119,6 +119,9 @@ namespace Ixdavo.Phone
                 case ListView list:
                     WalkList(list);
                     return;
+                case Xamarin.Forms.Maps.Map map:
+                    Line(map, "(map " + string.Join(", ", map.Pins.Select(p => p.Label + " " + p.Position.Latitude + "," + p.Position.Longitude)) + ")");
+                    return;
                 case ActivityIndicator _:
                 case BoxView _:
                     return;

@@ -15,6 +15,7 @@ namespace IxriLia.App.Pages
         protected override async void OnAppearing()
         {
             base.OnAppearing();
+            ((DriverMenuViewModel)BindingContext).RefreshCommand.Execute(null);
         }
 
         private void ListView_OnItemTapped(object sender, ItemTappedEventArgs e)
