@@ -132,7 +132,7 @@ public partial class Store
         var o = OrderOf(orderId);
         if (o == null) return new { Message = $"Sorry, order {orderId} was not found." };
         driver.RejectedOrders.Add(o.OrderId);
-        return new { Message = "" };
+        return new { Message = $"You have turned down order {o.OrderId}." };
     }
 
     public bool Cancel(string token, long orderId)
@@ -163,7 +163,7 @@ public partial class Store
         {
             ItemName = p?.Name ?? "Product " + i.ProductId, ProductImage = p?.Image ?? "",
             i.Quantity, PurchasedQuantity = i.PurchasedQuantity ?? i.Quantity, Confirmed = i.NewTotal != null,
-            QuantityDisplay = p?.PriceByWeight == true ? $"{qty} {p.Unit}" : $"{qty} x", Unit = p?.Unit ?? "each",
+            QuantityDisplay = p?.PriceByWeight == true ? $"{qty} {p.Unit}" : qty, Unit = p?.Unit ?? "each",
             NewTotalAmount = i.NewTotal, i.InStock, SubstitutiionName = i.SubstitutionName, ItemID = i.ItemId,
             MaxNewTotalPrice = Math.Round(line * 1.5m, 2), MaxSubstitutionPrice = Math.Round(line * 1.2m, 2),
             ObtainTotalPrice = i.RequireNewPrice, RequireNewPrice = i.RequireNewPrice,
@@ -191,7 +191,7 @@ public partial class Store
             AllowCancel = true, DeliverBy = "Customer", Name = o.ContactName,
             Latitude = (decimal)o.Latitude, Longitude = (decimal)o.Longitude, Notes = o.DeliveryInfo,
             Detail = $"{o.Items.Count} items from {shop.Name}, deliver by {o.DeliverByUtc.ToLocalTime():HH:mm}",
-            RequireReceipt = true, ReceiptCompulsory = false, ReceiptFilenames = string.Join(",", o.Receipts),
+            RequireReceipt = true, ReceiptCompulsory = true, ReceiptFilenames = string.Join(",", o.Receipts),
             ReceiptFilename = o.Receipts.LastOrDefault() ?? "", UploadMultipleReceipts = true,
             ShopOrderDetails = new[]
             {
