@@ -19,7 +19,7 @@ namespace Ixdavo.Tests
 
         // Milk search, 8 x semi-skimmed (£10.00, the minimum), the cart, Checkout, sign in: order details.
         private static readonly string[] ToDetails = ToMilk.Concat(Enumerable.Repeat("tap 15", 7).Prepend("tap 14"))
-            .Concat(new[] { "tap 21", "tap 14", "type 2 customer@ixdavo.example", "type 4 customer123", "tap 5" }).ToArray();
+            .Concat(new[] { "tap 21", "tap 14", "type 2 customer@ixdavo.example", "type 4 customer123", "tap 5", "wait" }).ToArray();
 
         private static string[] With(string[] start, params string[] more) => start.Concat(more).ToArray();
 
@@ -114,7 +114,7 @@ namespace Ixdavo.Tests
             Environment.SetEnvironmentVariable("IXDAVO_API", server.Address);
             var phone = new PhoneSession(Build.TempDir());
             phone.Start();
-            foreach (var command in With(ToDetails, "tap 10", "pick 11 0", "type 19 07700 900001", "tap 32"))
+            foreach (var command in With(ToDetails, "tap 10", "pick 11 0", "type 19 07700 900001", "tap 32", "wait"))
                 phone.Run(command);
 
             var payment = phone.Show();
@@ -124,6 +124,7 @@ namespace Ixdavo.Tests
             Assert.Contains("== Delivery Details ==", phone.Settle());
 
             phone.Run("tap 32");
+            phone.Run("wait");
             Assert.Contains("== Payment ==", phone.Show());
             Assert.NotEmpty(new CartRepository().GetAllProducts());
             Assert.True(Callback(phone, "orderCompleteCallback"));
