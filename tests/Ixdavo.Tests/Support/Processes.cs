@@ -37,6 +37,8 @@ namespace Ixdavo.Tests.Support
     {
         private readonly Process _process;
         public string Address { get; }
+        /// <summary>The server's --data folder (uploaded receipts).</summary>
+        public string DataDir { get; } = Build.TempDir();
 
         public ServerProcess()
         {
@@ -55,7 +57,7 @@ namespace Ixdavo.Tests.Support
             info.ArgumentList.Add("--urls");
             info.ArgumentList.Add(Address.TrimEnd('/'));
             info.ArgumentList.Add("--data");
-            info.ArgumentList.Add(Build.TempDir());
+            info.ArgumentList.Add(DataDir);
             _process = Process.Start(info);
             var ready = new ManualResetEventSlim();
             _process.OutputDataReceived += (s, e) => { if (e.Data?.Contains("Now listening") == true) ready.Set(); };
