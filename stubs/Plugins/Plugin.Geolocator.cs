@@ -1,6 +1,6 @@
 // Stand-in for Plugin.Geolocator (CrossGeolocator.Current / IGeolocator): the position is the phone's
 // (Ixdavo.Stubs.PhoneDevice.Latitude/Longitude, set by its `location LAT LNG` command). While listening,
-// each move of the phone raises PositionChanged. No position yet: GetLastKnownLocationAsync gives null
+// each move of the phone raises PositionChanged; starting and stopping are reported ("[device] location on/off"). No position yet: GetLastKnownLocationAsync gives null
 // and GetPositionAsync throws GeolocationException(PositionUnavailable). No addresses are found.
 using System;
 using System.Collections.Generic;
@@ -187,6 +187,7 @@ namespace Plugin.Geolocator
                 _listening = true;
                 PhoneDevice.PositionChanged += OnPhoneMoved;
             }
+            PhoneDevice.Report($"location on, accuracy {DesiredAccuracy} m");
             return Task.FromResult(true);
         }
 
@@ -198,6 +199,7 @@ namespace Plugin.Geolocator
                 _listening = false;
                 PhoneDevice.PositionChanged -= OnPhoneMoved;
             }
+            PhoneDevice.Report("location off");
             return Task.FromResult(true);
         }
 
