@@ -52,5 +52,15 @@ namespace Ixdavo.Tests
             Assert.Contains("[notification 2] New job: Order 5001 near you", run);
             Assert.Contains("[device] location off", PhoneProcess.After(run, "location 51.531 -0.24"));
         }
+
+        [Fact]
+        public void J28_HelpPageOpensBatterySettings()
+        {
+            using var server = new ServerProcess();
+            var run = PhoneProcess.Run(server, null, SignIn[0], SignIn[1], SignIn[2], SignIn[3], SignIn[4], "back", "js OpenBatteryOptimisationSettings");
+
+            Assert.Contains("IsIgnoringBatteryOptimisations=False", PhoneProcess.After(run, "back"));
+            Assert.Contains("[device] open android.settings.IGNORE_BATTERY_OPTIMIZATION_SETTINGS", PhoneProcess.After(run, "js OpenBatteryOptimisationSettings"));
+        }
     }
 }
