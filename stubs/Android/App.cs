@@ -330,6 +330,8 @@ namespace Android.App
     {
         /// <summary>Counts up across the phone's life: the order notifications were posted in.</summary>
         public int Sequence { get; internal set; }
+        /// <summary>The number the phone shows it under: kept when it is replaced in place.</summary>
+        public int Number { get; internal set; }
         public int Id { get; internal set; }
         public Notification Notification { get; internal set; }
         public DateTime Posted { get; internal set; }
@@ -345,6 +347,7 @@ namespace Android.App
         private readonly List<NotificationChannel> _channels = new List<NotificationChannel>();
         private int _sequence;
         private int _taken;
+        private int _numbers;
 
         public void CreateNotificationChannel(NotificationChannel channel)
         {
@@ -365,8 +368,9 @@ namespace Android.App
         {
             lock (_posted)
             {
-                var posted = new PostedNotification { Sequence = ++_sequence, Id = id, Notification = notification, Posted = DateTime.Now };
                 var index = _posted.FindIndex(p => p.Id == id);
+                var number = index >= 0 ? _posted[index].Number : ++_numbers;
+                var posted = new PostedNotification { Sequence = ++_sequence, Number = number, Id = id, Notification = notification, Posted = DateTime.Now };
                 if (index >= 0) _posted[index] = posted;
                 else _posted.Add(posted);
             }

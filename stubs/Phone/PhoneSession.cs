@@ -22,11 +22,17 @@ namespace Ixdavo.Phone
         private readonly Screen _screen = new Screen();
         private readonly HashSet<Page> _appeared = new HashSet<Page>();
         private readonly Dictionary<WebView, WebViewSource> _webSources = new Dictionary<WebView, WebViewSource>();
-        private int _notificationsShown;
+        private readonly System.Collections.Concurrent.ConcurrentQueue<string> _android = new System.Collections.Concurrent.ConcurrentQueue<string>();
 
         public PhoneSession(string dataDir)
         {
             _dataDir = dataDir;
+            // What Android did with the app's receivers and services is shown as it happens.
+            AndroidHost.Logged += line =>
+            {
+                if (line.StartsWith("broadcast") || line.StartsWith("start service") || line.StartsWith("stop service") || line.StartsWith("token refresh"))
+                    _android.Enqueue(line);
+            };
         }
 
         public Application App => FormsActivity.LoadedApplication;
@@ -72,7 +78,9 @@ namespace Ixdavo.Phone
                 case "ok": return Answer(true, null);
                 case "cancel": return Answer(false, null);
                 case "answer": return Answer(true, line.Substring(line.IndexOf(' ') + 1));
-                case "notification": return OnMain(() => AndroidHost.OpenNotification(int.Parse(args[0]) - 1));
+                case "notification":
+                    // Notifications are numbered in the order they were posted, as the screen shows them.
+                    return OnMain(() => AndroidHost.OpenNotification(AndroidHost.Notifications.ToList().FindIndex(n => n.Number == int.Parse(args[0]))));
                 case "link": return OnMain(() => AndroidHost.OpenLink(args[0]));
                 case "pull": return OnMain(() => ((ListRow)Element(args)).List.BeginRefresh());
                 case "js": return OnMain(() => CallJs(args[0]));
@@ -82,6 +90,8 @@ namespace Ixdavo.Phone
                     return OnMain(() => PhoneDevice.SetBattery(int.Parse(args[0]), args.Length > 1 && args[1] == "charging"));
                 case "photo": PhoneDevice.NextPhotoPath = args[0]; return "";
                 case "boot": return OnMain(() => AndroidHost.Broadcast(Intent.ActionBootCompleted));
+                case "update": return OnMain(() => AndroidHost.Broadcast(Intent.ActionMyPackageReplaced));
+                case "token": return OnMain(AndroidHost.RefreshToken);
                 case "resume": return OnMain(AndroidHost.Resume);
                 case "wait": return "";
                 default: return "unknown command " + command;
@@ -258,9 +268,10 @@ namespace Ixdavo.Phone
             lock (PhoneDevice.Dialogs)
                 foreach (var dialog in PhoneDevice.Dialogs)
                     text.AppendLine($"[{dialog.Kind}] {dialog.Title}{(string.IsNullOrEmpty(dialog.Title) ? "" : ": ")}{dialog.Message} ({dialog.OkText ?? "ok"}{(dialog.Kind == "Alert" ? "" : " / " + (dialog.CancelText ?? "cancel"))})");
-            var notifications = AndroidHost.Notifications;
-            for (; _notificationsShown < notifications.Count; _notificationsShown++)
-                text.AppendLine($"[notification {_notificationsShown + 1}] {notifications[_notificationsShown]}");
+            foreach (var posted in AndroidHost.TakeNewNotifications())
+                text.AppendLine($"[notification {posted.Number}] {posted}");
+            while (_android.TryDequeue(out var done))
+                text.AppendLine("[android] " + done);
             while (PhoneDevice.Events.TryDequeue(out var happened))
                 text.AppendLine("[device] " + happened);
             return text.ToString();

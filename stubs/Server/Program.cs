@@ -25,9 +25,11 @@ var app = builder.Build();
 if (string.IsNullOrEmpty(builder.Configuration["urls"]) && string.IsNullOrEmpty(builder.Configuration["ASPNETCORE_URLS"]))
     app.Urls.Add("http://127.0.0.1:5080");
 
-// An ApiError becomes its status code; a body that is not JSON is a 400.
+// Each request is logged (method, path and query); an ApiError becomes its status code; a body
+// that is not JSON is a 400.
 app.Use(async (context, next) =>
 {
+    Console.WriteLine($"{context.Request.Method} {context.Request.Path}{context.Request.QueryString}");
     try { await next(context); }
     catch (ApiError e) when (!context.Response.HasStarted) { context.Response.StatusCode = e.Status; await context.Response.WriteAsync(e.Message); }
     catch (JsonException e) when (!context.Response.HasStarted) { context.Response.StatusCode = 400; await context.Response.WriteAsync(e.Message); }

@@ -106,14 +106,11 @@ namespace Ixdavo.Tests
             Assert.Contains("payment=paypal", payment);
         }
 
-        /// <summary>The only in-process phone of this file: the platform state is static, one a process.</summary>
+        /// <summary>In process (InProcessPhone): only test code may call the payment page's orderCompleteCallback.</summary>
         [Fact]
         public void J13_PaymentPageStaysUnpaidAndItsCallbacksWork()
         {
-            using var server = new ServerProcess();
-            Environment.SetEnvironmentVariable("IXDAVO_API", server.Address);
-            var phone = new PhoneSession(Build.TempDir());
-            phone.Start();
+            var phone = InProcessPhone.Phone;
             foreach (var command in With(ToDetails, "tap 10", "pick 11 0", "type 19 07700 900001", "tap 32", "wait"))
                 phone.Run(command);
 

@@ -101,7 +101,7 @@ namespace Ixdavo.Tests
         {
             using var server = new ServerProcess();
             var run = SignedIn(server, null, Publish(server, "messages-2"), "wait", "notification 1", "back", "back",
-                Publish(server, "drivers"), "wait", "notification 1", "wait");
+                Publish(server, "drivers"), "wait", "notification 2", "wait");
 
             var message = PhoneProcess.After(run, "notification 1");
             Assert.Contains("== My Messages ==", message);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -37,6 +38,14 @@ namespace Ixdavo.Tests.Support
     {
         private readonly Process _process;
         public string Address { get; }
+
+        /// <summary>What the server printed: one line a request ("GET /api/...?...").</summary>
+        public List<string> Requests { get; } = new List<string>();
+
+        public bool Received(string pathAndQuery)
+        {
+            lock (Requests) return Requests.Exists(line => line.Contains(pathAndQuery));
+        }
         /// <summary>The server's --data folder (uploaded receipts).</summary>
         public string DataDir { get; } = Build.TempDir();
 
@@ -60,7 +69,11 @@ namespace Ixdavo.Tests.Support
             info.ArgumentList.Add(DataDir);
             _process = Process.Start(info);
             var ready = new ManualResetEventSlim();
-            _process.OutputDataReceived += (s, e) => { if (e.Data?.Contains("Now listening") == true) ready.Set(); };
+            _process.OutputDataReceived += (s, e) =>
+            {
+                if (e.Data?.Contains("Now listening") == true) ready.Set();
+                if (e.Data != null) lock (Requests) Requests.Add(e.Data);
+            };
             _process.ErrorDataReceived += (s, e) => { };
             _process.BeginOutputReadLine();
             _process.BeginErrorReadLine();
