@@ -51,11 +51,7 @@ namespace Ixdavo.Tests.Support
 
         public ServerProcess()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            Address = $"http://127.0.0.1:{port}/";
+            Address = $"http://127.0.0.1:{PhoneProcess.FreePort()}/";
             var info = new ProcessStartInfo("dotnet")
             {
                 RedirectStandardOutput = true,
@@ -115,8 +111,18 @@ namespace Ixdavo.Tests.Support
             info.ArgumentList.Add(Build.Output("stubs/Phone", "Ixdavo.Phone.dll"));
             info.ArgumentList.Add("--data");
             info.ArgumentList.Add(dataDir ?? Build.TempDir());
-            if (server != null) info.Environment["IXDAVO_API"] = server.Address;
+            // With no server the app is pointed at a loopback port where nothing listens: the server is away.
+            info.Environment["IXDAVO_API"] = server?.Address ?? $"http://127.0.0.1:{FreePort()}/";
             return Process.Start(info);
+        }
+
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
         }
 
         /// <summary>The part of a transcript after the command given, up to the next command.</summary>
