@@ -56,8 +56,10 @@ namespace Ixdavo.Tests
                 Assert.Contains("== Home ==", PhoneProcess.After(run, "tap 6")); // HOME PAGE
             }
 
-            var offline = PhoneProcess.Run(null, data, "menu", "tap 6", "wait");
+            var offline = PhoneProcess.Run(null, data, "menu", "tap 6", "wait", "tap 5", "menu");
             Assert.Contains("> Order 5001: Cara Customer (offline)", PhoneProcess.After(offline, "tap 6"));
+            Assert.Contains("[LOG OUT]", PhoneProcess.After(offline, "tap 6"));
+            Assert.Contains("> Sign In", PhoneProcess.After(offline, "menu", 2)); // logged out
         }
 
         [Fact]
