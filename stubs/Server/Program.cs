@@ -1,5 +1,6 @@
 // Replacement of the Ixdavo back end (a stand-in for the real server).
-// ASP.NET Core minimal API with the routes of /work/shared/SERVER.md. State lives in memory,
+// ASP.NET Core minimal API with the routes the app's clients call (AuthService, OrderService,
+// DriverService, Messages, receipts, the location sender, PubNub). State lives in memory,
 // loaded from seed.json (or --seed PATH); receipts go to --data DIR (default a temp folder).
 // Listens on --urls (default http://127.0.0.1:5080).
 using System.Globalization;
@@ -145,7 +146,12 @@ app.MapPost("api/TransferService/UploadImage", async (HttpContext c) =>
 app.MapPost("Services/Mobile.asmx/SetLocationAndBattery", async (HttpContext c) =>
 {
     var b = await Api.Body<Store.SendLocation>(c);
-    return Run(() => store.ReceiveLocation(b.Token, b.Latitude, b.Longitude, b.Accuracy, b.Heading, b.Batterypercent, b.SecondsLeft));
+    // The location sender reads the answer body: an unknown token gets false, nothing stored.
+    return Run(() =>
+    {
+        try { return store.ReceiveLocation(b.Token, b.Latitude, b.Longitude, b.Accuracy, b.Heading, b.Batterypercent, b.SecondsLeft); }
+        catch (ApiError e) when (e.Status == 401) { return false; }
+    });
 });
 
 // ---------------------------------------------------------------- PubNub replacement

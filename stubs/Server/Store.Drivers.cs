@@ -161,7 +161,7 @@ public partial class Store
         var qty = i.Quantity.ToString("0.##", Inv);
         return new
         {
-            ItemName = p?.Name ?? "Product " + i.ProductId, ProductImage = p?.Image ?? "",
+            ItemName = p?.Name ?? "Product " + i.ProductId, ProductImage = p == null ? "" : ImageHost + p.Image,
             i.Quantity, PurchasedQuantity = i.PurchasedQuantity ?? i.Quantity, Confirmed = i.NewTotal != null,
             QuantityDisplay = p?.PriceByWeight == true ? $"{qty} {p.Unit}" : qty, Unit = p?.Unit ?? "each",
             NewTotalAmount = i.NewTotal, i.InStock, SubstitutiionName = i.SubstitutionName, ItemID = i.ItemId,

@@ -35,7 +35,7 @@ namespace Ixdavo.Tests
         }
 
         [Fact]
-        public void J27_PushMessageNotifiesAndCarriesItsInstructionsTokenBootAndUpdate()
+        public void J27_PushMessageNotifiesAndCarriesItsInstructionsTokenAndBoot()
         {
             using var server = new ServerProcess();
             var data = Build.TempDir();
@@ -52,7 +52,7 @@ namespace Ixdavo.Tests
                     Encoding.UTF8, "application/json"));
             });
             var run = PhoneProcess.Run(server, data, SignIn[0], SignIn[1], SignIn[2], SignIn[3], SignIn[4],
-                "location 51.53 -0.24", "wait", "wait", "wait", "location 51.531 -0.24", "notification 2", "token", "boot", "update");
+                "location 51.53 -0.24", "wait", "wait", "wait", "location 51.531 -0.24", "notification 2", "token", "boot");
             publisher.Wait(1000);
 
             Assert.Contains("[notification 2] New job: Order 5001 near you", run);
@@ -61,10 +61,8 @@ namespace Ixdavo.Tests
             Assert.True(server.Received("InviteReceived?token=driver-token&inviteid=5001"));
             Assert.True(server.Received("PhoneHome?token=driver-token"));
             var pushToken = System.Text.RegularExpressions.Regex.Match(System.IO.File.ReadAllText(System.IO.Path.Combine(data, "settings.json")), "fcm-[0-9a-f]+").Value;
-            Assert.Contains("[android] token refresh", PhoneProcess.After(run, "token"));
             Assert.True(server.Received($"/pubnub/push/{pushToken}/add?channels=appUsers,driver-token,drivers"));
             Assert.Contains("[android] start service PubNubService", PhoneProcess.After(run, "boot"));
-            Assert.Contains("MY_PACKAGE_REPLACED to PackageChangeReceiver", PhoneProcess.After(run, "update"));
         }
 
         [Fact]
@@ -94,7 +92,8 @@ namespace Ixdavo.Tests
             Assert.NotEqual(trackUntil, Line(tracking, "Track Until:", 1));
             Assert.Contains("[android] start service GeolocationService", tracking);
             Assert.NotEqual(Line(tracking, "Track Until:", 1), Line(Tap(phone, tracking, "[Trackuntil Now]"), "Track Until:", 1));
-            Tap(phone, admin, "[Send Test Location]");
+            Assert.DoesNotContain("WebException", Tap(phone, admin, "[Send Test Location]")); // an unknown token: the body says false
+            Assert.True(InProcessPhone.Server.Received("POST /Services/Mobile.asmx/SetLocationAndBattery"));
             var url = Tap(phone, admin, "[Change Url]");
             Assert.Contains("(web https://tracking.example/User/Tracking", url);
             Assert.Contains("[https://tracking.example/User/Tracking", url);

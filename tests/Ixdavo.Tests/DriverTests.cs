@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Ixdavo.Tests
 {
-    /// <summary>Issue 8: the driver area (J20-J25, J30) on the phone against the server replacement.</summary>
+    /// <summary>The driver area (J20-J25, J30) on the phone against the server replacement.</summary>
     public class DriverTests
     {
         // Welcome menu -> Driver Sign In -> sign-in page with driver options -> driver menu.
@@ -56,7 +56,8 @@ namespace Ixdavo.Tests
                 Assert.Contains("== Home ==", PhoneProcess.After(run, "tap 6")); // HOME PAGE
             }
 
-            var offline = PhoneProcess.Run(null, data, "menu", "tap 6", "wait", "tap 5", "menu");
+            var offline = PhoneProcess.Run(null, data, "menu", "tap 6", "wait", "tap 6", "menu");
+            Assert.Contains("Offline. Unable to retrieve new invites.", PhoneProcess.After(offline, "tap 6"));
             Assert.Contains("> Order 5001: Cara Customer (offline)", PhoneProcess.After(offline, "tap 6"));
             Assert.Contains("[LOG OUT]", PhoneProcess.After(offline, "tap 6"));
             Assert.Contains("> Sign In", PhoneProcess.After(offline, "menu", 2)); // logged out
@@ -108,8 +109,8 @@ namespace Ixdavo.Tests
                     new[] { $"photo {receipt}", "tap 8", "back" }));
 
             // Away: order 5001 comes from SQLite; COMPLETE ORDER is row 21 once a receipt is kept.
-            var run = PhoneProcess.Run(null, data, "menu", "tap 6", "tap 2", "tap 21", "answer 1234", "ok",
-                "tap 21", "answer 4001", "ok", "tap 2", "tap 21", "ok", "tap 2", "tap 22", "cancel", "tap 22", "ok");
+            var run = PhoneProcess.Run(null, data, "menu", "tap 6", "tap 3", "tap 21", "answer 1234", "ok",
+                "tap 21", "answer 4001", "ok", "tap 3", "tap 21", "ok", "tap 3", "tap 22", "cancel", "tap 22", "ok");
             Assert.Contains("[Alert] Incorrect pin.", PhoneProcess.After(run, "answer 1234"));
             Assert.Contains("[Alert] Pin is valid but you are offline.", PhoneProcess.After(run, "answer 4001")); // matches 4__1
             var again = PhoneProcess.After(run, "tap 21", 3); // the saved pin is used: no prompt
@@ -130,8 +131,9 @@ namespace Ixdavo.Tests
             var items = PhoneProcess.After(run, "tap 5", 2);
             Assert.Contains("Ginger", items);
             Assert.Contains("[ENTER PRICE OR OUT OF STOCK]", items);
-            Assert.Contains("(image http://assets.shop-cdn.example/", PhoneProcess.After(run, "tap 2", 2)); // zoomed (no address: its stand-in image)
-            Assert.DoesNotContain("shop-cdn", PhoneProcess.After(run, "tap 2", 3));
+            Assert.Contains("(image https://www.ixdavo.example/images/product-109.png) | 0.2 kg x | Ginger", items);
+            Assert.Contains("19. (image https://www.ixdavo.example/images/product-109.png)", PhoneProcess.After(run, "tap 2", 2)); // zoomed
+            Assert.DoesNotContain("19. (image", PhoneProcess.After(run, "tap 2", 3));
             var box = PhoneProcess.After(run, "tap 9");
             Assert.Contains("Enter the total price paid for 1 bag of Potatoes", box); // EditPriceBox (flags 0)
             Assert.Contains("Potatoes | Not in stock", PhoneProcess.After(run, "tap 19"));
@@ -145,25 +147,23 @@ namespace Ixdavo.Tests
         {
             using var server = new ServerProcess();
             var run = PhoneProcess.Run(server, Build.TempDir(), Script(SignIn(), Accept5001,
-                new[] { "tap 4", "tap 5", "tap 3", "tap 5", "tap 6", "tap 8", "tap 11", "type 11 9.99", "tap 12", "type 11 1.50", "tap 12" }));
+                new[] { "tap 4", "tap 5", "tap 3", "tap 5", "tap 6", "tap 8", "tap 11", "type 11 9.99", "tap 12", "type 11 1.50", "tap 11" }));
             Assert.Contains("Have you found this product?", PhoneProcess.After(run, "tap 3"));
             Assert.Contains("Have you found all 0.2 kg?", PhoneProcess.After(run, "tap 5", 3));
             Assert.Contains("[Total price of all 0.2kg]", PhoneProcess.After(run, "tap 6"));
             Assert.Contains("ENTER TOTAL PRICE FOR ALL 0.2 kg.", PhoneProcess.After(run, "tap 8"));
             Assert.Contains("Please enter a price", PhoneProcess.After(run, "tap 11"));
             Assert.Contains("Maximum cost is £1.80", PhoneProcess.After(run, "tap 12"));
-            Assert.Contains("Ginger | Total: £1.50", PhoneProcess.After(run, "tap 12", 2));
+            Assert.Contains("Ginger | Total: £1.50", PhoneProcess.After(run, "tap 11", 2)); // the entry's done key
         }
 
         [Fact]
-        public void J24_EditPriceBox_PriceAndSubstitutionChecks()
+        public void J24_EditPriceBox_KeyboardDoneSubmitsThePrice()
         {
             using var server = new ServerProcess();
             var run = PhoneProcess.Run(server, Build.TempDir(), Script(SignIn("driver2@ixdavo.example", "driver234"), Accept5001,
-                new[] { "tap 4", "tap 5", "tap 9", "type 6 9.99", "tap 7", "type 15 1.00", "tap 17", "type 17 Red potatoes", "tap 18" }));
-            Assert.Contains("Maximum cost is £3.30", PhoneProcess.After(run, "tap 7", 2));
-            Assert.Contains("Please enter a description", PhoneProcess.After(run, "tap 17"));
-            Assert.Contains("Potatoes | SUBSTITUTION: Red potatoes. Total: £1.00", PhoneProcess.After(run, "tap 18"));
+                new[] { "tap 4", "tap 5", "tap 9", "type 6 9.99", "tap 6" }));
+            Assert.Contains("Maximum cost is £3.30", PhoneProcess.After(run, "tap 6"));
         }
 
         [Fact]

@@ -1,4 +1,4 @@
-// Issue 6, customer jobs J9 to J13: a shop's order page, cart, checkout, order details, payment page.
+// Customer jobs J9 to J13: a shop's order page, cart, checkout, order details, payment page.
 using System;
 using System.Collections.Generic;
 using System.Linq;

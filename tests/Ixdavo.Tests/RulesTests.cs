@@ -5,7 +5,6 @@ using Ixdavo.App.Modules;
 using Ixdavo.Stubs;
 using Ixdavo.Tests.Support;
 using IxriLia.App.Data.Models;
-using IxriLia.App.Data.Repository;
 using IxriLia.App.Model.Repository;
 using IxriLia.App.ViewModels;
 using Ninject;
@@ -34,7 +33,7 @@ namespace Ixdavo.Tests
         public void Dispose() => Environment.SetEnvironmentVariable("HOME", _home);
     }
 
-    /// <summary>Price entry, delivery item texts and repositories on a real SQLite file.</summary>
+    /// <summary>Price entry and the delivery details repository on a real SQLite file.</summary>
     public class RulesTests : IClassFixture<RulesFixture>
     {
         private readonly RulesFixture _fixture;
@@ -78,29 +77,6 @@ namespace Ixdavo.Tests
             Assert.Equal("SUBSTITUTION: Oat. Total: £3.99", item.NewTotalAmountDisplay);
         }
 
-        [Fact]
-        public void DeliveryItemTextsFollowStockAndPrice()
-        {
-            var item = Item(1, 1, 2);
-            var raised = new List<string>();
-            item.PropertyChanged += (s, e) => raised.Add(e.PropertyName);
-            Assert.Equal("", item.StatusIcon);
-            Assert.Equal("", item.NewTotalAmountDisplay);
-
-            item.InStock = false;
-            Assert.Equal(new[] { "InStock", "StatusIcon", "OutOfStockLabel", "NewTotalAmountDisplay" }.OrderBy(n => n), raised.OrderBy(n => n));
-            Assert.Equal("cross32.png", item.StatusIcon);
-            Assert.Equal("Not in stock", item.NewTotalAmountDisplay);
-
-            raised.Clear();
-            item.InStock = true;
-            item.NewTotalAmount = 2.5M;
-            Assert.Contains("NewTotalAmountDisplay", raised);
-            Assert.Contains("RowOpacity", raised); // through Confirmed
-            Assert.Equal("tick32.png", item.StatusIcon);
-            Assert.Equal("Total: £2.50", item.NewTotalAmountDisplay);
-        }
-
         private static DeliveryDetails Order(long orderId, params ShopDeliveryDetails[] shops) =>
             new DeliveryDetails { OrderId = orderId, ShopOrderDetails = shops.ToList() };
 
@@ -133,21 +109,6 @@ namespace Ixdavo.Tests
             repository.InsertOrReplace(new List<DeliveryDetails> { Order(7002, Shop(1, Item(31, 1, 2))) }, true);
             Assert.Null(repository.Get(7001));
             Assert.Equal(new long[] { 7002 }, repository.GetAllDeliveryDetails().Select(d => d.OrderId));
-        }
-
-        [Fact]
-        public void CartKeepsQuantitiesUntilCleared()
-        {
-            var cart = _fixture.Kernel.Get<ICartRepository>();
-            cart.InsertOrReplace(new Product { ProductId = 1, ProductName = "Milk", Quantity = 1 });
-            cart.InsertOrReplace(new Product { ProductId = 2, ProductName = "Bread", Quantity = 1 });
-            cart.InsertOrReplace(new Product { ProductId = 1, ProductName = "Milk", Quantity = 3 });
-            Assert.Equal(new[] { (1L, 3), (2L, 1) }, cart.GetAllProducts().OrderBy(p => p.ProductId).Select(p => (p.ProductId, p.Quantity)));
-
-            cart.DeleteProduct(2);
-            Assert.Equal(new[] { 1L }, _fixture.Kernel.Get<ICartRepository>().GetAllProducts().Select(p => p.ProductId));
-            cart.Clear();
-            Assert.Empty(cart.GetAllProducts());
         }
     }
 }

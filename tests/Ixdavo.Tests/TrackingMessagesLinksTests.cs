@@ -1,14 +1,18 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
+using Ixdavo.App.Droid;
 using Ixdavo.Tests.Support;
+using IxriLia.App.ViewModels;
+using Ninject;
 using Xunit;
 
 namespace Ixdavo.Tests
 {
-    /// <summary>Issue 7: order tracking and history, profile, my messages, app link, notification
-    /// pages and resume (J14 to J19), each through the phone against the server replacement.</summary>
+    /// <summary>Order tracking and history, profile, my messages, app link, notification pages
+    /// (J14 to J18), each through the phone against the server replacement, and resume (J19).</summary>
     public class TrackingMessagesLinksTests
     {
         /// <summary>Signs the customer in from the welcome menu, then runs the steps.</summary>
@@ -47,6 +51,10 @@ namespace Ixdavo.Tests
             var chosen = PhoneProcess.After(run, "tap 3", 2);
             Assert.Contains("Order 5001 from Harlesden Fresh", chosen);
             Assert.Contains("Dan is at 51.5300, -0.2400", chosen);
+
+            // A signed-in user with no orders: the history says so.
+            var none = PhoneProcess.Run(server, null, "menu", "tap 3", "type 2 driver2@ixdavo.example", "type 4 driver234", "tap 5", "tap 3");
+            Assert.Contains("Unable to find any orders.", PhoneProcess.After(none, "tap 3", 2));
         }
 
         [Fact]
@@ -109,15 +117,16 @@ namespace Ixdavo.Tests
             Assert.Contains("[REFRESH]", PhoneProcess.After(run, "wait", 5));
         }
 
+        /// <summary>In process (InProcessPhone): the driver menu's view model hears App.OnResume's message.</summary>
         [Fact]
-        public void J19_ResumeKeepsTheDriverAreaWorking()
+        public void J19_ResumeMakesTheDriverMenuRecheckItsLocationWarning()
         {
-            using var server = new ServerProcess();
-            var run = PhoneProcess.Run(server, null, "menu", "tap 7", "type 2 driver@ixdavo.example", "type 4 driver123", "tap 5", "resume");
-
-            var resumed = PhoneProcess.After(run, "resume");
-            Assert.Contains("[REFRESH]", resumed);
-            Assert.DoesNotContain("error", resumed);
+            var phone = InProcessPhone.Phone;
+            var menu = MainActivity.Container.Get<DriverMenuViewModel>();
+            var raised = new List<string>();
+            menu.PropertyChanged += (s, e) => raised.Add(e.PropertyName);
+            Assert.DoesNotContain("error", phone.Run("resume"));
+            Assert.Contains(nameof(DriverMenuViewModel.LocationWarningVisible), raised);
         }
     }
 }

@@ -66,12 +66,13 @@ namespace Ixdavo.Tests
         {
             var data = Build.TempDir();
             var t = PhoneProcess.Run(_server, data,
-                "menu", "tap 5", "tap 5", "ok", "type 2 customer@ixdavo.example", "type 4 wrong", "tap 5", "ok",
-                "type 4 customer123", "tap 5");
+                "menu", "tap 3", "tap 5", "ok", "type 2 customer@ixdavo.example", "type 4 wrong", "tap 5", "ok",
+                "type 4 customer123", "tap 5", "back");
 
-            Assert.Contains("[Alert] Please enter your email and password.", PhoneProcess.After(t, "tap 5", 2));
-            Assert.Contains("[Alert] Incorrect email or password.", PhoneProcess.After(t, "tap 5", 3));
-            Assert.Contains("== Home ==", PhoneProcess.After(t, "tap 5", 4));
+            Assert.Contains("[Alert] Please enter your email and password.", PhoneProcess.After(t, "tap 5", 1));
+            Assert.Contains("[Alert] Incorrect email or password.", PhoneProcess.After(t, "tap 5", 2));
+            Assert.Contains("== Order Tracking ==", PhoneProcess.After(t, "tap 5", 3)); // the menu's Order Tracking signed in first
+            Assert.Contains("> Sign Out", PhoneProcess.After(t, "back")); // the menu, refreshed when the welcome page appears
 
             // The token is kept, and the device's push channels now hold the user's channel.
             Assert.Contains("Sign Out", PhoneProcess.After(PhoneProcess.Run(_server, data, "menu"), "menu"));

@@ -59,7 +59,7 @@ namespace DriverService
             return
                 await
                     _client.GetAsync($"DeliveryInvites?token={token}&latitude={latitude}&longitude={longitude}",
-                        new List<DeliveryInvite>());
+                        default(List<DeliveryInvite>));
         }
 
         public async System.Threading.Tasks.Task<DeliveryInviteDetails> GetInviteDetailsAsync

@@ -11,7 +11,7 @@ namespace Ixdavo.Tests.Support
     {
         private static readonly Lazy<PhoneSession> Session = new Lazy<PhoneSession>(() =>
         {
-            var server = new ServerProcess();
+            var server = Server = new ServerProcess();
             AppDomain.CurrentDomain.ProcessExit += (s, e) => server.Dispose();
             Environment.SetEnvironmentVariable("IXDAVO_API", server.Address);
             Ixdavo.App.Data.MockServices.RestService.Host = server.Address;
@@ -21,5 +21,8 @@ namespace Ixdavo.Tests.Support
         });
 
         public static PhoneSession Phone => Session.Value;
+
+        /// <summary>The phone's server (once Phone has started it).</summary>
+        public static ServerProcess Server { get; private set; }
     }
 }

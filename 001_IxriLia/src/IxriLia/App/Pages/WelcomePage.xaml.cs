@@ -75,6 +75,7 @@ namespace IxriLia.App.Pages
 		protected override void OnAppearing()
 		{
 			base.OnAppearing();
+			_welcomeViewModel.RefreshMenuItems();
 		}
 
 		protected override void OnDisappearing()

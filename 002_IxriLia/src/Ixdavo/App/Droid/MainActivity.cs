@@ -124,8 +124,18 @@ namespace Ixdavo.App.Droid
             ShopSearchPageFactory.CreationClosure = () => kernel.Get<ShopSearchPage>();
             ReceiptPhotoPageFactory.CreationClosure = () => kernel.Get<ReceiptPhotoPage>();
             DriverMenuPageFactory.CreationClosure = () => kernel.Get<DriverMenuPage>();
-            EnterPricePageFactory.CreationClosure = () => kernel.Get<EnterPricePage>();
-            EditPriceBoxFactory.CreationClosure = () => kernel.Get<EditPriceBox>();
+            EnterPricePageFactory.CreationClosure = () =>
+            {
+                var page = kernel.Get<EnterPricePage>();
+                page.ViewModel = kernel.Get<IxriLia.App.ViewModels.EditPriceBoxViewModel>();
+                return page;
+            };
+            EditPriceBoxFactory.CreationClosure = () =>
+            {
+                var page = kernel.Get<EditPriceBox>();
+                page.ViewModel = kernel.Get<IxriLia.App.ViewModels.EditPriceBoxViewModel>();
+                return page;
+            };
             AdminPageFactory.CreationClosure = () => kernel.Get<AdminPage>();
             WelcomePageFactory.CreationClosure = () => kernel.Get<WelcomePage>();
             MainPageFactory.CreationClosure = () => kernel.Get<MainMasterDetailPage>();

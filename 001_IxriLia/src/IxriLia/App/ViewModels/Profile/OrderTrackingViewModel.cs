@@ -64,7 +64,7 @@ namespace IxriLia.App.ViewModels.Profile
                         ProgressBarIsVisible = true;
                         break;
                 }
-                if (result.RecentOrders != null && result.RecentOrders.Any())
+                if (result.RecentOrders != null)
                 {
                     RecentOrders = result.RecentOrders;
                 }
