@@ -56,18 +56,4 @@ namespace FormsControls.Base
         public AnimationType Type { get; set; } = AnimationType.Push;
         public AnimationSubtype Subtype { get; set; } = AnimationSubtype.Default;
     }
-
-    /// <summary>A content page that carries its transition animation.</summary>
-    public class AnimationPage : Xamarin.Forms.ContentPage, IAnimationPage
-    {
-        public IPageAnimation PageAnimation { get; set; } = new SlidePageAnimation();
-
-        public virtual void OnAnimationStarted(bool isPopAnimation)
-        {
-        }
-
-        public virtual void OnAnimationFinished(bool isPopAnimation)
-        {
-        }
-    }
 }

@@ -7,7 +7,7 @@ using Xfx;
 
 namespace IxriLia.App.Pages
 {
-    public partial class LoginPage : AnimationPage
+    public partial class LoginPage : ContentPage
     {
         private readonly ViewModels.LoginViewModel _loginViewModel;
         public LoginPage(ViewModels.LoginViewModel loginViewModel, Action successAction)

@@ -17,7 +17,7 @@ using FormsControls.Base;
 namespace IxriLia.App.Pages
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class OrderDetailsPage : AnimationPage
+    public partial class OrderDetailsPage : ContentPage
     {
         private readonly IOrderProvider _orderProvider;
         private readonly IAppSettings _settings;

@@ -13,7 +13,7 @@ using IxriLia.App.Data.Repository;
 namespace IxriLia.App.Pages
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class OrderPaymentPage : AnimationPage
+    public partial class OrderPaymentPage : ContentPage
     {
         private readonly INavigationController _navigationController;
         private readonly IAlertController _alertController;

@@ -15,6 +15,7 @@ using IxriLia.App.Model.Orders;
 using IxriLia.App.Model.Repository;
 using IxriLia.App.Pages.Order;
 using Xamarin.Forms;
+using XLabs.Serialization;
 using Microsoft.AppCenter.Crashes;
 using Acr.UserDialogs;
 using Plugin.DeviceInfo;

@@ -9,7 +9,7 @@ using Xamarin.Forms.Xaml;
 namespace IxriLia.App.Pages.Drivers
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class DeliveryDetailsPage : FormsControls.Base.AnimationPage
+    public partial class DeliveryDetailsPage : ContentPage
     {
         private readonly DeliveryDetailsViewModel _orderViewModel;
         private readonly long _orderId;

@@ -6,7 +6,7 @@ using Xamarin.Forms.Xaml;
 namespace IxriLia.App.Pages.Drivers
 { 
 	[global::Xamarin.Forms.Xaml.XamlFilePathAttribute("Pages\\Drivers\\EnterPricePage.xaml")]
-	public partial class EnterPricePage : global::FormsControls.Base.AnimationPage
+	public partial class EnterPricePage : global::Xamarin.Forms.ContentPage
 	{public EnterPricePage()
 		{
 			InitializeComponent ();

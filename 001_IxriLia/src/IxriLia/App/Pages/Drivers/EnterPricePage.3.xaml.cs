@@ -3,7 +3,7 @@ using Xamarin.Forms;
 
 namespace IxriLia.App.Pages.Drivers
 {
-    public partial class EnterPricePage
+    public partial class EnterPricePage : ContentPage
     {
         /// <summary>
         /// Every handler ignores both parameters and only moves the cursor to another input box.

@@ -5,7 +5,7 @@ using Xamarin.Forms;
 
 namespace IxriLia.App.Pages.Drivers
 {
-    public partial class EnterPricePage : AnimationPage
+    public partial class EnterPricePage : ContentPage
     {
         private EditPriceBoxViewModel _viewModel;
 

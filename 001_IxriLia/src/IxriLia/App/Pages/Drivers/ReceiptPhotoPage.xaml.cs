@@ -5,7 +5,7 @@ using Xamarin.Forms;
 
 namespace IxriLia.App.Pages.Drivers
 {
-	public partial class ReceiptPhotoPage : AnimationPage
+	public partial class ReceiptPhotoPage : ContentPage
     {
         readonly IAlertController _alertController;
 

@@ -4,7 +4,7 @@ using Xamarin.Forms.Xaml;
 namespace IxriLia.App.Pages.Main
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class MainSidebarMenuPage : FormsControls.Base.AnimationPage
+    public partial class MainSidebarMenuPage : ContentPage
     {
         public MainSidebarMenuPage(ViewModels.WelcomeViewModel page1ViewModel)
         {

@@ -15,7 +15,7 @@ using Xamarin.Forms.Xaml;
 namespace IxriLia.App.Pages.Order
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class OrderCartPage : AnimationPage
+    public partial class OrderCartPage : ContentPage
     {
         private readonly INavigationController _navigationController;
         private readonly IAlertController _alertController;

@@ -10,7 +10,7 @@ using IxriLia.App.ViewModels.Profile;
 namespace IxriLia.App.Pages.Profile
 {
 	[XamlCompilation(XamlCompilationOptions.Compile)]
-	public partial class OrderHistoryPage : AnimationPage
+	public partial class OrderHistoryPage : ContentPage
 	{
         private readonly OrderTrackingViewModel _orderTrackingViewModel;
 		private readonly INavigationController _navigationController;

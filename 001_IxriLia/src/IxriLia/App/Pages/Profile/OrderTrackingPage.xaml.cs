@@ -9,7 +9,7 @@ using FormsControls.Base;
 namespace IxriLia.App.Pages.Profile
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class OrderTrackingPage : AnimationPage
+    public partial class OrderTrackingPage : ContentPage
     {
         private readonly OrderTrackingViewModel _orderTrackingViewModel;
         private readonly INavigationController _navigationController;

@@ -10,7 +10,7 @@ using Acr.UserDialogs;
 namespace IxriLia.App.Pages.Profile
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class ProfilePage : AnimationPage
+    public partial class ProfilePage : ContentPage
     {
         private readonly ProfileViewModel _profileViewModel;
         private readonly IAlertController _alertController;
