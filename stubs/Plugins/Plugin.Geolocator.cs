@@ -148,7 +148,8 @@ namespace Plugin.Geolocator
         public bool IsGeolocationAvailable => true;
         public bool IsGeolocationEnabled => true;
 
-        public event EventHandler<PositionErrorEventArgs> PositionError;
+        /// <summary>Never raised: the phone's location service does not fail.</summary>
+        public event EventHandler<PositionErrorEventArgs> PositionError { add { } remove { } }
         public event EventHandler<PositionEventArgs> PositionChanged;
 
         private static Position Current()
@@ -208,9 +209,5 @@ namespace Plugin.Geolocator
             var position = new Position(latitude, longitude) { Accuracy = ReportedAccuracy, Timestamp = DateTimeOffset.Now };
             PositionChanged?.Invoke(this, new PositionEventArgs(position));
         }
-
-        /// <summary>Raises PositionError (the phone may use it to say the location service failed).</summary>
-        public void RaisePositionError(GeolocationError error) =>
-            PositionError?.Invoke(this, new PositionErrorEventArgs(error));
     }
 }

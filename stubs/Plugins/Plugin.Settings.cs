@@ -14,13 +14,13 @@ namespace Plugin.Settings.Abstractions
 {
     public interface ISettings
     {
-        string GetValueOrDefault(string key, string defaultValue, string fileName = null);
-        long GetValueOrDefault(string key, long defaultValue, string fileName = null);
-        DateTime GetValueOrDefault(string key, DateTime defaultValue, string fileName = null);
+        string GetValueOrDefault(string key, string defaultValue);
+        long GetValueOrDefault(string key, long defaultValue);
+        DateTime GetValueOrDefault(string key, DateTime defaultValue);
 
-        bool AddOrUpdateValue(string key, string value, string fileName = null);
-        bool AddOrUpdateValue(string key, long value, string fileName = null);
-        bool AddOrUpdateValue(string key, DateTime value, string fileName = null);
+        bool AddOrUpdateValue(string key, string value);
+        bool AddOrUpdateValue(string key, long value);
+        bool AddOrUpdateValue(string key, DateTime value);
     }
 }
 
@@ -31,7 +31,7 @@ namespace Plugin.Settings
         public static ISettings Current { get; } = new FileSettings();
     }
 
-    /// <summary>Settings kept in {DataDir}/settings.json (or {DataDir}/{fileName}.json for a named file).</summary>
+    /// <summary>Settings kept in {DataDir}/settings.json.</summary>
     public class FileSettings : ISettings
     {
         public const string FileName = "settings.json";
@@ -41,11 +41,8 @@ namespace Plugin.Settings
 
         private readonly object _lock = new object();
 
-        /// <summary>Where the default settings file is.</summary>
+        /// <summary>Where the settings file is.</summary>
         public static string DefaultPath => Path.Combine(PhoneDevice.DataDir, FileName);
-
-        private static string PathFor(string fileName) =>
-            string.IsNullOrEmpty(fileName) ? DefaultPath : Path.Combine(PhoneDevice.DataDir, fileName + ".json");
 
         // Read from the file each time, so a file changed or removed between runs is always seen.
         private static Dictionary<string, string> Values(string path)
@@ -63,19 +60,19 @@ namespace Plugin.Settings
             }
         }
 
-        private string Read(string key, string fileName)
+        private string Read(string key)
         {
             lock (_lock)
             {
-                return Values(PathFor(fileName)).TryGetValue(key, out var text) ? text : null;
+                return Values(DefaultPath).TryGetValue(key, out var text) ? text : null;
             }
         }
 
-        private bool Write(string key, string text, string fileName)
+        private bool Write(string key, string text)
         {
             lock (_lock)
             {
-                var path = PathFor(fileName);
+                var path = DefaultPath;
                 var values = Values(path);
                 values[key] = text;
                 Directory.CreateDirectory(Path.GetDirectoryName(path));
@@ -86,22 +83,22 @@ namespace Plugin.Settings
             }
         }
 
-        public string GetValueOrDefault(string key, string defaultValue, string fileName = null) =>
-            Read(key, fileName) ?? defaultValue;
+        public string GetValueOrDefault(string key, string defaultValue) =>
+            Read(key) ?? defaultValue;
 
-        public long GetValueOrDefault(string key, long defaultValue, string fileName = null) =>
-            long.TryParse(Read(key, fileName), NumberStyles.Integer, CultureInfo.InvariantCulture, out var value) ? value : defaultValue;
+        public long GetValueOrDefault(string key, long defaultValue) =>
+            long.TryParse(Read(key), NumberStyles.Integer, CultureInfo.InvariantCulture, out var value) ? value : defaultValue;
 
-        public DateTime GetValueOrDefault(string key, DateTime defaultValue, string fileName = null) =>
-            DateTime.TryParse(Read(key, fileName), CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out var value) ? value : defaultValue;
+        public DateTime GetValueOrDefault(string key, DateTime defaultValue) =>
+            DateTime.TryParse(Read(key), CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out var value) ? value : defaultValue;
 
-        public bool AddOrUpdateValue(string key, string value, string fileName = null) =>
-            Write(key, value, fileName);
+        public bool AddOrUpdateValue(string key, string value) =>
+            Write(key, value);
 
-        public bool AddOrUpdateValue(string key, long value, string fileName = null) =>
-            Write(key, value.ToString(CultureInfo.InvariantCulture), fileName);
+        public bool AddOrUpdateValue(string key, long value) =>
+            Write(key, value.ToString(CultureInfo.InvariantCulture));
 
-        public bool AddOrUpdateValue(string key, DateTime value, string fileName = null) =>
-            Write(key, value.ToString("o", CultureInfo.InvariantCulture), fileName);
+        public bool AddOrUpdateValue(string key, DateTime value) =>
+            Write(key, value.ToString("o", CultureInfo.InvariantCulture));
     }
 }

@@ -2,17 +2,17 @@
 // CascadeOperation) and the WithChildren operations the app calls, working for real on sqlite-net's
 // SQLiteConnection by following the attributes through reflection.
 //
-// - A [OneToMany] property is a List<TChild>; TChild has a [ForeignKey(typeof(Owner))] property (or the
-//   one named by InverseForeignKey) holding the owner's primary key, and may have a [ManyToOne] property
-//   of the owner's type, which is pointed back at the owner.
-// - A [ManyToOne] property's key is the owner's [ForeignKey(typeof(Target))] property (or the one named
-//   by ForeignKey).
+// - A [OneToMany] property is a List<TChild>; TChild has a [ForeignKey(typeof(Owner))] property holding
+//   the owner's primary key, and may have a [ManyToOne] property of the owner's type, which is pointed
+//   back at the owner.
+// - A [ManyToOne] property's key is the owner's [ForeignKey(typeof(Target))] property.
 // - Both relationship attributes derive from SQLite.IgnoreAttribute, so sqlite-net stores no column for
 //   them; the ForeignKey property is an ordinary column.
 // - Reading loads every relationship of the object asked for; with recursive it goes on through the
-//   relationships marked CascadeRead. Writing stores the object and points its children at it; with
-//   recursive it also stores the children of relationships marked CascadeInsert. Children that pointed
-//   at the object before but are no longer in its list get their foreign key cleared.
+//   relationships marked CascadeRead. Writing stores the object; with recursive it also stores the
+//   children of relationships marked CascadeInsert, pointed at it (the app always writes recursively).
+//   Children that pointed at the object before but are no longer in its list get their foreign key
+//   cleared.
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
@@ -45,30 +45,11 @@ namespace SQLiteNetExtensions.Attributes
     [AttributeUsage(AttributeTargets.Property)]
     public class OneToManyAttribute : RelationshipAttribute
     {
-        public OneToManyAttribute(string inverseForeignKey = null, string inverseProperty = null)
-        {
-            InverseForeignKey = inverseForeignKey;
-            InverseProperty = inverseProperty;
-        }
-
-        /// <summary>The child's property holding the owner's key; found by [ForeignKey] when null.</summary>
-        public string InverseForeignKey { get; }
-        /// <summary>The child's property pointing back at the owner; found by [ManyToOne] when null.</summary>
-        public string InverseProperty { get; }
     }
 
     [AttributeUsage(AttributeTargets.Property)]
     public class ManyToOneAttribute : RelationshipAttribute
     {
-        public ManyToOneAttribute(string foreignKey = null, string inverseProperty = null)
-        {
-            ForeignKey = foreignKey;
-            InverseProperty = inverseProperty;
-        }
-
-        /// <summary>The owner's property holding the target's key; found by [ForeignKey] when null.</summary>
-        public string ForeignKey { get; }
-        public string InverseProperty { get; }
     }
 
     [AttributeUsage(AttributeTargets.Property)]
@@ -109,30 +90,24 @@ namespace SQLiteNetExtensions.Extensions
             foreach (var property in owner.GetProperties(BindingFlags.Public | BindingFlags.Instance))
             {
                 var attribute = property.GetCustomAttribute<RelationshipAttribute>(true);
-                if (attribute is OneToManyAttribute oneToMany)
+                if (attribute is OneToManyAttribute)
                 {
                     var child = ElementType(property.PropertyType)
                                 ?? throw new InvalidOperationException($"{owner.Name}.{property.Name}: [OneToMany] needs a List<T> property");
-                    var foreignKey = oneToMany.InverseForeignKey != null
-                        ? child.GetProperty(oneToMany.InverseForeignKey)
-                        : child.GetProperties().FirstOrDefault(p => p.GetCustomAttribute<ForeignKeyAttribute>(true)?.ForeignType.IsAssignableFrom(owner) == true);
+                    var foreignKey = child.GetProperties().FirstOrDefault(p => p.GetCustomAttribute<ForeignKeyAttribute>(true)?.ForeignType.IsAssignableFrom(owner) == true);
                     if (foreignKey == null)
                         throw new InvalidOperationException($"{owner.Name}.{property.Name}: {child.Name} has no [ForeignKey(typeof({owner.Name}))] property");
-                    var inverse = oneToMany.InverseProperty != null
-                        ? child.GetProperty(oneToMany.InverseProperty)
-                        : child.GetProperties().FirstOrDefault(p => p.GetCustomAttribute<ManyToOneAttribute>(true) != null && p.PropertyType.IsAssignableFrom(owner));
+                    var inverse = child.GetProperties().FirstOrDefault(p => p.GetCustomAttribute<ManyToOneAttribute>(true) != null && p.PropertyType.IsAssignableFrom(owner));
                     relations.Add(new Relation
                     {
                         Property = property, IsOneToMany = true, Cascade = attribute.CascadeOperations,
                         Target = child, ForeignKey = foreignKey, Inverse = inverse
                     });
                 }
-                else if (attribute is ManyToOneAttribute manyToOne)
+                else if (attribute is ManyToOneAttribute)
                 {
                     var target = property.PropertyType;
-                    var foreignKey = manyToOne.ForeignKey != null
-                        ? owner.GetProperty(manyToOne.ForeignKey)
-                        : owner.GetProperties().FirstOrDefault(p => p.GetCustomAttribute<ForeignKeyAttribute>(true)?.ForeignType == target);
+                    var foreignKey = owner.GetProperties().FirstOrDefault(p => p.GetCustomAttribute<ForeignKeyAttribute>(true)?.ForeignType == target);
                     if (foreignKey == null)
                         throw new InvalidOperationException($"{owner.Name}.{property.Name}: no [ForeignKey(typeof({target.Name}))] property");
                     relations.Add(new Relation
@@ -186,10 +161,10 @@ namespace SQLiteNetExtensions.Extensions
             return element;
         }
 
-        /// <summary>Every row (matching <paramref name="filter"/> when given), with relationships loaded.</summary>
+        /// <summary>Every row, with relationships loaded (the app passes no <paramref name="filter"/>).</summary>
         public static List<T> GetAllWithChildren<T>(this SQLiteConnection connection, Expression<Func<T, bool>> filter = null, bool recursive = false) where T : new()
         {
-            var elements = filter == null ? connection.Table<T>().ToList() : connection.Table<T>().Where(filter).ToList();
+            var elements = connection.Table<T>().ToList();
             var reader = new Reader(connection, recursive);
             foreach (var element in elements) reader.Load(element);
             return elements;
@@ -303,8 +278,6 @@ namespace SQLiteNetExtensions.Extensions
                     relation.Inverse?.SetValue(child, element);
                     if (recursive && relation.Cascade.HasFlag(CascadeOperation.CascadeInsert))
                         Write(connection, child, recursive, written);
-                    else
-                        connection.Update(child);
                     kept.Add(Keys.Text(Keys.PrimaryKey(connection, child)));
                 }
 

@@ -3,7 +3,6 @@
 // through CallCallback (its `js NAME` command). LoadFinished follows the WebView's Navigated event.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using Xamarin.Forms;
 
 namespace XLabs.Forms.Controls
@@ -25,12 +24,6 @@ namespace XLabs.Forms.Controls
         {
             if (name == null) throw new ArgumentNullException(nameof(name));
             lock (_callbacks) _callbacks[name] = action ?? throw new ArgumentNullException(nameof(action));
-        }
-
-        /// <summary>The names of the registered callbacks.</summary>
-        public IReadOnlyList<string> CallbackNames
-        {
-            get { lock (_callbacks) return _callbacks.Keys.ToList(); }
         }
 
         /// <summary>
