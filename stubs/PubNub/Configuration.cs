@@ -13,7 +13,7 @@ namespace PubnubApi
         public PNLogVerbosity LogVerbosity { get; set; } = PNLogVerbosity.NONE;
 
         /// <summary>What the subscribe loop does after a failed poll (see PNReconnectionPolicy).</summary>
-        public PNReconnectionPolicy ReconnectionPolicy { get; set; } = PNReconnectionPolicy.NONE;
+        public PNReconnectionPolicy ReconnectionPolicy { get; set; } = PNReconnectionPolicy.LINEAR;
 
         public bool Secure { get; set; } = true;
     }
@@ -26,15 +26,12 @@ namespace PubnubApi
     }
 
     /// <summary>
-    /// After a failed subscribe poll: NONE stops subscribing (a later Subscribe starts again),
-    /// LINEAR retries after the same short delay each time, EXPONENTIAL doubles the delay each time
-    /// up to a limit.
+    /// After a failed subscribe poll: LINEAR (the policy the app sets) retries after the same short
+    /// delay each time; the subscribe loop does so whatever the setting.
     /// </summary>
     public enum PNReconnectionPolicy
     {
-        NONE = 0,
-        LINEAR = 1,
-        EXPONENTIAL = 2
+        LINEAR = 1
     }
 
     /// <summary>The push service a device's channels are provisioned for; the server keeps one list per device.</summary>

@@ -27,7 +27,6 @@ namespace PubnubApi
         private static readonly TimeSpan PollTimeout = TimeSpan.FromSeconds(35);
         private static readonly TimeSpan RequestTimeout = TimeSpan.FromSeconds(30);
         private static readonly TimeSpan LinearDelay = TimeSpan.FromSeconds(2);
-        private static readonly TimeSpan MaxDelay = TimeSpan.FromSeconds(32);
         private static readonly TimeSpan EmptyServerDelay = TimeSpan.FromSeconds(1);
 
         private static readonly HttpClient Http = new HttpClient { Timeout = Timeout.InfiniteTimeSpan };
@@ -35,11 +34,10 @@ namespace PubnubApi
         private readonly PNConfiguration _config;
         private readonly Uri _baseAddress;
         private readonly List<SubscribeCallback> _listeners = new List<SubscribeCallback>();
-        private readonly CancellationTokenSource _destroyed = new CancellationTokenSource();
 
         private readonly object _gate = new object();
         private string[] _channels = new string[0];
-        private CancellationTokenSource _pollCts; // cancelled when the channel set changes or on Destroy
+        private CancellationTokenSource _pollCts; // cancelled when the channel set changes
         private bool _looping;
         private long _timetoken;                  // only the subscribe loop touches it
 
@@ -101,27 +99,6 @@ namespace PubnubApi
             return new RemovePushChannelOperation(this);
         }
 
-        /// <summary>
-        /// Stops the subscribe loop and any request under way, and drops the listeners. The client
-        /// does nothing afterwards. (The app never calls it; hosts and tests may.)
-        /// </summary>
-        public void Destroy()
-        {
-            lock (_gate)
-            {
-                if (_destroyed.IsCancellationRequested)
-                {
-                    return;
-                }
-                _destroyed.Cancel();
-                _pollCts?.Cancel();
-            }
-            lock (_listeners)
-            {
-                _listeners.Clear();
-            }
-        }
-
         // ---- subscribe ----
 
         internal void SubscribeChannels(string[] channels)
@@ -129,11 +106,6 @@ namespace PubnubApi
             var wanted = channels.Where(c => c != null).Distinct().ToArray();
             lock (_gate)
             {
-                if (_destroyed.IsCancellationRequested)
-                {
-                    return;
-                }
-
                 bool same = wanted.Length == _channels.Length && !wanted.Except(_channels).Any();
                 if (same && (_looping || wanted.Length == 0))
                 {
@@ -154,7 +126,6 @@ namespace PubnubApi
         private async Task SubscribeLoop()
         {
             bool connected = false, everConnected = false, failed = false;
-            int failures = 0;
 
             while (true)
             {
@@ -162,11 +133,6 @@ namespace PubnubApi
                 CancellationTokenSource pollCts;
                 lock (_gate)
                 {
-                    if (_destroyed.IsCancellationRequested)
-                    {
-                        _looping = false;
-                        return;
-                    }
                     _pollCts?.Dispose();
                     _pollCts = new CancellationTokenSource();
                     pollCts = _pollCts;
@@ -180,7 +146,6 @@ namespace PubnubApi
                 }
 
                 long requested = _timetoken;
-                int statusCode = 0;
                 JToken answer;
                 using (var timeout = CancellationTokenSource.CreateLinkedTokenSource(pollCts.Token))
                 {
@@ -189,7 +154,6 @@ namespace PubnubApi
                     {
                         var url = "pubnub/subscribe?channels=" + ChannelList(channels) + "&timetoken=" + requested;
                         var (code, body) = await SendAsync(HttpMethod.Get, url, timeout.Token);
-                        statusCode = code;
                         if (code < 200 || code > 299)
                         {
                             throw new HttpRequestException("subscribe answered " + code);
@@ -198,43 +162,28 @@ namespace PubnubApi
                     }
                     catch (OperationCanceledException) when (pollCts.IsCancellationRequested)
                     {
-                        continue; // a new channel set, or Destroy
+                        continue; // a new channel set
                     }
                     catch (Exception ex)
                     {
                         Trace.WriteLine("PubnubApi: subscribe failed: " + ex.Message);
-                        failures++;
                         if (!failed)
                         {
                             failed = true;
                             connected = false;
-                            Announce(PNStatusCategory.PNUnexpectedDisconnectCategory, true, statusCode, channels);
+                            Announce(PNStatusCategory.PNUnexpectedDisconnectCategory, true);
                         }
 
-                        if (_config.ReconnectionPolicy == PNReconnectionPolicy.NONE)
-                        {
-                            lock (_gate)
-                            {
-                                _looping = false; // a later Subscribe starts again
-                                return;
-                            }
-                        }
-
-                        var delay = _config.ReconnectionPolicy == PNReconnectionPolicy.EXPONENTIAL
-                            ? TimeSpan.FromSeconds(Math.Min(MaxDelay.TotalSeconds, Math.Pow(2, Math.Min(failures - 1, 10))))
-                            : LinearDelay;
-                        await WaitAsync(delay, pollCts.Token); // a new channel set retries at once
+                        await WaitAsync(LinearDelay, pollCts.Token); // a new channel set retries at once
                         continue;
                     }
                 }
 
-                failures = 0;
                 if (!connected)
                 {
                     connected = true;
                     failed = false;
-                    Announce(everConnected ? PNStatusCategory.PNReconnectedCategory : PNStatusCategory.PNConnectedCategory,
-                        false, statusCode, channels);
+                    Announce(everConnected ? PNStatusCategory.PNReconnectedCategory : PNStatusCategory.PNConnectedCategory, false);
                     everConnected = true;
                 }
 
@@ -259,11 +208,6 @@ namespace PubnubApi
                 }
                 foreach (var item in messages.OfType<JObject>())
                 {
-                    if (_destroyed.IsCancellationRequested)
-                    {
-                        break;
-                    }
-
                     long timetoken = Value<long>(item, "Timetoken", 0);
                     if (timetoken != 0 && timetoken <= requested)
                     {
@@ -272,9 +216,7 @@ namespace PubnubApi
 
                     var result = new PNMessageResult<object>
                     {
-                        Message = Field(item, "Message") ?? JValue.CreateNull(),
-                        Channel = Value<string>(item, "Channel", null),
-                        Timetoken = timetoken
+                        Message = Field(item, "Message") ?? JValue.CreateNull()
                     };
                     foreach (var listener in Listeners())
                     {
@@ -291,14 +233,12 @@ namespace PubnubApi
             }
         }
 
-        private void Announce(PNStatusCategory category, bool error, int statusCode, string[] channels)
+        private void Announce(PNStatusCategory category, bool error)
         {
             var status = new PNStatus
             {
                 Category = category,
-                Error = error,
-                StatusCode = statusCode,
-                AffectedChannels = channels.ToList()
+                Error = error
             };
             foreach (var listener in Listeners())
             {
@@ -340,22 +280,16 @@ namespace PubnubApi
         /// </summary>
         internal void Request<T>(HttpMethod method, string url, PNCallback<T> callback, Func<string, T> read) where T : class
         {
-            if (_destroyed.IsCancellationRequested)
-            {
-                return;
-            }
-
             Task.Run(async () =>
             {
                 T result = null;
                 var status = new PNStatus();
-                using (var timeout = CancellationTokenSource.CreateLinkedTokenSource(_destroyed.Token))
+                using (var timeout = new CancellationTokenSource())
                 {
                     timeout.CancelAfter(RequestTimeout);
                     try
                     {
                         var (code, body) = await SendAsync(method, url, timeout.Token);
-                        status.StatusCode = code;
                         if (code >= 200 && code <= 299)
                         {
                             result = read(body);
@@ -365,10 +299,6 @@ namespace PubnubApi
                     }
                     catch (Exception ex)
                     {
-                        if (_destroyed.IsCancellationRequested)
-                        {
-                            return;
-                        }
                         Trace.WriteLine("PubnubApi: " + method + " " + url + " failed: " + ex.Message);
                         result = null;
                         status.Error = true;

@@ -28,12 +28,6 @@ namespace PubnubApi
 
         /// <summary>True when the request failed.</summary>
         public bool Error { get; set; }
-
-        /// <summary>The HTTP status code of the server's answer, 0 when there was none.</summary>
-        public int StatusCode { get; set; }
-
-        /// <summary>The subscribed channels (subscription statuses only).</summary>
-        public List<string> AffectedChannels { get; set; } = new List<string>();
     }
 
     /// <summary>A message published on a subscribed channel.</summary>
@@ -44,18 +38,11 @@ namespace PubnubApi
         /// the message's JSON text (or, for a message that is a JSON string, the string itself).
         /// </summary>
         public T Message { get; set; }
-
-        public string Channel { get; set; }
-
-        public long Timetoken { get; set; }
     }
 
     /// <summary>A presence event. The server replacement sends none, so listeners never get one.</summary>
     public class PNPresenceEventResult
     {
-        public string Event { get; set; }
-
-        public string Channel { get; set; }
     }
 
     /// <summary>The channels provisioned for a device's push token.</summary>
