@@ -20,16 +20,16 @@
 //                                         Intent.ActionMyPackageReplaced.
 //   AndroidHost.Notifications             the shade: posted notifications (Title, Text, BigText, ChannelId,
 //                                         ContentIntent), oldest first; TakeNewNotifications() gives those
-//                                         posted since the last call. Channels: channels created.
+//                                         posted since the last call.
 //   AndroidHost.OpenNotification(int i)   taps Notifications[i]: sends its PendingIntent (removed if AutoCancel).
 //   AndroidHost.Resume()                  the app goes to the background and comes back
 //                                         (OnPause/OnStop, then OnRestart/OnStart/OnResume: Forms SendSleep, SendResume).
 //   AndroidHost.Back()                    the back key: the top activity's OnBackPressed.
 //   AndroidHost.RefreshToken()            Firebase hands out a new push token (OnTokenRefresh of the
 //                                         service filtering com.google.firebase.INSTANCE_ID_EVENT).
-//   AndroidHost.Activities / TopActivity / Services   what is running; Application: the app object.
-//   AndroidHost.Log                       lifecycle lines ("create SplashScreen", "start service ..."), also
-//                                         raised as the Logged event.
+//   AndroidHost.Activities / TopActivity  what is running; Application: the app object.
+//   AndroidHost.Logged                    raised with each lifecycle line ("create SplashScreen",
+//                                         "start service ...").
 // Intents that leave the app (settings screens, browser) are reported with PhoneDevice.Report("open ...");
 // the splash clip played is reported as "video NAME". Launch once per process: the platform state
 // (running components, Forms.Init, the shade) is static, as on a phone.
@@ -51,7 +51,6 @@ namespace Android.App
     {
         private static readonly List<Activity> RunningActivities = new List<Activity>();
         private static readonly Dictionary<Type, Service> RunningServices = new Dictionary<Type, Service>();
-        private static readonly List<string> LogLines = new List<string>();
         private static int _startId;
 
         public static Assembly AppAssembly { get; private set; }
@@ -61,7 +60,6 @@ namespace Android.App
 
         public static string PackageName { get; private set; } = "com.example.app";
         public static string VersionName { get; private set; } = "1.0";
-        public static int VersionCode { get; private set; } = 1;
 
         public static Application Application { get; private set; }
 
@@ -73,11 +71,6 @@ namespace Android.App
 
         public static event Action<string> Logged;
 
-        public static IReadOnlyList<string> Log
-        {
-            get { lock (LogLines) return LogLines.ToArray(); }
-        }
-
         public static IReadOnlyList<Activity> Activities
         {
             get { lock (RunningActivities) return RunningActivities.ToArray(); }
@@ -88,16 +81,9 @@ namespace Android.App
             get { lock (RunningActivities) return RunningActivities.LastOrDefault(); }
         }
 
-        public static IReadOnlyList<Service> Services
-        {
-            get { lock (RunningServices) return RunningServices.Values.ToArray(); }
-        }
-
         public static IReadOnlyList<PostedNotification> Notifications => NotificationManager.Posted;
 
         public static List<PostedNotification> TakeNewNotifications() => NotificationManager.TakeNew();
-
-        public static IReadOnlyList<NotificationChannel> Channels => NotificationManager.Channels;
 
         private static Resources CreateResources()
         {
@@ -111,7 +97,6 @@ namespace Android.App
 
         internal static void Write(string line)
         {
-            lock (LogLines) LogLines.Add(line);
             Logged?.Invoke(line);
         }
 
@@ -394,7 +379,6 @@ namespace Android.App
             var manifest = XDocument.Load(path).Root;
             PackageName = (string)manifest.Attribute("package") ?? PackageName;
             VersionName = (string)manifest.Attribute(android + "versionName") ?? VersionName;
-            if (int.TryParse((string)manifest.Attribute(android + "versionCode"), out var code)) VersionCode = code;
         }
 
         /// <summary>The app's generated Resource class (a type named Resource with nested classes

@@ -49,14 +49,10 @@ namespace Android.App
 
         public string[] Actions { get; }
         public string[] Categories { get; set; }
-        public string DataScheme { get; set; }
-        public string DataHost { get; set; }
     }
 
     public enum Result
     {
-        Canceled = 0,
-        Ok = -1,
     }
 
     // ---- application ----
@@ -122,8 +118,6 @@ namespace Android.App
 
         public bool IsFinishing { get; internal set; }
 
-        internal Bundle SavedState { get; set; }
-
         protected virtual void OnCreate(Bundle savedInstanceState)
             => AndroidHost.Application?.Dispatch(c => c.OnActivityCreated(this, savedInstanceState));
 
@@ -180,17 +174,13 @@ namespace Android.App
 
     public enum StartCommandResult
     {
-        NotSticky = 2,
         Sticky = 1,
-        RedeliverIntent = 3,
     }
 
     [Flags]
     public enum StartCommandFlags
     {
         None = 0,
-        Redelivery = 1,
-        Retry = 2,
     }
 
     /// <summary>A started service: created once, OnStartCommand for each start, OnDestroy when
@@ -220,8 +210,6 @@ namespace Android.App
             ForegroundId = null;
         }
 
-        public void StopSelf() => AndroidHost.StopService(new Intent(this, GetType()));
-
         /// <summary>The id of the notification posted by StartForeground, while in the foreground.</summary>
         public int? ForegroundId { get; private set; }
     }
@@ -230,12 +218,7 @@ namespace Android.App
 
     public enum NotificationImportance
     {
-        None = 0,
-        Min = 1,
-        Low = 2,
         Default = 3,
-        High = 4,
-        Max = 5,
     }
 
     public class NotificationChannel : Java.Lang.Object
@@ -340,28 +323,17 @@ namespace Android.App
     }
 
     /// <summary>The phone's notification shade: posted notifications (Notify with the id of one
-    /// already shown replaces it in place) and the channels created (reported as "channel ID (NAME)").</summary>
+    /// already shown replaces it in place); the channels created are reported as "channel ID (NAME)".</summary>
     public class NotificationManager : Java.Lang.Object
     {
         private readonly List<PostedNotification> _posted = new List<PostedNotification>();
-        private readonly List<NotificationChannel> _channels = new List<NotificationChannel>();
         private int _sequence;
         private int _taken;
         private int _numbers;
 
         public void CreateNotificationChannel(NotificationChannel channel)
         {
-            lock (_channels)
-            {
-                _channels.RemoveAll(c => c.Id == channel.Id);
-                _channels.Add(channel);
-            }
             Ixdavo.Stubs.PhoneDevice.Report("channel " + channel.Id + " (" + channel.Name + ")");
-        }
-
-        public NotificationChannel GetNotificationChannel(string channelId)
-        {
-            lock (_channels) return _channels.FirstOrDefault(c => c.Id == channelId);
         }
 
         public void Notify(int id, Notification notification)
@@ -386,11 +358,6 @@ namespace Android.App
             get { lock (_posted) return _posted.ToArray(); }
         }
 
-        internal IReadOnlyList<NotificationChannel> Channels
-        {
-            get { lock (_channels) return _channels.ToArray(); }
-        }
-
         internal List<PostedNotification> TakeNew()
         {
             lock (_posted)
@@ -410,7 +377,6 @@ namespace Android.App
     [Flags]
     public enum PendingIntentFlags
     {
-        OneShot = 0x40000000,
         UpdateCurrent = 0x08000000,
         Immutable = 0x04000000,
     }

@@ -120,8 +120,6 @@ namespace Android.Content
 
         public ComponentName Component { get; set; }
 
-        public IReadOnlyDictionary<string, string> Extras => _extras;
-
         public Intent SetAction(string action)
         {
             Action = action;
@@ -349,35 +347,27 @@ namespace Android.Content.PM
 
     public enum ScreenOrientation
     {
-        Unspecified = -1,
         Portrait = 1,
     }
 
     public enum LaunchMode
     {
-        Multiple = 0,
         SingleTop = 1,
-        SingleTask = 2,
-        SingleInstance = 3,
     }
 
     public enum Permission
     {
-        Denied = -1,
-        Granted = 0,
     }
 
     [Flags]
     public enum PackageInfoFlags
     {
-        None = 0,
     }
 
     public class PackageInfo : Java.Lang.Object
     {
         public string PackageName { get; set; }
         public string VersionName { get; set; }
-        public int VersionCode { get; set; }
     }
 
     /// <summary>Knows the one installed package: this app, as its AndroidManifest.xml says.</summary>
@@ -387,7 +377,7 @@ namespace Android.Content.PM
         {
             if (packageName != AndroidHost.PackageName)
                 throw new NameNotFoundException(packageName);
-            return new PackageInfo { PackageName = packageName, VersionName = AndroidHost.VersionName, VersionCode = AndroidHost.VersionCode };
+            return new PackageInfo { PackageName = packageName, VersionName = AndroidHost.VersionName };
         }
 
         public class NameNotFoundException : Exception

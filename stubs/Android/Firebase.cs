@@ -1,7 +1,8 @@
-// Stand-in for Firebase (Xamarin.Firebase.Common / Iid / Messaging) and Google Play services'
-// availability check (Android.Gms.Common). Play services are always available; Firebase hands out a
-// push token, kept in the app's preferences; a newly made token reaches the app's instance-id
-// service through OnTokenRefresh, as on a fresh install.
+// Stand-in for Firebase (Xamarin.Firebase.Common / Iid; of Messaging only the namespace, which the
+// Droid code names in a using) and Google Play services' availability check (Android.Gms.Common).
+// Play services are always available; Firebase hands out a push token, kept in the app's
+// preferences; a newly made token reaches the app's instance-id service through OnTokenRefresh, as
+// on a fresh install.
 using System;
 using Android.App;
 using Android.Content;
@@ -62,17 +63,11 @@ namespace Firebase.Iid
 
 namespace Firebase.Messaging
 {
-    /// <summary>Push messages from Firebase; the app subclasses none, so nothing is delivered.</summary>
+    /// <summary>Push messages from Firebase; the app subclasses none, so nothing is delivered. Kept
+    /// so that the namespace, which the Droid code names in a using, exists.</summary>
     public abstract class FirebaseMessagingService : Service
     {
-        public virtual void OnMessageReceived(RemoteMessage message) { }
-
         public override Android.OS.IBinder OnBind(Intent intent) => null;
-    }
-
-    public class RemoteMessage : Java.Lang.Object
-    {
-        public System.Collections.Generic.IDictionary<string, string> Data { get; } = new System.Collections.Generic.Dictionary<string, string>();
     }
 }
 
@@ -81,7 +76,6 @@ namespace Android.Gms.Common
     public static class ConnectionResult
     {
         public const int Success = 0;
-        public const int ServiceMissing = 1;
     }
 
     public class GoogleApiAvailability : Java.Lang.Object

@@ -24,8 +24,6 @@ namespace Android.Graphics
         public byte G => (byte)(ToArgb_ >> 8);
         public byte B => (byte)ToArgb_;
 
-        public int ToArgb() => ToArgb_;
-
         public bool Equals(Color other) => ToArgb_ == other.ToArgb_;
         public override bool Equals(object obj) => obj is Color c && Equals(c);
         public override int GetHashCode() => ToArgb_;
@@ -34,29 +32,13 @@ namespace Android.Graphics
 
     public enum Format
     {
-        Unknown = 0,
-        Rgba8888 = 1,
-        Rgb565 = 4,
     }
 
     public class PorterDuff : Java.Lang.Object
     {
         public enum Mode
         {
-            Clear,
-            Src,
-            Dst,
-            SrcOver,
-            DstOver,
-            SrcIn,
-            DstIn,
-            SrcOut,
-            DstOut,
-            SrcAtop,
-            DstAtop,
-            Xor,
-            Multiply,
-            Screen,
+            SrcIn = 5,
         }
     }
 

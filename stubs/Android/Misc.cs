@@ -61,26 +61,16 @@ namespace Android.Media
 {
     public enum MediaInfo
     {
-        Unknown = 1,
         VideoRenderingStart = 3,
-        BufferingStart = 701,
-        BufferingEnd = 702,
     }
 
     public enum AudioContentType
     {
-        Unknown = 0,
-        Speech = 1,
-        Music = 2,
-        Movie = 3,
         Sonification = 4,
     }
 
     public enum AudioUsageKind
     {
-        Unknown = 0,
-        Media = 1,
-        Alarm = 4,
         Notification = 5,
     }
 
@@ -101,9 +91,7 @@ namespace Android.Media
 
     public enum RingtoneType
     {
-        Ringtone = 1,
         Notification = 2,
-        Alarm = 4,
     }
 
     public static class RingtoneManager
@@ -123,8 +111,6 @@ namespace Android.Media
         private ISurfaceHolder _display;
         private bool _started;
         private bool _rendering;
-
-        public bool IsPlaying => _started;
 
         public void SetOnPreparedListener(IOnPreparedListener listener) => _prepared = listener;
 

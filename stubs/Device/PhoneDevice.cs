@@ -11,12 +11,11 @@ namespace Ixdavo.Stubs
     /// <summary>A dialog on the phone's screen; the phone answers it with ok, cancel or answer.</summary>
     public class PhoneDialog
     {
-        public string Kind { get; set; } // Alert, Confirm, Prompt, ActionSheet
+        public string Kind { get; set; } // Alert, Confirm, Prompt
         public string Title { get; set; }
         public string Message { get; set; }
         public string OkText { get; set; }
         public string CancelText { get; set; }
-        public string[] Options { get; set; }
         /// <summary>For a Prompt: the hint shown in its empty text box.</summary>
         public string Placeholder { get; set; }
         public TaskCompletionSource<(bool Ok, string Text)> Answer { get; } =

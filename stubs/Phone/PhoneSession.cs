@@ -39,7 +39,7 @@ namespace Ixdavo.Phone
 
         public Page VisiblePage => Screen.VisiblePage(App);
 
-        public string Start(Intent launchExtras = null)
+        public string Start()
         {
             AndroidHost.Launch(typeof(Ixdavo.App.Droid.MainActivity).Assembly, _dataDir);
             for (var i = 0; i < 100 && App == null; i++)
