@@ -42,9 +42,10 @@ namespace Ixdavo.Tests.Support
         /// <summary>What the server printed: one line a request ("GET /api/...?...").</summary>
         public List<string> Requests { get; } = new List<string>();
 
+        /// <summary>Whether the server logged the request; its log line may come a little after the answer, so this waits up to 5 s.</summary>
         public bool Received(string pathAndQuery)
         {
-            lock (Requests) return Requests.Exists(line => line.Contains(pathAndQuery));
+            return SpinWait.SpinUntil(() => { lock (Requests) return Requests.Exists(line => line.Contains(pathAndQuery)); }, TimeSpan.FromSeconds(5));
         }
         /// <summary>The server's --data folder (uploaded receipts).</summary>
         public string DataDir { get; } = Build.TempDir();
