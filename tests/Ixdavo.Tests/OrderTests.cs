@@ -61,9 +61,12 @@ namespace Ixdavo.Tests
             Assert.Contains("£2.99", cart);
             Assert.Contains("£5.49", cart);
 
-            var again = PhoneProcess.After(PhoneProcess.Run(server, data, ToMilk), "tap 2");
+            // After the restart: semi-skimmed removed, 2 x whole milk (£1.30), the cart.
+            var second = PhoneProcess.Run(server, data, With(ToMilk, "tap 14", "tap 14", "tap 19", "tap 20", "tap 21"));
+            var again = PhoneProcess.After(second, "tap 2");
             Assert.Contains("2 x £1.25", again);
             Assert.Contains("22. 2\n", again);
+            Assert.Contains("£2.60", PhoneProcess.After(second, "tap 21")); // the Sub Total keeps its pence
         }
 
         [Fact]

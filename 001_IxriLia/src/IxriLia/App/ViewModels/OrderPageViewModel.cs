@@ -57,7 +57,7 @@ namespace IxriLia.App.ViewModels
         {
             get
             {
-                return CurrencySymbol + CartSubTotal.ToString();
+                return CurrencySymbol + CartSubTotal.ToString("0.00");
             }
         }
 
