@@ -147,7 +147,9 @@ namespace Ixdavo.Tests
         {
             using var server = new ServerProcess();
             var run = PhoneProcess.Run(server, Build.TempDir(), Script(SignIn(), Accept5001,
-                new[] { "tap 4", "tap 5", "tap 3", "tap 5", "tap 6", "tap 8", "tap 11", "type 11 9.99", "tap 12", "type 11 1.50", "tap 11" }));
+                new[] { "tap 4", "tap 5", "tap 3", "tap 5", "tap 6", "tap 8", "tap 11", "type 11 9.99", "tap 12", "type 11 1.50", "tap 11",
+                    // Opened again: 0.1 kg of 0.2 kg found, price per item; then none found, and opened once more.
+                    "tap 3", "tap 5", "tap 7", "type 7 0.1", "tap 8", "tap 8", "tap 6", "type 7 0", "tap 8", "tap 8", "tap 12", "tap 3" }));
             Assert.Contains("Have you found this product?", PhoneProcess.After(run, "tap 3"));
             Assert.Contains("Have you found all 0.2 kg?", PhoneProcess.After(run, "tap 5", 3));
             Assert.Contains("[Total price of all 0.2kg]", PhoneProcess.After(run, "tap 6"));
@@ -155,6 +157,8 @@ namespace Ixdavo.Tests
             Assert.Contains("Please enter a price", PhoneProcess.After(run, "tap 11"));
             Assert.Contains("Maximum cost is £1.80", PhoneProcess.After(run, "tap 12"));
             Assert.Contains("Ginger | Total: £1.50", PhoneProcess.After(run, "tap 11", 2)); // the entry's done key
+            Assert.Contains("<entry: 15.00>", PhoneProcess.After(run, "tap 8", 3)); // £1.50 for the 0.1 kg found
+            Assert.Contains("Have you found this product?", PhoneProcess.After(run, "tap 3", 3));
         }
 
         [Fact]

@@ -27,7 +27,7 @@ namespace Ixdavo.Tests
         public void J9_OrderNowListsCategoriesProductsMorePagesAndSearch()
         {
             using var server = new ServerProcess();
-            var run = PhoneProcess.Run(server, Build.TempDir(), With(ToShop, "tap 5", "menu", "tap 14", "tap 3", "type 2 milk", "tap 2"));
+            var run = PhoneProcess.Run(server, Build.TempDir(), With(ToShop, "tap 5", "menu", "tap 17", "tap 3", "type 2 milk", "tap 2"));
 
             var order = PhoneProcess.After(run, "tap 6");
             Assert.DoesNotContain("error", order);
@@ -39,7 +39,7 @@ namespace Ixdavo.Tests
             Assert.Contains("Fruit - Citrus", fruit);
             Assert.DoesNotContain("Potatoes", fruit);
             Assert.Contains("Cakes and Pastries", PhoneProcess.After(run, "menu")); // accordion
-            var bread = PhoneProcess.After(run, "tap 14");
+            var bread = PhoneProcess.After(run, "tap 17");
             Assert.Contains("Bakery - Bread", bread);
             Assert.DoesNotContain("Croissants", bread);
             var milk = PhoneProcess.After(run, "tap 2");

@@ -91,11 +91,12 @@ namespace Ixdavo.Tests
             Assert.Contains("Sign Out", PhoneProcess.After(customer, "menu", 2));
 
             var driver = PhoneProcess.Run(_server, null,
-                "menu", "tap 7", "tap 6", "type 3 driver@ixdavo.example", "type 5 pass1", "tap 17", "ok",
+                "menu", "tap 7", "tap 6", "type 3 driver@ixdavo.example", "type 5 pass1", "tap 17", "ok", "type 6 pass1", "tap 17", "ok",
                 "type 3 dan@ixdavo.example", "tap 17");
             Assert.Contains("{picker: Yes}", PhoneProcess.After(driver, "tap 6"));
-            Assert.Contains("[Alert] The email driver@ixdavo.example is already registered.", PhoneProcess.After(driver, "tap 17", 1));
-            Assert.Contains("== Driver ==", PhoneProcess.After(driver, "tap 17", 2));
+            Assert.Contains("[Alert] The two passwords are not the same.", PhoneProcess.After(driver, "tap 17", 1)); // repeat password left empty
+            Assert.Contains("[Alert] The email driver@ixdavo.example is already registered.", PhoneProcess.After(driver, "tap 17", 2));
+            Assert.Contains("== Driver ==", PhoneProcess.After(driver, "tap 17", 3));
             Assert.Contains("your driver account is ready", driver);
         }
 

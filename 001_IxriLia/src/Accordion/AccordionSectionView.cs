@@ -153,6 +153,9 @@ namespace Accordion
             _content.Children.Add(_contentSubcategories);
 
 
+            // The background image fills the whole header, behind the icon and the title.
+            _header.Children.Add(_headerBackground, new Rectangle(0, 0, 1, 1), AbsoluteLayoutFlags.All);
+
             // The icon sits at the left, pinned to the bottom (proportional Y of 1), 50 wide and
             // as tall as the header.
             _header.Children.Add(_headerIcon,
@@ -240,12 +243,13 @@ namespace Accordion
         }
 
         /// <summary>
-        /// Rows are rebuilt from the sub template on every change. This must run while ItemsSource
-        /// is non-null.
+        /// Rows are rebuilt from the sub template on every change. A null ItemsSource leaves no
+        /// rows.
         /// </summary>
         void PopulateList()
         {
             _contentSubcategories.Children.Clear();
+            if (ItemsSource == null) return;
 
             foreach (var item in ItemsSource)
             {

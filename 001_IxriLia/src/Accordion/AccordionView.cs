@@ -16,7 +16,7 @@ namespace Accordion
             get { return _template; }
             set
             {
-                _template = new DataTemplate(() => new AccordionSectionView(this));
+                _template = value;
             }
         } 
         public DataTemplate SubTemplate { get; set; }
@@ -51,11 +51,12 @@ namespace Accordion
 
         /// <summary>
         /// Rebuilds every section from scratch and gives each its item as BindingContext.
-        /// ItemsSource must be non-null when this runs.
+        /// A null ItemsSource leaves no sections.
         /// </summary>
         void PopulateList()
         {
             _layout.Children.Clear();
+            if (ItemsSource == null) return;
 
             foreach (var item in ItemsSource)
             {

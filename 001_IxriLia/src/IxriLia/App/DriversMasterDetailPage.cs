@@ -206,6 +206,7 @@ namespace IxriLia.App
             try
             {
                 var orderdetails = await _driverProvider.GetInviteDetails(_settings.Token, invitesMenuItem.OrderId, 0.00, 0.00);
+                if (_inviteViewModel.OrderId != invitesMenuItem.OrderId) return; // another invite was opened since
 
                 _inviteViewModel.OrderId = orderdetails.OrderID;
                 _inviteViewModel.Distance = orderdetails.Distance;

@@ -14,11 +14,11 @@ namespace IxriLia.App.Library
         /// through unchanged.
         /// </summary>
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture){
-            return value is IEnumerable ? (from ShopOrderDetails c in (IEnumerable)value select c).FirstOrDefault() : value;
+            return value is IEnumerable && !(value is string) ? (from object c in (IEnumerable)value select c).FirstOrDefault() : value;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) {
-            return value is IEnumerable ? (from ShopOrderDetails c in (IEnumerable)value select c).FirstOrDefault() : value;
+            return value is IEnumerable && !(value is string) ? (from object c in (IEnumerable)value select c).FirstOrDefault() : value;
         }
     }
 }

@@ -36,6 +36,7 @@ namespace IxriLia.App.Pages
         private string                                          _searchQuery;
 
         private int _page = 1;
+        private int _load;
         private bool _morePages = true;
 
         public OrderPage(OrderPageViewModel orderPageViewModel, OrderDetailsViewModel orderDetailsViewModel, IAlertController alertController, INavigationController navigationController, IAppSettings settings, IOrderProvider orderProvider, ICartRepository cartRepository)            
@@ -144,6 +145,7 @@ namespace IxriLia.App.Pages
             _orderPageViewModel.ProductsLoading = true;
             CategoryView.Children.Clear();
             _page = 1;
+            _load++;
 
             Task.Run(GetProductsFromService);
         }
@@ -154,13 +156,16 @@ namespace IxriLia.App.Pages
             {
                 if (_orderPageViewModel.ShopGroupId.HasValue)
                 {
+                    var load = _load;
                     var categoryListing = await _orderProvider.GetProducts(_orderPageViewModel.ShopGroupId.Value, _categoryId, _subcategoryId, _searchQuery, _page);
+                    if (load != _load) return; // a newer listing has started: this page of results belongs to the old one
 
                     GetProductsFromService(categoryListing);
                 }
             }
             catch (Exception e)
             {
+                _orderPageViewModel.ProductsLoading = false;
                 Microsoft.AppCenter.Crashes.Crashes.TrackError(e);
             }            
         }
@@ -186,7 +191,7 @@ namespace IxriLia.App.Pages
             var width = 110;
             var leftoverWidth = (fullWidth + minSpacing) % (width + minSpacing + minSpacing);
             var numitems = Math.Floor(fullWidth / (width + minSpacing + minSpacing));
-            var spacing = (Math.Floor(leftoverWidth / (numitems - 1) / 2)) + minSpacing;
+            var spacing = (Math.Floor(leftoverWidth / Math.Max(numitems - 1, 1) / 2)) + minSpacing;
 
             var view = new StackLayout();
 

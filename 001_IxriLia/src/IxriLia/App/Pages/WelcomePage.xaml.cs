@@ -96,10 +96,11 @@ namespace IxriLia.App.Pages
 					_geolocator.DesiredAccuracy = current;
 
 					var lastLocation = await _geolocator.GetLastKnownLocationAsync();
-					await FoundLocation(lastLocation);
+					if (lastLocation != null)
+						await FoundLocation(lastLocation);
 
 					var location = await _geolocator.GetPositionAsync(timeout: TimeSpan.FromSeconds(10));
-					if (Plugin.Geolocator.Abstractions.GeolocatorUtils.CalculateDistance(lastLocation, location,
+					if (lastLocation == null || Plugin.Geolocator.Abstractions.GeolocatorUtils.CalculateDistance(lastLocation, location,
 						Plugin.Geolocator.Abstractions.GeolocatorUtils.DistanceUnits.Miles) > 1) {
 						await FoundLocation(location);
 					}

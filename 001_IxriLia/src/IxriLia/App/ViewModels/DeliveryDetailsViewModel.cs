@@ -480,7 +480,7 @@ namespace IxriLia.App.ViewModels
                     if (!string.IsNullOrEmpty(CorrectPin))
                     {
                         await _alertController.ShowMessage(success.Message + ". Please contact us.");
-                        CorrectPin = "";
+                        UpdateCorrectPin("");
                         return;
                     }
                     await _alertController.ShowMessage(success.Message);
@@ -495,9 +495,10 @@ namespace IxriLia.App.ViewModels
                 await _navigationController.PopAsync();
                 return;
             }
-            catch (Exception)
+            catch (Exception e)
             {
-                await CheckOfflinePinValidity(pin);
+                // Being offline reaches this method as a null response, handled above.
+                await _alertController.ShowMessage(e.Message);
             }
         }
 

@@ -146,7 +146,7 @@ namespace IxriLia.App.ViewModels
             EditPriceBoxViewModel.EditDeliveryItem = sender;
             EditPriceBoxViewModel.ObtainTotalPrice = sender.ObtainTotalPrice;
             EditPriceBoxViewModel.NewPrice = string.Format("{0:0.00}", !sender.ObtainTotalPrice
-                ? sender.NewTotalAmount / sender.PurchasedQuantity
+                ? sender.NewTotalAmount / (sender.PurchasedQuantity == 0 ? sender.Quantity : sender.PurchasedQuantity)
                 : sender.NewTotalAmount);
             EditPriceBoxViewModel.PurchasedQuantity = sender.PurchasedQuantity == 0 ? "" : sender.PurchasedQuantity.ToString();
             EditPriceBoxViewModel.SubstitutionName = sender.SubstitutiionName;

@@ -137,6 +137,7 @@ namespace IxriLia.App.ViewModels
         }
 
         [DependsUpon(nameof(GeolocationAlwaysEnabled))]
+        [DependsUpon(nameof(OrderItems))]
         public bool LocationWarningVisible
         {
             get { return OrderItems.Any() && !GeolocationAlwaysEnabled; }
@@ -254,6 +255,7 @@ namespace IxriLia.App.ViewModels
             }
             catch (Exception e)
             {
+                Microsoft.AppCenter.Crashes.Crashes.TrackError(e);
                 return;
             }
             finally
@@ -270,6 +272,10 @@ namespace IxriLia.App.ViewModels
                 if (await Task.WhenAny(getItemFromService, Task.Delay(12000))!=getItemFromService)
                 {
                     GetOrderItemsFromDatabase();
+                }
+                else
+                {
+                    await getItemFromService;
                 }
             }
             catch (Exception e)

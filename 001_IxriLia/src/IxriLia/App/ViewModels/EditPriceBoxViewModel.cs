@@ -94,11 +94,11 @@ namespace IxriLia.App.ViewModels
 
         private void ChangeObtainTotalPriceCalculations()
         {
-            decimal result;
-            if (decimal.TryParse(NewPrice, out result))
-                NewPrice = string.Format("{0:0.00}", ObtainTotalPrice ? result * EditDeliveryItem.Quantity : result / EditDeliveryItem.Quantity);
-            if (decimal.TryParse(SubstitutionPrice, out result))
-                SubstitutionPrice = string.Format("{0:0.00}", ObtainTotalPrice ? result * EditDeliveryItem.Quantity : result / EditDeliveryItem.Quantity);
+            decimal result, quantity = PurchasedQuantityDecimal == 0 ? EditDeliveryItem.Quantity : PurchasedQuantityDecimal;
+            if (TryParseNumber(NewPrice, out result))
+                NewPrice = string.Format("{0:0.00}", ObtainTotalPrice ? result * quantity : result / quantity);
+            if (TryParseNumber(SubstitutionPrice, out result))
+                SubstitutionPrice = string.Format("{0:0.00}", ObtainTotalPrice ? result * quantity : result / quantity);
             NotifyProperty(nameof(NewPriceMessage));
             NotifyProperty(nameof(NewPriceMessageAttributes));
             NotifyProperty(nameof(ChangeObtainTotalPriceText));

@@ -151,6 +151,12 @@ namespace IxriLia.App.ViewModels
                 return;
             }
 
+            if (Password != Password2)
+            {
+                await _alertController.ShowMessage("The two passwords are not the same.");
+                return;
+            }
+
             _settings.ContactName = FirstName + " " + LastName;
             _settings.Postcode = Postcode;
             _settings.MobilePhone = MobilePhone;

@@ -53,6 +53,7 @@ namespace IxriLia.App.ViewModels
         }
 
         [DependsUpon("CartSubTotal")]
+        [DependsUpon(nameof(CurrencySymbol))]
         public string CartSubTotalDisplay
         {
             get
@@ -64,6 +65,7 @@ namespace IxriLia.App.ViewModels
         [DependsUpon("CartSubTotal")]
         [DependsUpon("DeliveryCost")]
         [DependsUpon("Discount")]
+        [DependsUpon(nameof(CurrencySymbol))]
         public string CartTotalDisplay
         {
             get
@@ -222,6 +224,7 @@ namespace IxriLia.App.ViewModels
             CheckoutButtonIsVisible = false;
             if (!(ShopGroupId.HasValue && ShopGroupDeliveryId.HasValue))
             {
+                CheckoutButtonIsVisible = true;
                 return;
             }
             var products = _cartRepository.GetAllProducts();
@@ -370,8 +373,9 @@ namespace IxriLia.App.ViewModels
                 Categories = _selectedCategories;
                 OrderNavButtons = _selectedCategories.Select(cat => new NavCategories(cat.SubNavButtons, cat.CategoryID, cat.Text)).ToList();
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                Crashes.TrackError(e);
             }
             finally {
                 CategoriesLoading = false;

@@ -169,6 +169,9 @@ namespace IxriLia.App.ViewModels
 
                     tries++;
                 }
+
+                if (!success)
+                    await _alertController.ShowMessage("Unable to upload the receipt photo.");
             }
             catch (Exception exception)
             {

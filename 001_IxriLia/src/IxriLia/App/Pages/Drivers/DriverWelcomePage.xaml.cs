@@ -16,12 +16,8 @@ namespace IxriLia.App.Pages.Drivers
 		public DriverWelcomePage(IAppSettings appSettings, IBatterySettings batterySettings)
 		{
 			InitializeComponent();
-			MessagingHelper.Subscribe<DriverMenuViewModel>(this, MessagingHelper.Message.ShowHelpPageJavascriptCommand, (model, s) =>
-			{
-				WebViewAppHelp.InjectJavaScript("DriverLocationHelp();");
-			});
 			WebViewAppHelp.RegisterCallback("OpenBatteryOptimisationSettings", callback => { batterySettings.StartSetting(); });
-			WebViewAppHelp.Source = $"https://help.courier.example/Help/DriverAppHelp.aspx?email={WebUtility.UrlEncode(appSettings.Email)}&nonavbar=true&deviceinfo={WebUtility.UrlEncode(appSettings.DeviceInfo)}&token={appSettings.PreviousToken}&IsIgnoringBatteryOptimisations={batterySettings.CheckIsEnableBatteryOptimizations()}";
+			WebViewAppHelp.Source = $"https://help.courier.example/Help/DriverAppHelp.aspx?email={WebUtility.UrlEncode(appSettings.Email)}&nonavbar=true&deviceinfo={WebUtility.UrlEncode(appSettings.DeviceInfo)}&token={WebUtility.UrlEncode(appSettings.PreviousToken)}&IsIgnoringBatteryOptimisations={batterySettings.CheckIsEnableBatteryOptimizations()}";
 
 			MenuIcon.GestureRecognizers.Add(GetTapGestureRecogniser((sender, e) =>
 			{
@@ -35,6 +31,15 @@ namespace IxriLia.App.Pages.Drivers
 			gestureRecogniser.Tapped += eventHandler;
 
 			return gestureRecogniser;
+		}
+
+		protected override void OnAppearing()
+		{
+			base.OnAppearing();
+			MessagingHelper.Subscribe<DriverMenuViewModel>(this, MessagingHelper.Message.ShowHelpPageJavascriptCommand, (model, s) =>
+			{
+				WebViewAppHelp.InjectJavaScript("DriverLocationHelp();");
+			});
 		}
 
 		protected override void OnDisappearing()

@@ -20,7 +20,11 @@ namespace IxriLia.App.Pages.Drivers
             BindingContext = editPriceBoxViewModel;
 
             InitializeComponent();
+        }
 
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
             MessagingHelper.Subscribe<EditPriceBoxViewModel>(this, MessagingHelper.Message.FocusOnEntryBox, (shopDetailsMenuItem, arg) =>
             {
                 SubstitutionName.Focus();

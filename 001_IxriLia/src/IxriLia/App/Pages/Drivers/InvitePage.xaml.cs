@@ -41,7 +41,7 @@ namespace IxriLia.App.Pages.Drivers
         }
 
         protected override void OnDisappearing() {
-            MessagingHelper.Unsubscribe<EditPriceBoxViewModel>(this, MessagingHelper.Message.OrderAccepted);
+            MessagingHelper.Unsubscribe<object>(this, MessagingHelper.Message.OrderAccepted);
             base.OnDisappearing();
         }
 

@@ -54,11 +54,11 @@ namespace IxriLia.App.Pages.Order
         }
 
         /// <summary>
-        /// Caches the first height read and keeps it. Because RefreshHeight takes the smaller of
+        /// Caches the first laid-out height (before layout the height is -1, which is not kept). Because RefreshHeight takes the smaller of
         /// this and the current height, the product area can shrink but never grows past that first
         /// height.
         /// </summary>
-        private double InitialHeight => _initialHeight ?? (_initialHeight = Height) ?? 0;
+        private double InitialHeight => _initialHeight ?? (Height > 0 ? (_initialHeight = Height).Value : Height);
 
         private void RefreshHeight()
         {
@@ -99,7 +99,7 @@ namespace IxriLia.App.Pages.Order
                 // tiles fit, and the spacing is floor(60 / 2 / 2) + 2 = 17.
                 var rowModule = (spaceToFill % widthPerView);
                 var fitiments = Math.Floor(containerWidth / widthPerView);
-                var paddingValue = Math.Floor(rowModule / (fitiments - 1) / 2) + rowSpacing;
+                var paddingValue = Math.Floor(rowModule / Math.Max(fitiments - 1, 1) / 2) + rowSpacing;
 
 
                 var productFlowLayout = new FlowLayout()
@@ -155,9 +155,9 @@ namespace IxriLia.App.Pages.Order
 
                 _orderViewModel.UpdateCartTotals();
             }
-            catch (Exception)
+            catch (Exception e)
             {
-
+                Microsoft.AppCenter.Crashes.Crashes.TrackError(e);
             }
         }
 

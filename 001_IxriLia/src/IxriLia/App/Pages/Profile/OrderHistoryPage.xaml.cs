@@ -70,8 +70,9 @@ namespace IxriLia.App.Pages.Profile
 					await _orderTrackingViewModel.TrackOrder(_orderTrackingViewModel._syncThreadId);
 				}
             }
-            catch (Exception)
+            catch (Exception exception)
             {
+                Microsoft.AppCenter.Crashes.Crashes.TrackError(exception);
             }
         }
     }

@@ -60,8 +60,9 @@ namespace IxriLia.App.ViewModels.Main
                 await _messageService.DeleteMessageAsync(_settings.PreviousToken, messageId);
                 await GetMessages();
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                Microsoft.AppCenter.Crashes.Crashes.TrackError(e);
             }
         }
 

@@ -66,19 +66,19 @@ namespace IxriLia.App.ViewModels.Profile
         }
 
         [DependsUpon(nameof(Rating))]
-        public bool Show1Star => Rating >= 0;
+        public bool Show1Star => Rating > 0;
 
         [DependsUpon(nameof(Rating))]
-        public bool Show2Star => Rating >= 1;
+        public bool Show2Star => Rating > 1;
 
         [DependsUpon(nameof(Rating))]
-        public bool Show3Star => Rating >= 2;
+        public bool Show3Star => Rating > 2;
 
         [DependsUpon(nameof(Rating))]
-        public bool Show4Star => Rating >= 3;
+        public bool Show4Star => Rating > 3;
 
         [DependsUpon(nameof(Rating))]
-        public bool Show5Star => Rating >= 4;
+        public bool Show5Star => Rating > 4;
 
         public decimal Credit
         {
