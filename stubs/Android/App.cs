@@ -210,6 +210,9 @@ namespace Android.App
             ForegroundId = null;
         }
 
+        /// <summary>Stops the service as StopService does: the host drops it and calls OnDestroy.</summary>
+        public void StopSelf() => AndroidHost.StopService(new Intent(this, GetType()));
+
         /// <summary>The id of the notification posted by StartForeground, while in the foreground.</summary>
         public int? ForegroundId { get; private set; }
     }

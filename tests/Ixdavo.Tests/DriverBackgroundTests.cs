@@ -57,6 +57,7 @@ namespace Ixdavo.Tests
 
             Assert.Contains("[notification 2] New job: Order 5001 near you", run);
             Assert.Contains("[device] location off", PhoneProcess.After(run, "location 51.531 -0.24"));
+            Assert.Contains("[android] stop service GeolocationService", PhoneProcess.After(run, "location 51.531 -0.24")); // past TrackUntil the service stops
             Assert.Contains("== My Messages ==", PhoneProcess.After(run, "notification 2"));
             Assert.True(server.Received("InviteReceived?token=driver-token&inviteid=5001"));
             Assert.True(server.Received("PhoneHome?token=driver-token"));

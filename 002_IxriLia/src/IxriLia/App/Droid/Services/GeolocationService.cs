@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using Android.App;
 using Android.Content;
 using Android.OS;
+using Microsoft.AppCenter.Crashes;
 using Plugin.Geolocator;
 using Plugin.Geolocator.Abstractions;
 using IxriLia.App.Data.Services.GeoLocation;
@@ -17,6 +18,7 @@ namespace IxriLia.App.Droid.Services
         readonly LocationTracking _locationTracking;
         readonly AppSettings _appSettings;
         private IGeolocator _geoLocator;
+        private EventHandler<PositionEventArgs> _positionChanged;
 
         public GeolocationService()
         {
@@ -24,7 +26,7 @@ namespace IxriLia.App.Droid.Services
             _appSettings = new AppSettings();
             _locationTracking = new LocationTracking(_appSettings, new LocationSender());
 
-            _geoLocator.PositionChanged += (sender, e) =>
+            _geoLocator.PositionChanged += _positionChanged = (sender, e) =>
                                                            {
                                                                _locationTracking.OnPositionChanged(e.Position.Longitude, e.Position.Latitude, e.Position.Accuracy, e.Position.Heading);
                                                                CheckKeepTracking(sender, e);
@@ -35,7 +37,7 @@ namespace IxriLia.App.Droid.Services
         {
             if (DateTime.Now >= _appSettings.TrackUntil)
             {
-                OnDestroy();
+                StopSelf();
             }
             else
             {
@@ -104,14 +106,15 @@ namespace IxriLia.App.Droid.Services
             return StartCommandResult.Sticky;
         }
 
-        private void StartListening()
+        private async void StartListening()
         {
             try
             {
-                _geoLocator.StartListeningAsync(TimeSpan.FromSeconds(10), 50, false, null);
+                await _geoLocator.StartListeningAsync(TimeSpan.FromSeconds(10), 50, false, null);
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                Crashes.TrackError(e);
             }
         }
 
@@ -124,6 +127,7 @@ namespace IxriLia.App.Droid.Services
 
         public override void OnDestroy()
         {
+            _geoLocator.PositionChanged -= _positionChanged;
             _geoLocator.StopListeningAsync();
             if ((int)global::Android.OS.Build.VERSION.SdkInt >= 26)
             {
