@@ -72,6 +72,9 @@ namespace Android.Graphics
             }
         }
 
+        /// <summary>Frees the pixels at once; the bitmap must not be used afterwards.</summary>
+        public void Recycle() => Skia.Dispose();
+
         public sealed class CompressFormat : Java.Lang.Object
         {
             private CompressFormat(SKEncodedImageFormat skia) { Skia = skia; }

@@ -50,6 +50,8 @@ namespace IxriLia.App.Droid
             {
                 // Output is always JPEG at quality 80, whatever the input format was.
                 resizedBitmap.Compress(Bitmap.CompressFormat.Jpeg, 80, ms);
+                resizedBitmap.Recycle();
+                originalImage.Recycle();
                 return ms.ToArray();
             }
         }
