@@ -37,15 +37,16 @@ namespace IxriLia.App.Droid
                                                             batterypercent = CrossBattery.Current.RemainingChargePercent
                                                         });
 
-            WebClient client = new WebClient();
+            using (WebClient client = new WebClient())
+            {
+                client.Headers.Add(HttpRequestHeader.ContentType, "application/json");
 
-            client.Headers.Add(HttpRequestHeader.ContentType, "application/json");
+                // UploadString blocks the calling thread and throws WebException on a network or HTTP
+                // error instead of returning false.
+                var response = client.UploadString(url, "POST", locationJson);
 
-            // UploadString blocks the calling thread and throws WebException on a network or HTTP
-            // error instead of returning false.
-            var response = client.UploadString(url, "POST", locationJson);
-
-            return response.Contains("true");
+                return response.Contains("true");
+            }
         }
     }
 }

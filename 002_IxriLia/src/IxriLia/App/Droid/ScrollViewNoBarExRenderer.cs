@@ -23,9 +23,8 @@ namespace IxriLia.App.Droid
         {
             base.OnElementChanged(e);
 
-            // Subscribes only on a first attachment; when an old element is present, the method
-            // returns here.
-            if (e.OldElement != null || Element == null)
+            // Returns here when the renderer is detached (no new element).
+            if (Element == null)
             {
                 return;
             }
