@@ -332,6 +332,9 @@ namespace Android.Content.Res
         public Java.IO.FileDescriptor FileDescriptor { get; }
         public long StartOffset { get; }
         public long Length { get; }
+
+        /// <summary>The descriptor here names the asset's file and holds no open handle, so there is nothing to close.</summary>
+        public void Close() { }
     }
 }
 

@@ -138,6 +138,15 @@ namespace Android.Media
             MainThread.Current.Post(RenderFirstFrame);
         }
 
+        /// <summary>Stops playing and lets go of the listeners and the display.</summary>
+        public void Release()
+        {
+            _started = false;
+            _prepared = null;
+            _info = null;
+            _display = null;
+        }
+
         private void RenderFirstFrame()
         {
             if (_rendering || !_started || _display == null) return;

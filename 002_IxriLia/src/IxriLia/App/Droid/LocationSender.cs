@@ -37,16 +37,15 @@ namespace IxriLia.App.Droid
                                                             batterypercent = CrossBattery.Current.RemainingChargePercent
                                                         });
 
-            using (WebClient client = new WebClient())
-            {
-                client.Headers.Add(HttpRequestHeader.ContentType, "application/json");
+            using WebClient client = new WebClient();
 
-                // UploadString blocks the calling thread and throws WebException on a network or HTTP
-                // error instead of returning false.
-                var response = client.UploadString(url, "POST", locationJson);
+            client.Headers.Add(HttpRequestHeader.ContentType, "application/json");
 
-                return response.Contains("true");
-            }
+            // UploadString blocks the calling thread and throws WebException on a network or HTTP
+            // error instead of returning false.
+            var response = client.UploadString(url, "POST", locationJson);
+
+            return response.Contains("true");
         }
     }
 }

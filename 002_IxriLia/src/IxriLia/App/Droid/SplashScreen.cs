@@ -79,6 +79,12 @@ namespace IxriLia.App.Droid
             StartActivity(new Intent(this, typeof(MainActivity)));
         }
 
+        protected override void OnDestroy()
+        {
+            _player?.Release();
+            base.OnDestroy();
+        }
+
         protected override void OnNewIntent(Intent intent)
         {
             base.OnNewIntent(intent);
@@ -123,6 +129,7 @@ namespace IxriLia.App.Droid
             // Offset and length are needed because the descriptor covers the whole package file,
             // not just this asset.
             _player.SetDataSource(fd.FileDescriptor, fd.StartOffset, fd.Length);
+            fd.Close(); // the player keeps its own copy of the descriptor
             // Prepare is synchronous and blocks the UI thread until the clip is ready.
             _player.Prepare();
             _player.Start();
