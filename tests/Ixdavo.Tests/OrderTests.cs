@@ -27,7 +27,7 @@ namespace Ixdavo.Tests
         public void J9_OrderNowListsCategoriesProductsMorePagesAndSearch()
         {
             using var server = new ServerProcess();
-            var run = PhoneProcess.Run(server, Build.TempDir(), With(ToShop, "tap 5", "menu", "tap 14", "tap 3", "type 2 milk", "tap 2"));
+            var run = PhoneProcess.Run(server, Build.TempDir(), With(ToShop, "tap 5", "menu", "tap 14", "tap 3", "type 2 milk", "tap 2", "type 2 milk & eggs", "tap 2"));
 
             var order = PhoneProcess.After(run, "tap 6");
             Assert.DoesNotContain("error", order);
@@ -45,6 +45,7 @@ namespace Ixdavo.Tests
             var milk = PhoneProcess.After(run, "tap 2");
             Assert.Contains("Whole Milk", milk);
             Assert.DoesNotContain("Bread", milk);
+            Assert.True(server.Received("&search=milk+%26+eggs&page=1")); // the whole text, and the page after it
         }
 
         [Fact]

@@ -98,10 +98,11 @@ namespace Ixdavo.Tests
         {
             using var server = new ServerProcess();
             var run = PhoneProcess.Run(server, null, "link https://www.ixdavo.example/order?shopname=Kensal%20Grocers", "back",
-                "link https://www.ixdavo.example/order?shopname=Nowhere");
+                "link https://www.ixdavo.example/order?shopname=Nowhere", "link https://www.ixdavo.example/order?shopname=Kensal%20Grocers%20%26%20Deli");
 
             Assert.Contains("Vegetables", PhoneProcess.After(run, "link https://www.ixdavo.example/order?shopname=Kensal%20Grocers"));
             Assert.Contains("== Home ==", PhoneProcess.After(run, "link https://www.ixdavo.example/order?shopname=Nowhere"));
+            Assert.Contains("== Home ==", PhoneProcess.After(run, "link https://www.ixdavo.example/order?shopname=Kensal%20Grocers%20%26%20Deli")); // not Kensal Grocers
         }
 
         [Fact]

@@ -42,6 +42,13 @@ namespace Ixdavo.Tests
             var mapCentre = PhoneProcess.After(t, "tap 2");
             Assert.Contains("Current Location", mapCentre);
             Assert.Contains("Kensal Grocers", mapCentre);
+
+            // A device whose culture writes a decimal comma (de-DE): the server still gets 51.53, not 51,53.
+            System.Environment.SetEnvironmentVariable("LC_ALL", "de_DE.UTF-8");
+            try { PhoneProcess.Run(_server, null, "location 51.53 -0.22", "tap 6", "tap 4"); }
+            finally { System.Environment.SetEnvironmentVariable("LC_ALL", null); }
+            Assert.True(_server.Received("ShopSearchPosition?latitude=51.53&longitude=-0.22"));
+            Assert.True(_server.Received("AreaPins?latitude=51.53&longitude=-0.22&radiuskm=0.804672"));
         }
 
         [Fact]

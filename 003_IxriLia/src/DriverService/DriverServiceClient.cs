@@ -15,12 +15,12 @@ namespace DriverService
             string token,
             long orderid)
         {
-            return await _client.GetAsync($"AcceptDeliveryWithMessage?token={token}&orderid={orderid}", new InviteResponse());
+            return await _client.GetAsync($"AcceptDeliveryWithMessage?token={HttpUtility.UrlEncode(token)}&orderid={orderid}", new InviteResponse());
         }
 
         public async System.Threading.Tasks.Task<bool> CancelDeliveryAsync(string token, long orderid)
         {
-            return await _client.GetAsync($"CancelDelivery?token={token}&orderid={orderid}", false);
+            return await _client.GetAsync($"CancelDelivery?token={HttpUtility.UrlEncode(token)}&orderid={orderid}", false);
         }
 
         public async System.Threading.Tasks.Task<CompleteOrderResponse> CompleteDeliveryWithTimespanAsync(
@@ -46,7 +46,7 @@ namespace DriverService
 
         public async System.Threading.Tasks.Task<IxriLia.App.Data.Models.AllDeliveryDetails> GetAllAssignedDeliveryDetailsAsync(string token)
         {
-            return await _client.GetAsync<IxriLia.App.Data.Models.AllDeliveryDetails>("AllAssignedDeliveryDetails?token=" + token,
+            return await _client.GetAsync<IxriLia.App.Data.Models.AllDeliveryDetails>("AllAssignedDeliveryDetails?token=" + HttpUtility.UrlEncode(token),
                 default(IxriLia.App.Data.Models.AllDeliveryDetails));
         }
 
@@ -58,32 +58,32 @@ namespace DriverService
         {
             return
                 await
-                    _client.GetAsync($"DeliveryInvites?token={token}&latitude={latitude}&longitude={longitude}",
+                    _client.GetAsync(FormattableString.Invariant($"DeliveryInvites?token={HttpUtility.UrlEncode(token)}&latitude={latitude}&longitude={longitude}"),
                         default(List<DeliveryInvite>));
         }
 
         public async System.Threading.Tasks.Task<DeliveryInviteDetails> GetInviteDetailsAsync
             (string token, long orderid, double latitude, double longitude)
         {
-            return await _client.GetAsync($"InviteDetails?token={token}&orderid={orderid}&latitude={latitude}&longitude={longitude}",
+            return await _client.GetAsync(FormattableString.Invariant($"InviteDetails?token={HttpUtility.UrlEncode(token)}&orderid={orderid}&latitude={latitude}&longitude={longitude}"),
                 new DeliveryInviteDetails());
         }
 
         public async System.Threading.Tasks.Task<bool> InviteReceivedAsync(string token, long inviteid)
         {
-            return await _client.GetAsync($"InviteReceived?token={token}&inviteid={inviteid}", false);
+            return await _client.GetAsync($"InviteReceived?token={HttpUtility.UrlEncode(token)}&inviteid={inviteid}", false);
         }
 
         public async System.Threading.Tasks.Task<bool> PhoneHomeAsync(string token, string deviceid, string info)
         {
-            return await _client.GetAsync("PhoneHome?token=" + token + "&deviceid=" + deviceid + "&info=" + HttpUtility.UrlEncode(info), false);
+            return await _client.GetAsync("PhoneHome?token=" + HttpUtility.UrlEncode(token) + "&deviceid=" + HttpUtility.UrlEncode(deviceid) + "&info=" + HttpUtility.UrlEncode(info), false);
         }
 
         public async System.Threading.Tasks.Task<bool> ReceiveLocationAsync(string token, double latitude, double longitude, double? accuracy, double? heading)
         {
             return
                 await
-                    _client.GetAsync($"ReceiveLocation?token={token}&latitude={latitude}&longitude={longitude}&accuracy={accuracy}&heading={heading}",
+                    _client.GetAsync(FormattableString.Invariant($"ReceiveLocation?token={HttpUtility.UrlEncode(token)}&latitude={latitude}&longitude={longitude}&accuracy={accuracy}&heading={heading}"),
                         false);
         }
 
@@ -95,7 +95,7 @@ namespace DriverService
             int choice3)
         {
             return
-                await _client.GetAsync($"RejectDeliveryChoice?token={token}&orderid={orderid}&choice1={choice1}&choice2={choice2}&choice3={choice3}", new InviteResponse());
+                await _client.GetAsync($"RejectDeliveryChoice?token={HttpUtility.UrlEncode(token)}&orderid={orderid}&choice1={choice1}&choice2={choice2}&choice3={choice3}", new InviteResponse());
 
         }
     }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
+using System.Web;
 using Ixdavo.App.Data.MockServices;
 
 namespace OrderService
@@ -53,7 +54,7 @@ namespace OrderService
             double radiuskm)
         {
             return
-                await _client.GetAsync($"AreaPins?latitude={latitude}&longitude={longitude}&radiuskm={radiuskm}",
+                await _client.GetAsync(FormattableString.Invariant($"AreaPins?latitude={latitude}&longitude={longitude}&radiuskm={radiuskm}"),
                     new ObservableCollection<TrackingResult.MapPin>());
         }
 
@@ -88,26 +89,26 @@ namespace OrderService
             string search,
             int page)
         {
-            return await _client.GetAsync($"Products?shopgroupId={shopgroupId}&categoryid={categoryid}&subcategoryid={subcategoryid}&search={search}&page={page}", new List<IxriLia.App.Data.Models.ProductCategory>());
+            return await _client.GetAsync($"Products?shopgroupId={shopgroupId}&categoryid={categoryid}&subcategoryid={subcategoryid}&search={HttpUtility.UrlEncode(search)}&page={page}", new List<IxriLia.App.Data.Models.ProductCategory>());
         }
 
         public async Task<IxriLia.App.Data.Models.OrderDetailsInfo> GetOrderDetailsInfoAsync(
            long orderId, string userToken, string username)
         {
-            return await _client.GetAsync($"OrderDetailsInfo?orderid={orderId}&userToken={userToken}&username={username}",
+            return await _client.GetAsync($"OrderDetailsInfo?orderid={orderId}&userToken={HttpUtility.UrlEncode(userToken)}&username={HttpUtility.UrlEncode(username)}",
                 new IxriLia.App.Data.Models.OrderDetailsInfo());
         }
 
         public async Task<UserProfile> GetProfileAsync(string userToken, string username)
         {
             return
-                await _client.GetAsync("Profile?userToken=" + userToken + "&username=" + username,
+                await _client.GetAsync("Profile?userToken=" + HttpUtility.UrlEncode(userToken) + "&username=" + HttpUtility.UrlEncode(username),
                     new UserProfile());
         }
 
         public async Task<ObservableCollection<string>> LookupPostcodeAsync(string postcode)
         {
-            return await _client.GetAsync("LookupPostcode?postcode=" + postcode, new ObservableCollection<string>());
+            return await _client.GetAsync("LookupPostcode?postcode=" + HttpUtility.UrlEncode(postcode), new ObservableCollection<string>());
         }
 
         public async Task<TrackingResult> OrderTrackingAsync(
@@ -116,7 +117,7 @@ namespace OrderService
             long orderId,
             string ordertoken)
         {
-            return await _client.GetAsync($"OrderTracking?userToken={userToken}&username={username}&orderId={orderId}&ordertoken={ordertoken}",
+            return await _client.GetAsync($"OrderTracking?userToken={HttpUtility.UrlEncode(userToken)}&username={HttpUtility.UrlEncode(username)}&orderId={orderId}&ordertoken={HttpUtility.UrlEncode(ordertoken)}",
                 new TrackingResult() );
         }
 
@@ -144,21 +145,21 @@ namespace OrderService
         public async Task<IxriLia.App.Model.Orders.ShopSearchResults> ShopByNameAsync(string name)
         {
             return
-                await _client.GetAsync("ShopByName?name=" + name,
+                await _client.GetAsync("ShopByName?name=" + HttpUtility.UrlEncode(name),
                     new IxriLia.App.Model.Orders.ShopSearchResults());
         }
 
         public async Task<List<IxriLia.App.Model.Orders.ShopSearchResults>> ShopSearchAsync(string postcode)
         {
             return
-                await _client.GetAsync<List<IxriLia.App.Model.Orders.ShopSearchResults>>("ShopSearch?postcode=" + postcode,
+                await _client.GetAsync<List<IxriLia.App.Model.Orders.ShopSearchResults>>("ShopSearch?postcode=" + HttpUtility.UrlEncode(postcode),
                     null);
         }
 
         public async Task<List<IxriLia.App.Model.Orders.ShopSearchResults>> ShopSearchPositionAsync(double latitude, double longitude)
         {
             return
-                await _client.GetAsync<List<IxriLia.App.Model.Orders.ShopSearchResults>>($"ShopSearchPosition?latitude={latitude}&longitude={longitude}",
+                await _client.GetAsync<List<IxriLia.App.Model.Orders.ShopSearchResults>>(FormattableString.Invariant($"ShopSearchPosition?latitude={latitude}&longitude={longitude}"),
                     default(List<IxriLia.App.Model.Orders.ShopSearchResults>));
         }
     }
