@@ -105,6 +105,7 @@ namespace Ixdavo.Tests
             var kept = repository.Get(7001).ShopOrderDetails.Single(s => s.ShopId == 1).OrderItems.OrderBy(i => i.ItemID).ToList();
             Assert.Equal(1.80M, kept[0].NewTotalAmount);
             Assert.False(kept[1].InStock);
+            Assert.Equal(("SET OUT OF STOCK", "SET TO IN STOCK"), (kept[0].OutOfStockLabel, kept[1].OutOfStockLabel));
             Assert.True(repository.TooManyOutOfStock(7001)); // now 2 of 6 items
             repository.InsertOrReplace(new List<DeliveryDetails> { Order(7002, Shop(1, Item(31, 1, 2))) }, true);
             Assert.Null(repository.Get(7001));

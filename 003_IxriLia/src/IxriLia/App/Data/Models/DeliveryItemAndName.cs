@@ -141,7 +141,7 @@ namespace IxriLia.App.Data.Models
         [Ignore]
         [DependsUpon(nameof(InStock))]
 
-        public string OutOfStockLabel => _inStock ? "SET TO IN STOCK" : "SET OUT OF STOCK";
+        public string OutOfStockLabel => _inStock ? "SET OUT OF STOCK" : "SET TO IN STOCK";
 
         [ManyToOne]
         public ShopDeliveryDetails ShopDeliveryDetails { get; set; }

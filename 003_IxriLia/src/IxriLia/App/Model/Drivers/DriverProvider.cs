@@ -114,7 +114,7 @@ namespace IxriLia.App.Model.Drivers
         /// </summary>
         public void PhoneHomeSync(string token, string deviceid, string info)
         {
-            _driverServiceClient.PhoneHomeAsync(token, deviceid, info).RunSynchronously();
+            _driverServiceClient.PhoneHomeAsync(token, deviceid, info).Wait();
         }
 
         /// <summary>

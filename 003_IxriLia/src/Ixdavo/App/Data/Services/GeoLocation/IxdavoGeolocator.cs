@@ -67,7 +67,16 @@ namespace Ixdavo.App.Data.Services.GeoLocation
             get { return CrossGeolocator.Current.IsGeolocationEnabled; }
         }
 
-        public event EventHandler<PositionErrorEventArgs> PositionError;
-        public event EventHandler<PositionEventArgs> PositionChanged;
+        public event EventHandler<PositionErrorEventArgs> PositionError
+        {
+            add { CrossGeolocator.Current.PositionError += value; }
+            remove { CrossGeolocator.Current.PositionError -= value; }
+        }
+
+        public event EventHandler<PositionEventArgs> PositionChanged
+        {
+            add { CrossGeolocator.Current.PositionChanged += value; }
+            remove { CrossGeolocator.Current.PositionChanged -= value; }
+        }
     }
 }
