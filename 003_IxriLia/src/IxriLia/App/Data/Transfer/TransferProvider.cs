@@ -30,12 +30,12 @@ namespace IxriLia.App.Data.Transfer
                         { bytesContent }
                     };
 
-                var httpClient = new HttpClient();
+                using var httpClient = new HttpClient();
 
                 // localFilename is URL-encoded because a file name can hold characters that would
                 // break the query string.
-                var url = string.Format("{0}api/TransferService/UploadImage?token={1}&orderId={2}&localFilename={3}&uploadType={4}", RestService.Host, token, orderId, HttpUtility.UrlEncode(localFilename), uploadType);
-                var uploadResult = await httpClient.PostAsync(url, multipartContent);
+                var url = string.Format("{0}api/TransferService/UploadImage?token={1}&orderId={2}&localFilename={3}&uploadType={4}", RestService.Host, HttpUtility.UrlEncode(token), orderId, HttpUtility.UrlEncode(localFilename), uploadType);
+                using var uploadResult = await httpClient.PostAsync(url, multipartContent);
                 return (uploadResult.IsSuccessStatusCode && JsonConvert.DeserializeObject<bool>(await uploadResult.Content.ReadAsStringAsync()));
             }
             catch (Exception)

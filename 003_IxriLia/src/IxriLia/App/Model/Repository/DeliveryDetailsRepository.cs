@@ -117,13 +117,13 @@ namespace IxriLia.App.Model.Repository
             DeliveryDetails existing = this.Get(deliveryDetails.OrderId);
             if (existing != null)
             {
+                deliveryDetails.ReceiptFilename = existing.ReceiptFilename;
+                deliveryDetails.ReceiptFilenames = existing.ReceiptFilenames;
+                deliveryDetails.CorrectPin = existing.CorrectPin;
+                deliveryDetails.DeliveredUtc = existing.DeliveredUtc;
+
                 foreach (ShopDeliveryDetails sd in deliveryDetails.ShopOrderDetails)
                 {
-                    deliveryDetails.ReceiptFilename = existing.ReceiptFilename;
-                    deliveryDetails.ReceiptFilenames = existing.ReceiptFilenames;
-                    deliveryDetails.CorrectPin = existing.CorrectPin;
-                    deliveryDetails.DeliveredUtc = existing.DeliveredUtc;
-
                     ShopDeliveryDetails sdEx = existing.ShopOrderDetails.SingleOrDefault(s => s.ShopId == sd.ShopId);
 
                     if (sdEx != null)
@@ -167,7 +167,7 @@ namespace IxriLia.App.Model.Repository
                         orderDeliveryDetails.ReceiptFilenames = "";
 
                     }
-                    if (!orderDeliveryDetails.ReceiptFilenames.Contains(receiptFilename))
+                    if (!orderDeliveryDetails.ReceiptFilenames.Split(';').Contains(receiptFilename))
                     {
                         orderDeliveryDetails.ReceiptFilenames += ";" + receiptFilename;
                     }
@@ -222,10 +222,12 @@ namespace IxriLia.App.Model.Repository
                 using (SQLiteConnection dbConnection = DependencyService.Get<ISQLite>().GetConnection())
                 {
                     var order = dbConnection.GetWithChildren<DeliveryDetails>(orderId, true);
-                    var valTotal = order.ShopOrderDetails.Sum(s => s.OrderItems.Where(oi => !oi.InStock).Sum(oi => oi.MaxNewTotalPrice)) /
-                                   order.ShopOrderDetails.Sum(s => s.OrderItems.Sum(oi => oi.MaxNewTotalPrice));
-                    decimal qtyTotal = order.ShopOrderDetails.Sum(s => s.OrderItems.Where(oi => !oi.InStock).Sum(oi => (decimal)oi.Quantity)) /
-                                       order.ShopOrderDetails.Sum(s => s.OrderItems.Sum(oi => (decimal)oi.Quantity));
+                    var valAll = order.ShopOrderDetails.Sum(s => s.OrderItems.Sum(oi => oi.MaxNewTotalPrice));
+                    var qtyAll = order.ShopOrderDetails.Sum(s => s.OrderItems.Sum(oi => (decimal)oi.Quantity));
+                    var valTotal = valAll == 0 ? 0 : order.ShopOrderDetails.Sum(s => s.OrderItems.Where(oi => !oi.InStock).Sum(oi => oi.MaxNewTotalPrice)) /
+                                   valAll;
+                    decimal qtyTotal = qtyAll == 0 ? 0 : order.ShopOrderDetails.Sum(s => s.OrderItems.Where(oi => !oi.InStock).Sum(oi => (decimal)oi.Quantity)) /
+                                       qtyAll;
                     return valTotal > (decimal)0.25 || qtyTotal > (decimal)0.25;
 
                 }
