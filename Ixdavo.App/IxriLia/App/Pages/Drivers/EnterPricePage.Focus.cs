@@ -8,17 +8,17 @@ namespace IxriLia.App.Pages.Drivers
         /// <summary>
         /// Every handler ignores both parameters and only moves the cursor to another input box.
         /// </summary>
-        private void Done(EditPriceBoxViewModel shopDetailsMenuItem, string arg)
+        private void FocusSubstitutionName(EditPriceBoxViewModel sender, string arg)
         {
             SubstitutionName.Focus ();
         }
 
-        private async void Done2(EditPriceBoxViewModel shopDetailsMenuItem, string arg)
+        private async void FocusQuantity(EditPriceBoxViewModel sender, string arg)
         {
             Quantity.Focus ();
         }
 
-        private async void Done3(EditPriceBoxViewModel shopDetailsMenuItem, string arg)
+        private async void FocusPrice(EditPriceBoxViewModel sender, string arg)
         {
             EditPriceEntry.Focus ();
         }

@@ -25,18 +25,18 @@ namespace IxriLia.App.Pages.Drivers
         protected override void OnAppearing()
         {
             base.OnAppearing();
-            MessagingHelper.Subscribe<EditPriceBoxViewModel>(this, MessagingHelper.Message.FocusOnEntryBox, (shopDetailsMenuItem, arg) =>
+            MessagingHelper.Subscribe<EditPriceBoxViewModel>(this, MessagingHelper.Message.FocusOnEntryBox, (sender, arg) =>
             {
                 SubstitutionName.Focus();
             });
 
-            MessagingHelper.Subscribe<EditPriceBoxViewModel>(this, MessagingHelper.Message.FocusOnEntryQuantity, async (shopDetailsMenuItem, arg) =>
+            MessagingHelper.Subscribe<EditPriceBoxViewModel>(this, MessagingHelper.Message.FocusOnEntryQuantity, async (sender, arg) =>
             {
                 Quantity.Focus();
 
             });
 
-            MessagingHelper.Subscribe<EditPriceBoxViewModel>(this, MessagingHelper.Message.FocusOnEditBoxPrice, async (shopDetailsMenuItem, arg) =>
+            MessagingHelper.Subscribe<EditPriceBoxViewModel>(this, MessagingHelper.Message.FocusOnEditBoxPrice, async (sender, arg) =>
             {
                 EditPriceEntry.Focus();
             });
