@@ -82,7 +82,7 @@ namespace IxriLia.App
         {
         }
 
-        private void HideSidebar(object arg1, string arg2)
+        private void ToggleSidebar(object arg1, string arg2)
         {
             IsPresented = !IsPresented;
             UpdateButtonLabel();
@@ -109,7 +109,7 @@ namespace IxriLia.App
             MessagingHelper.Subscribe<ViewModels.InvitePageViewModel>(this, MessagingHelper.Message.NavigateTo, NavigateTo);
             MessagingHelper.Subscribe<object>(this, MessagingHelper.Message.NavigateTo, NavigateTo);
             MessagingHelper.Subscribe<ViewModels.DeliveryDetailsViewModel>(this, MessagingHelper.Message.NavigateTo, NavigateTo);
-            MessagingHelper.Subscribe<object>(this, MessagingHelper.Message.HideSidebar, HideSidebar);
+            MessagingHelper.Subscribe<object>(this, MessagingHelper.Message.HideSidebar, ToggleSidebar);
             _firstLoad = false;
             base.OnAppearing();
         }

@@ -20,7 +20,7 @@ namespace IxriLia.App
             Title = "Order";
             Detail = new OrderPageFactory().GetDefault();
 
-            MessagingHelper.Subscribe<object>(this, MessagingHelper.Message.ToggleSidebar, (sendr, args) => { try { IsPresented = !IsPresented; } catch (Exception) { } });
+            MessagingHelper.Subscribe<object>(this, MessagingHelper.Message.ToggleSidebar, (sender, args) => { try { IsPresented = !IsPresented; } catch (Exception) { } });
 
             NavigationPage.SetHasNavigationBar(this, false); //Android MD NPE protection
             NavigationPage.SetBackButtonTitle(this, ""); //ios title protection

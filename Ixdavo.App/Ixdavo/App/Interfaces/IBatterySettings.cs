@@ -6,6 +6,6 @@ namespace Ixdavo.App.Interfaces
         /// <summary>
         /// Kept apart from StartSetting so callers can check the state before acting.
         /// </summary>
-        bool CheckIsEnableBatteryOptimizations();
+        bool IsIgnoringBatteryOptimizations();
     }
 }

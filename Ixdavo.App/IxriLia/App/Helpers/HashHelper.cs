@@ -7,6 +7,6 @@ namespace IxriLia.App.Helpers
         /// <summary>
         /// Returns the MD5 digest of the text. Equal inputs always give equal strings.
         /// </summary>
-        public static string SimpleHash(string read) => xBrainLab.Security.Cryptography.MD5.GetHashString(read);
+        public static string SimpleHash(string text) => xBrainLab.Security.Cryptography.MD5.GetHashString(text);
     }
 }

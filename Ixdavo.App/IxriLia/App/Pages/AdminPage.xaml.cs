@@ -12,7 +12,7 @@ namespace IxriLia.App.Pages
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class AdminPage : ContentPage
 	{
-        private int _url = 1;
+        private int _urlIndex = 1;
 
 		public AdminPage (AdminViewModel adminPageViewModel, IAlertController alertController, IAppSettings settings)
 		{
@@ -27,8 +27,8 @@ namespace IxriLia.App.Pages
 
 		void Button_OnClicked(object sender, EventArgs e)
 		{
-			_url = (_url + 1) % 4;
-			switch (_url)
+			_urlIndex = (_urlIndex + 1) % 4;
+			switch (_urlIndex)
 			{
 				case 0:
                     this.WebView.Source = new UrlWebViewSource { Url = "https://www.google.co.uk/maps" };

@@ -10,7 +10,7 @@ namespace IxriLia.App.Pages
         public HomePage()
         {
             InitializeComponent();
-            BindingContext = new MainPageViewModel();
+            BindingContext = new HomePageViewModel();
         }
 
     }

@@ -36,12 +36,12 @@ namespace IxriLia.App.Pages
 
         public LoginPage WithLogin()
         {
-            _loginViewModel.RegisterationFields(false);
+            _loginViewModel.RegistrationFields(false);
             return this;
         }
         public LoginPage WithRegister()
         {
-            _loginViewModel.RegisterationFields(true);
+            _loginViewModel.RegistrationFields(true);
             return this;
         }
 

@@ -16,13 +16,13 @@ namespace IxriLia.App.Pages
 
             InitializeComponent();
 
-            AccordionView1.SetBinding(AccordionView.ItemsSourceProperty, "Categories");
+            CategoryAccordion.SetBinding(AccordionView.ItemsSourceProperty, "Categories");
 
-            AccordionView1.Template.SetBinding(AccordionSectionView.TitleProperty, "Text");
-            AccordionView1.Template.SetBinding(AccordionSectionView.CategoryColourProperty, new Binding("BackgroundColor", BindingMode.TwoWay, new StringToColorConverter()));
-            AccordionView1.Template.SetBinding(AccordionSectionView.ItemsSourceProperty, "SubNavButtons");
-            AccordionView1.Template.SetBinding(AccordionSectionView.CategoryImageProperty, "CategoryImage");
-              AccordionView1.BindingContext = orderPageViewModel;
+            CategoryAccordion.Template.SetBinding(AccordionSectionView.TitleProperty, "Text");
+            CategoryAccordion.Template.SetBinding(AccordionSectionView.CategoryColourProperty, new Binding("BackgroundColor", BindingMode.TwoWay, new StringToColorConverter()));
+            CategoryAccordion.Template.SetBinding(AccordionSectionView.ItemsSourceProperty, "SubNavButtons");
+            CategoryAccordion.Template.SetBinding(AccordionSectionView.CategoryImageProperty, "CategoryImage");
+              CategoryAccordion.BindingContext = orderPageViewModel;
         }
  
        

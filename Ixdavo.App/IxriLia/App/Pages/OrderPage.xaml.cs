@@ -110,17 +110,17 @@ namespace IxriLia.App.Pages
             _orderPageViewModel.UpdateCartTotals();
         }
 
-        private async void ChangePage(CategoryNavButton categories, string s)
+        private async void ChangePage(CategoryNavButton category, string s)
         {
-            if (_categoryId == categories.CategoryID && _subcategoryId == categories.SubcategoryID && _searchQuery == "")
+            if (_categoryId == category.CategoryID && _subcategoryId == category.SubcategoryID && _searchQuery == "")
             {
                 return;
             }
 
-            _categoryId = categories.CategoryID;
-            _subcategoryId = categories.SubcategoryID;
+            _categoryId = category.CategoryID;
+            _subcategoryId = category.SubcategoryID;
             _searchQuery = "";
-            _morePages = !categories.SubcategoryID.HasValue;
+            _morePages = !category.SubcategoryID.HasValue;
 
             await RefreshProductListing();
         }
@@ -160,7 +160,7 @@ namespace IxriLia.App.Pages
                     var categoryListing = await _orderProvider.GetProducts(_orderPageViewModel.ShopGroupId.Value, _categoryId, _subcategoryId, _searchQuery, _page);
                     if (load != _load) return; // a newer listing has started: this page of results belongs to the old one
 
-                    GetProductsFromService(categoryListing);
+                    ShowProductListing(categoryListing);
                 }
             }
             catch (Exception e)
@@ -170,7 +170,7 @@ namespace IxriLia.App.Pages
             }            
         }
 
-        private void GetProductsFromService(ObservableCollection<ProductCategory> categoryListing)
+        private void ShowProductListing(ObservableCollection<ProductCategory> categoryListing)
         {
             var localProducts = _cartRepository.GetAllProducts();
 
@@ -221,9 +221,9 @@ namespace IxriLia.App.Pages
 
                 foreach (var product in productCategory.Products)
                 {
-                    var instock = localProducts.FirstOrDefault(c => c.ProductId == product.ProductId);
-                    if (instock != null)
-                        product.Quantity = instock.Quantity;
+                    var cartProduct = localProducts.FirstOrDefault(c => c.ProductId == product.ProductId);
+                    if (cartProduct != null)
+                        product.Quantity = cartProduct.Quantity;
                     stopwatch1.Start();
                     var productOrderCell = new ProductView()
                     { BindingContext = product };

@@ -24,7 +24,7 @@ namespace IxriLia.App.Pages
 		private readonly IIxdavoGeolocator _geolocator;
 		private readonly IOrderProvider _orderProvider;
 		private WelcomeViewModel _welcomeViewModel;
-		private int _timerThread;
+		private int _latestRegionChange;
 		private double _longitude;
 		private double _latitude;
 		private double _radius;
@@ -127,7 +127,7 @@ namespace IxriLia.App.Pages
 			Location.Text = "Current location";
 			_welcomeViewModel.NoLocation = false;
 
-			_welcomeViewModel.SearchPostion();
+			_welcomeViewModel.SearchPosition();
 			await _welcomeViewModel.GetLocationTextAsync();
 		}
 
@@ -173,7 +173,7 @@ namespace IxriLia.App.Pages
 
 				_welcomeViewModel.Position = position;
 				Location.Text = await _welcomeViewModel.GetLocationTextAsync();
-				_welcomeViewModel.SearchPostion();
+				_welcomeViewModel.SearchPosition();
 			}
 			catch (Exception)
 			{
@@ -223,15 +223,15 @@ namespace IxriLia.App.Pages
 				var longitude = _longitude = LocationMap.MapRegion.Center.Longitude;
 				var latitude = _latitude = LocationMap.MapRegion.Center.Latitude;
 				var radius = _radius = LocationMap.MapRegion.Radius.Kilometers;
-				var timerThread = _random.Next(999999999);
-				_timerThread = timerThread;
+				var regionChange = _random.Next(999999999);
+				_latestRegionChange = regionChange;
 
 				await Task.Delay(1000);
 
 				if (Math.Abs(longitude - LocationMap.MapRegion.Center.Longitude) < 0.0001
 				    && Math.Abs(latitude - LocationMap.MapRegion.Center.Latitude) < 0.0001
 				    && Math.Abs(radius - LocationMap.MapRegion.Radius.Kilometers) < 0.0001 
-				    && timerThread == _timerThread)
+				    && regionChange == _latestRegionChange)
 				{
 					GetAreaPins(_latitude, _longitude, _radius);
 				}
@@ -251,10 +251,10 @@ namespace IxriLia.App.Pages
 							.Select(p => p.Position.Longitude.GetHashCode())).OrderBy(hash => hash))
 					: 0;
 
-				var temp = pins != null ? CombineHashCodes(pins.Select(p => p.Lat.GetHashCode())
+				var fetched = pins != null ? CombineHashCodes(pins.Select(p => p.Lat.GetHashCode())
 					.Union(pins.Select(p => p.Lng.GetHashCode())).OrderBy(hash => hash)) : 0;
 
-				if (current == temp)
+				if (current == fetched)
 				{
 					return;
 				}

@@ -467,28 +467,28 @@ namespace IxriLia.App.ViewModels
         {
             try
             {
-                var success = await _driverProvider.CompleteDelivery(_settings.Token, OrderId, pin,
+                var response = await _driverProvider.CompleteDelivery(_settings.Token, OrderId, pin,
                     DeliveredUtc == DateTime.MinValue ? TimeSpan.Zero : DeliveredUtc.Subtract(DateTime.UtcNow),
                     DriverProvider.SerialiseDriverChanges(GetDriverChanges()), _settings.DeviceInfo);
-                if (success == null)
+                if (response == null)
                 {
                     await CheckOfflinePinValidity(pin);
                     return;
                 }
-                if (!success.Valid)
+                if (!response.Valid)
                 {
                     if (!string.IsNullOrEmpty(CorrectPin))
                     {
-                        await _alertController.ShowMessage(success.Message + ". Please contact us.");
+                        await _alertController.ShowMessage(response.Message + ". Please contact us.");
                         UpdateCorrectPin("");
                         return;
                     }
-                    await _alertController.ShowMessage(success.Message);
+                    await _alertController.ShowMessage(response.Message);
                     return;
                 }
-                if (!string.IsNullOrEmpty(success.Message))
+                if (!string.IsNullOrEmpty(response.Message))
                 {
-                    await _alertController.ShowMessage(success.Message);
+                    await _alertController.ShowMessage(response.Message);
                 }
                 _receiptPhotoViewModel.UploadPhoto();
                 ResetTrackingTime();

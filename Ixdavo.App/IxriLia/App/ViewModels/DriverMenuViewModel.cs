@@ -216,12 +216,12 @@ namespace IxriLia.App.ViewModels
         private void SubscribeToMessages()
         {
             MessagingHelper.Subscribe<object>(this, MessagingHelper.Message.RefreshDriverMenu, RefreshDriverMenu);
-            MessagingHelper.Subscribe<DriverMenuItem>(this, MessagingHelper.Message.OnAppearing, Callback);
-            MessagingHelper.Subscribe<InvitePageViewModel>(this, MessagingHelper.Message.OnAppearing, Callback);
+            MessagingHelper.Subscribe<DriverMenuItem>(this, MessagingHelper.Message.OnAppearing, DeselectOtherSide);
+            MessagingHelper.Subscribe<InvitePageViewModel>(this, MessagingHelper.Message.OnAppearing, DeselectOtherSide);
             MessagingHelper.Subscribe<Ixdavo.App.App>(this, MessagingHelper.Message.LocationSettingsAppThemeColorUpdated, (app, s) => NotifyProperty(nameof(LocationWarningVisible)));
         }
 
-        private void Callback(object sender, string param)
+        private void DeselectOtherSide(object sender, string param)
         {
             //Deselect other side...
             if (sender is InvitesMenuItem)

@@ -22,7 +22,7 @@ namespace IxriLia.App.ViewModels
         private readonly IPhoneCall _phoneCall;
         private DeliveryItemAndName _editDeliveryItem;
         private Entry _editPriceEntry;
-        private string _newPriceDecimal;
+        private string _newPrice;
         private string _newPriceError;
         private string _newPriceMessage;
         private bool _showEditBox;
@@ -125,8 +125,8 @@ namespace IxriLia.App.ViewModels
 
         public string NewPrice
         {
-            get => _newPriceDecimal;
-            set => SetProperty(ref _newPriceDecimal, value);
+            get => _newPrice;
+            set => SetProperty(ref _newPrice, value);
         }
 
         public string PurchasedQuantity
@@ -195,12 +195,12 @@ namespace IxriLia.App.ViewModels
             {
                 decimal totalPrice = ObtainTotalPrice ? newTotalAmount : newTotalAmount * PurchasedQuantityDecimal;
                 totalPrice = CompensateForNoDecimalPoint(totalPrice);
-                var maxNewToalPrice = string.IsNullOrEmpty(SubstitutionName)
+                var maxNewTotalPrice = string.IsNullOrEmpty(SubstitutionName)
                                           ? EditDeliveryItem.MaxNewTotalPrice
                                           : EditDeliveryItem.MaxSubstitutionPrice;
-                if (totalPrice > maxNewToalPrice)
+                if (totalPrice > maxNewTotalPrice)
                 {
-                    NewPriceError = $"Maximum cost is £{(ObtainTotalPrice ? maxNewToalPrice : maxNewToalPrice / PurchasedQuantityDecimal):0.00}";
+                    NewPriceError = $"Maximum cost is £{(ObtainTotalPrice ? maxNewTotalPrice : maxNewTotalPrice / PurchasedQuantityDecimal):0.00}";
                     return;
                 }
 

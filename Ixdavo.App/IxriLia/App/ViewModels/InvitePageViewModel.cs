@@ -189,12 +189,12 @@ namespace IxriLia.App.ViewModels
             set => SetProperty(ref _loading, value);
         }
 
-        private void ProcessAcceptOrRejectResponse(InviteResponse reponse)
+        private void ProcessAcceptOrRejectResponse(InviteResponse response)
         {
             Loading = false;
-            if (!string.IsNullOrEmpty(reponse.Message))
+            if (!string.IsNullOrEmpty(response.Message))
             {
-                _alertController.ShowMessage(reponse.Message);
+                _alertController.ShowMessage(response.Message);
             }
 
             _navigationController.PopAsync();

@@ -147,7 +147,7 @@ namespace IxriLia.App.ViewModels
 
             if(!ShowRegistrationFields)
             {
-                RegisterationFields(true);
+                RegistrationFields(true);
                 return;
             }
 
@@ -165,7 +165,7 @@ namespace IxriLia.App.ViewModels
             AuthResponse(await _authenticationProvider.TryRegister(Email, Password, FirstName, LastName, Postcode, MobilePhone, IsDriver));
         });
 
-        public void RegisterationFields(bool show)
+        public void RegistrationFields(bool show)
         {
             ShowRegistrationFields = show;
             PageTitle =  show ? "Register" : "Sign In";

@@ -87,12 +87,12 @@ namespace IxriLia.App.ViewModels
             {
                 MessagingHelper.Send(this, MessagingHelper.Message.UpdateProductList, this.SearchText);
             });
-            MessagingHelper.Subscribe<CategoryNavButton>(this, MessagingHelper.Message.RefreshOrderCategory, (categories, s) => 
+            MessagingHelper.Subscribe<CategoryNavButton>(this, MessagingHelper.Message.RefreshOrderCategory, (category, s) => 
             {
               try {
-                if (!categories.SubcategoryID.HasValue)
+                if (!category.SubcategoryID.HasValue)
                 {
-                    SelectedSubcategory = categories.SubNavButtons;
+                    SelectedSubcategory = category.SubNavButtons;
                 }
                 SearchText = "";
               } catch (Exception e) {
@@ -369,9 +369,9 @@ namespace IxriLia.App.ViewModels
             CategoriesLoading = true;
             try
             {
-                var _selectedCategories = await _orderProvider.GetCategories(ShopGroupId.Value);
-                Categories = _selectedCategories;
-                OrderNavButtons = _selectedCategories.Select(cat => new NavCategories(cat.SubNavButtons, cat.CategoryID, cat.Text)).ToList();
+                var categories = await _orderProvider.GetCategories(ShopGroupId.Value);
+                Categories = categories;
+                OrderNavButtons = categories.Select(cat => new NavCategories(cat.SubNavButtons, cat.CategoryID, cat.Text)).ToList();
             }
             catch (Exception e)
             {

@@ -218,7 +218,7 @@ namespace IxriLia.App.ViewModels
 
         public ICommand RetrySearchCommand => new Command( async () =>
         {
-            SearchPostion();
+            SearchPosition();
         });
 
         public bool MapIsVisible
@@ -374,7 +374,7 @@ namespace IxriLia.App.ViewModels
             set => SetProperty(ref _noLocation, value);
         }
 
-        public async void SearchPostion()
+        public async void SearchPosition()
         {
             Loading = true;
             try

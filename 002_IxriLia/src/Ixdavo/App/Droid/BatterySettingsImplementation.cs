@@ -9,7 +9,7 @@ namespace Ixdavo.App.Droid
 {
     public class BatterySettingsImplementation : IBatterySettings
     {
-        public bool CheckIsEnableBatteryOptimizations()
+        public bool IsIgnoringBatteryOptimizations()
         {
             try
             {

@@ -17,7 +17,7 @@ namespace IxriLia.App.Pages.Drivers
 		{
 			InitializeComponent();
 			WebViewAppHelp.RegisterCallback("OpenBatteryOptimisationSettings", callback => { batterySettings.StartSetting(); });
-			WebViewAppHelp.Source = $"https://help.courier.example/Help/DriverAppHelp.aspx?email={WebUtility.UrlEncode(appSettings.Email)}&nonavbar=true&deviceinfo={WebUtility.UrlEncode(appSettings.DeviceInfo)}&token={WebUtility.UrlEncode(appSettings.PreviousToken)}&IsIgnoringBatteryOptimisations={batterySettings.CheckIsEnableBatteryOptimizations()}";
+			WebViewAppHelp.Source = $"https://help.courier.example/Help/DriverAppHelp.aspx?email={WebUtility.UrlEncode(appSettings.Email)}&nonavbar=true&deviceinfo={WebUtility.UrlEncode(appSettings.DeviceInfo)}&token={WebUtility.UrlEncode(appSettings.PreviousToken)}&IsIgnoringBatteryOptimisations={batterySettings.IsIgnoringBatteryOptimizations()}";
 
 			MenuIcon.GestureRecognizers.Add(GetTapGestureRecogniser((sender, e) =>
 			{

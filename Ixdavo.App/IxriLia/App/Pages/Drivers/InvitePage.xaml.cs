@@ -22,7 +22,7 @@ namespace IxriLia.App.Pages.Drivers
             MessagingHelper.Subscribe<object>(this, MessagingHelper.Message.OrderAccepted, RefreshInviteMap);
         }
 
-        private async void RefreshInviteMap(object invitePageViewModel, string s) {
+        private async void RefreshInviteMap(object sender, string s) {
             try {
                 var position = new Position(_inviteViewModel.Latitude, _inviteViewModel.Longitude);
                 InviteMap.Pins.Add(new Pin { Type = PinType.Place, Position = position, Label = "Destination" });

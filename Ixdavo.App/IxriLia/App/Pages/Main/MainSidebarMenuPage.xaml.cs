@@ -6,7 +6,7 @@ namespace IxriLia.App.Pages.Main
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class MainSidebarMenuPage : ContentPage
     {
-        public MainSidebarMenuPage(ViewModels.WelcomeViewModel page1ViewModel)
+        public MainSidebarMenuPage(ViewModels.WelcomeViewModel welcomeViewModel)
         {
             PageAnimation = new FormsControls.Base.SlidePageAnimation
             {
@@ -14,7 +14,7 @@ namespace IxriLia.App.Pages.Main
                 Subtype = FormsControls.Base.AnimationSubtype.FromBottom
             };
 
-            BindingContext = page1ViewModel;
+            BindingContext = welcomeViewModel;
             InitializeComponent();
         }
 

@@ -87,7 +87,7 @@ namespace IxriLia.App.Pages.Order
             try
             {
                 var rowSpacing = 2;
-                var containerWidth = ProductsStackLayout.Width - CategoryScrollContainer.Margin.Left - CategoryScrollContainer.Margin.Right - 20;
+                var containerWidth = ProductsStackLayout.Width - CheckoutInfluenceScrollContainer.Margin.Left - CheckoutInfluenceScrollContainer.Margin.Right - 20;
                 // Before layout the width is not usable, so 340 is assumed instead.
                 if (containerWidth < 10) containerWidth = 340;
 
@@ -97,14 +97,14 @@ namespace IxriLia.App.Pages.Order
                 // Spreads the leftover row width across the gaps between tiles, with each tile
                 // being 110 plus spacing on both sides. For a width of 400: 402 % 114 = 60, three
                 // tiles fit, and the spacing is floor(60 / 2 / 2) + 2 = 17.
-                var rowModule = (spaceToFill % widthPerView);
-                var fitiments = Math.Floor(containerWidth / widthPerView);
-                var paddingValue = Math.Floor(rowModule / Math.Max(fitiments - 1, 1) / 2) + rowSpacing;
+                var leftoverWidth = (spaceToFill % widthPerView);
+                var tilesPerRow = Math.Floor(containerWidth / widthPerView);
+                var spacing = Math.Floor(leftoverWidth / Math.Max(tilesPerRow - 1, 1) / 2) + rowSpacing;
 
 
                 var productFlowLayout = new FlowLayout()
                 {
-                    Spacing = paddingValue
+                    Spacing = spacing
                 };
 
                 // With no suggestions the section is hidden, and tiles added earlier are left in

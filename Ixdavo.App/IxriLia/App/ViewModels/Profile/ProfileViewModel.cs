@@ -32,10 +32,10 @@ namespace IxriLia.App.ViewModels.Profile
 
             CreditDisplay = "----";
 
-            GetProrfile();
+            GetProfile();
         }
 
-        private async Task GetProrfile()
+        private async Task GetProfile()
         {
             try
             {

@@ -6,15 +6,15 @@ using Xamarin.Forms;
 
 namespace IxriLia.App.ViewModels
 {
-    internal class MainPageViewModel : BaseViewModel
+    internal class HomePageViewModel : BaseViewModel
     {
         private int _count;
         private string _test;
 
 
-        public MainPageViewModel()
+        public HomePageViewModel()
         {
-            Button1Command = new Command(async () => {
+            ShowAlertCommand = new Command(async () => {
                 await UserDialogs.Instance.AlertAsync("Test alert", "Alert Title", "CHANGE ME!");
                 Test = "Returned from alert!";
             });
@@ -23,7 +23,7 @@ namespace IxriLia.App.ViewModels
             Count = 0;
         }
 
-        public ICommand Button1Command { get; set; }
+        public ICommand ShowAlertCommand { get; set; }
 
         public string Test
         {
