@@ -41,10 +41,9 @@ namespace Ixdavo.App
             MessagingHelper.Subscribe<object, object>(this, MessagingHelper.Message.ChangePageTransition,
                 (sender, arg) =>
                 {
-                    var t = (TransitionType)arg;
                     if (rootPage != null)
                     {
-                        rootPage.TransitionType = t;
+                        rootPage.TransitionType = (TransitionType)arg;
                     }
                 });
 

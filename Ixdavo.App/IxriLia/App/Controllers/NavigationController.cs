@@ -238,8 +238,7 @@ namespace IxriLia.App.Controllers
 
         public async Task PushNavigationPage(PageName pageName, bool animated)
         {
-            var page = GetPage(pageName);
-            await PushNavigationPage(page, animated);
+            await PushNavigationPage(GetPage(pageName), animated);
         }
 
         public async Task PushNavigationPage(Page page, bool animated)

@@ -18,9 +18,7 @@ namespace IxriLia.App.Library {
             if (Source == null)
 				return null;
 
-            var imageSource = ImageSource.FromResource (Source);
-
-			return imageSource;
+			return ImageSource.FromResource (Source);
 		}
 	}
 }

@@ -20,8 +20,7 @@ namespace IxriLia.App.Pages
 		private void ListView_OnItemTapped(object sender, ItemTappedEventArgs e)
 		{
 			if (e == null) return;
-			var lv = (ListView)sender;
-			lv.SelectedItem = null;
+			((ListView)sender).SelectedItem = null;
 		}
 
 		protected override void OnDisappearing()

@@ -87,11 +87,11 @@ namespace IxriLia.App.Pages
 		{
 			try
 			{
-				var status = await CrossPermissions.Current.RequestPermissionsAsync(Plugin.Permissions.Abstractions.Permission.LocationWhenInUse);
+				await CrossPermissions.Current.RequestPermissionsAsync(Plugin.Permissions.Abstractions.Permission.LocationWhenInUse);
 				var accessStatus = await CrossPermissions.Current.CheckPermissionStatusAsync(Plugin.Permissions.Abstractions.Permission.LocationWhenInUse);
 				if (accessStatus == PermissionStatus.Granted)
 				{
-					var current = _geolocator.DesiredAccuracy; ;
+					var current = _geolocator.DesiredAccuracy;
 					_geolocator.DesiredAccuracy = 5000;
 					_geolocator.DesiredAccuracy = current;
 
@@ -169,9 +169,8 @@ namespace IxriLia.App.Pages
 				}
 
 				var region = LocationMap.MapRegion.Center;
-				var position = new Position(region.Latitude, region.Longitude);
 
-				_welcomeViewModel.Position = position;
+				_welcomeViewModel.Position = new Position(region.Latitude, region.Longitude);
 				Location.Text = await _welcomeViewModel.GetLocationTextAsync();
 				_welcomeViewModel.SearchPosition();
 			}

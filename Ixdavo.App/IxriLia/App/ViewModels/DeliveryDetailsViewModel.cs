@@ -510,8 +510,7 @@ namespace IxriLia.App.ViewModels
 
         private async Task CheckOfflinePinValidity(string pin)
         {
-            var isValid = OfflinePinIsValid(pin);
-            if(isValid)
+            if(OfflinePinIsValid(pin))
             {
                 UpdateCorrectPin(pin);
                 await _alertController.ShowMessage("Pin is valid but you are offline. The pin has been saved and the customer can receive the order. Please confirm the order again when you have internet access.");
@@ -530,8 +529,7 @@ namespace IxriLia.App.ViewModels
         public bool OfflinePinIsValid(string pin)
         {
             var pattern = @"\A" + Regex.Escape(PublicPin).Replace("_", ".") + @"\z";
-            var pinIsCorrect = Regex.IsMatch(pin, pattern);
-            return pinIsCorrect;
+            return Regex.IsMatch(pin, pattern);
 
         }
 
@@ -539,8 +537,7 @@ namespace IxriLia.App.ViewModels
         {
             var order = _deliveryDetailsRepository.Get(OrderId);
             var items = order.ShopOrderDetails.SelectMany(s => s.OrderItems).Where(s => s.NewTotalAmount.HasValue || !s.InStock);
-            var changes = items.Select(s =>  new DriverChange{itemid = s.ItemID, value = s.InStock ? s.NewTotalAmount.Value : 0, substitutionName = s.SubstitutiionName, quantity = s.PurchasedQuantity });
-            return changes.ToArray();
+            return items.Select(s =>  new DriverChange{itemid = s.ItemID, value = s.InStock ? s.NewTotalAmount.Value : 0, substitutionName = s.SubstitutiionName, quantity = s.PurchasedQuantity }).ToArray();
         }
 
 

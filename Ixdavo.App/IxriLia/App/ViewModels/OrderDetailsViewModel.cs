@@ -404,8 +404,7 @@ namespace IxriLia.App.ViewModels
             if (confirmResult == "OK")
             {
                 Device.BeginInvokeOnMainThread(async () => {
-                    var paymentPageFactory = new OrderPaymentPageFactory();
-                    await _navigationController.Navigation.PushAsync((Page)paymentPageFactory.GetDefault(paymentMethod));
+                    await _navigationController.Navigation.PushAsync(new OrderPaymentPageFactory().GetDefault(paymentMethod));
                 } );
             }
             else

@@ -379,8 +379,7 @@ namespace IxriLia.App.ViewModels
             Loading = true;
             try
             {
-                var shopSearchResults = await _orderProvider.ShopSearch(Position.Latitude, Position.Longitude);
-                ShopSearchResults = shopSearchResults;
+                ShopSearchResults = await _orderProvider.ShopSearch(Position.Latitude, Position.Longitude);
 
                 _settings.SearchLatitude = Position.Latitude;
                 _settings.SearchLongitude = Position.Longitude;
@@ -403,8 +402,7 @@ namespace IxriLia.App.ViewModels
             Loading = true;
             try
             {
-                var shopSearchResults = await _orderProvider.ShopSearch(Postcode);
-                ShopSearchResults = shopSearchResults;
+                ShopSearchResults = await _orderProvider.ShopSearch(Postcode);
 
                 _settings.SearchLatitude = 0;
                 _settings.SearchLongitude = 0;

@@ -6,8 +6,8 @@ using Xamarin.Forms;
 namespace IxriLia.App.Pages.Drivers
 {
     /// <summary>
-    /// State for one question card. The Yes and No commands store an Answer, and every command
-    /// hides the answer buttons.
+    /// State for one question card. The Yes and No commands store an Answer; Yes, No and Number
+    /// hide the answer buttons, and Reset shows them again.
     /// </summary>
     public class QandA : BaseViewModel {
         string _question;
