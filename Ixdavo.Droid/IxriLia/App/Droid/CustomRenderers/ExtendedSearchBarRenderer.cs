@@ -3,9 +3,9 @@ using System.ComponentModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
-[assembly: ExportRenderer(typeof(IxriLia.App.Controls.CustomSearchBar), typeof(IxriLia.App.iOS.CustomRenderers.ExtendedSearchBarRenderer))]
+[assembly: ExportRenderer(typeof(IxriLia.App.Controls.CustomSearchBar), typeof(IxriLia.App.Droid.CustomRenderers.ExtendedSearchBarRenderer))]
 
-namespace IxriLia.App.iOS.CustomRenderers
+namespace IxriLia.App.Droid.CustomRenderers
 {
     public class ExtendedSearchBarRenderer : SearchBarRenderer
     {
