@@ -14,9 +14,7 @@ namespace Ixdavo.App.Droid
             try
             {
                 var pm = (PowerManager) Application.Context.GetSystemService(Context.PowerService);
-                bool isBatteryOptimized = pm.IsIgnoringBatteryOptimizations("com.IxriLia.app");
-
-                return isBatteryOptimized;
+                return pm.IsIgnoringBatteryOptimizations("com.IxriLia.app");
             }
             catch (Exception e)
             {

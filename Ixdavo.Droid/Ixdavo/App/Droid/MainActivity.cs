@@ -226,23 +226,23 @@ namespace Ixdavo.App.Droid
                 return;
 
             var notificationManager = (NotificationManager)GetSystemService(NotificationService);
-            CreateChannel1(notificationManager);
-            CreateChannel2(notificationManager);
-            CreateChannel3(notificationManager);
+            CreateMessagesChannel(notificationManager);
+            CreateSilentChannel(notificationManager);
+            CreateForegroundServiceChannel(notificationManager);
         }
 
-        private static void CreateChannel3(NotificationManager notificationManager)
+        private static void CreateForegroundServiceChannel(NotificationManager notificationManager)
         {
-            var channel3 = new NotificationChannel(GcmService.FOREGROUND_SERVICE_CHANNEL_ID, "Ixdavo Driver Alert", NotificationImportance.Default) { Description = "Ixdavo Driver Alert" };
-            channel3.EnableVibration(false);
-            channel3.SetSound(null, null);
-            notificationManager.CreateNotificationChannel(channel3);
+            var foregroundServiceChannel = new NotificationChannel(NotificationChannels.FOREGROUND_SERVICE_CHANNEL_ID, "Ixdavo Driver Alert", NotificationImportance.Default) { Description = "Ixdavo Driver Alert" };
+            foregroundServiceChannel.EnableVibration(false);
+            foregroundServiceChannel.SetSound(null, null);
+            notificationManager.CreateNotificationChannel(foregroundServiceChannel);
         }
 
-        private static void CreateChannel1(NotificationManager notificationManager)
+        private static void CreateMessagesChannel(NotificationManager notificationManager)
         {
-            var channel1 = new NotificationChannel(GcmService.IXDAVO_CHANNEL_ID, "Ixdavo Messages", NotificationImportance.Default) { Description = "Ixdavo Messages" };
-            channel1.EnableVibration(true);
+            var messagesChannel = new NotificationChannel(NotificationChannels.IXDAVO_CHANNEL_ID, "Ixdavo Messages", NotificationImportance.Default) { Description = "Ixdavo Messages" };
+            messagesChannel.EnableVibration(true);
             var vibrationPattern = new System.Collections.Generic.List<long>();
 
             for (int i = 510; i > 50; i -= 50)
@@ -250,24 +250,24 @@ namespace Ixdavo.App.Droid
                 vibrationPattern.Add(i);
             }
 
-            channel1.SetVibrationPattern(vibrationPattern.ToArray());
+            messagesChannel.SetVibrationPattern(vibrationPattern.ToArray());
 
             var audioAttributes = new AudioAttributes.Builder().SetContentType(AudioContentType.Sonification).SetUsage(AudioUsageKind.Notification).Build();
-            channel1.SetSound(RingtoneManager.GetDefaultUri(RingtoneType.Notification), audioAttributes);
-            notificationManager.CreateNotificationChannel(channel1);
+            messagesChannel.SetSound(RingtoneManager.GetDefaultUri(RingtoneType.Notification), audioAttributes);
+            notificationManager.CreateNotificationChannel(messagesChannel);
         }
 
-        private static void CreateChannel2(NotificationManager notificationManager)
+        private static void CreateSilentChannel(NotificationManager notificationManager)
         {
-            var channel2 = new NotificationChannel(GcmService.IXDAVO_SILENT_CHANNEL_ID, "Ixdavo Background", NotificationImportance.Default) { Description = "Ixdavo Background Messaging" };
-            channel2.EnableVibration(false);
-            channel2.SetSound(null, null);
-            notificationManager.CreateNotificationChannel(channel2);
+            var silentChannel = new NotificationChannel(NotificationChannels.IXDAVO_SILENT_CHANNEL_ID, "Ixdavo Background", NotificationImportance.Default) { Description = "Ixdavo Background Messaging" };
+            silentChannel.EnableVibration(false);
+            silentChannel.SetSound(null, null);
+            notificationManager.CreateNotificationChannel(silentChannel);
         }
 
     }
 
-    public class GcmService
+    public class NotificationChannels
     {
         public static readonly string IXDAVO_CHANNEL_ID = "ixdavo_notification";
         public static readonly string IXDAVO_SILENT_CHANNEL_ID = "ixdavo_silent";

@@ -16,8 +16,8 @@ namespace IxriLia.App.Droid
         /// Xamarin.Android needs this constructor to build the managed wrapper around the Java
         /// application object.
         /// </summary>
-        public MainApplication(System.IntPtr handle, JniHandleOwnership transer)
-          :base(handle, transer)
+        public MainApplication(System.IntPtr handle, JniHandleOwnership transfer)
+          :base(handle, transfer)
         {
             
         }

@@ -63,7 +63,7 @@ namespace IxriLia.App.Droid
                 && (!string.IsNullOrEmpty(data.phonehome) || !string.IsNullOrEmpty(data.trackseconds) || !string.IsNullOrEmpty(data.accuracy));
 
             ShowNotification(data, context, notificationManager,
-                background ? GcmService.IXDAVO_SILENT_CHANNEL_ID : GcmService.IXDAVO_CHANNEL_ID);
+                background ? NotificationChannels.IXDAVO_SILENT_CHANNEL_ID : NotificationChannels.IXDAVO_CHANNEL_ID);
         }
 
         private static void ShowNotification(NotificationData data, Context context, NotificationManager notificationManager, string channelId)

@@ -27,9 +27,7 @@ namespace IxriLia.App.Droid
 
             // true stores DateTime values as ticks; changing it would misread rows already
             // written.
-            var conn = new SQLiteConnection(path, true);
-
-            return conn;
+            return new SQLiteConnection(path, true);
         }
     }
 }

@@ -103,23 +103,20 @@ namespace IxriLia.App.Droid
         int ConvertPixelsToDp(float pixelValue)
         {
             // For example, 1080 px at density 3.0 gives 360 dp; the cast truncates.
-            var dp = (int)((pixelValue) / Resources.DisplayMetrics.Density);
-            return dp;
+            return (int)(pixelValue / Resources.DisplayMetrics.Density);
         }
 
-        private void Play(string fullPath)
+        private void Play(string assetName)
         {
-            var holder = _videoView.Holder;
-
             // The surface is created later, so the player's display is attached in SurfaceCreated
             // rather than here.
-            holder.AddCallback(this);
+            _videoView.Holder.AddCallback(this);
 
             _player = new MediaPlayer();
             _player.SetOnPreparedListener(this);
 
             // OpenFd works only for assets stored uncompressed in the package.
-            Android.Content.Res.AssetFileDescriptor fd = Assets.OpenFd(fullPath);
+            Android.Content.Res.AssetFileDescriptor fd = Assets.OpenFd(assetName);
 
             if(fd == null)
             {

@@ -26,8 +26,8 @@ namespace IxriLia.App.Droid.CustomRenderers
                 // skipped.
                 if (search_mag_icon > 0)
                 {
-                    Android.Views.View arrowButton = searchView.FindViewById(search_mag_icon);
-                    (arrowButton as ImageView).SetColorFilter(Color.FromHex("222").ToAndroid(), Android.Graphics.PorterDuff.Mode.SrcIn);
+                    Android.Views.View searchIcon = searchView.FindViewById(search_mag_icon);
+                    (searchIcon as ImageView).SetColorFilter(Color.FromHex("222").ToAndroid(), Android.Graphics.PorterDuff.Mode.SrcIn);
                 }
             }
         }

@@ -85,14 +85,14 @@ namespace IxriLia.App.Droid.Services
                          SetDesiredAccuracy();
                          StartListening();
                      }).Start();
-            if ((int)global::Android.OS.Build.VERSION.SdkInt >= 26)
+            if (global::Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
                 var notificationIntent = new Intent(this, typeof(Ixdavo.App.Droid.MainActivity));
                 notificationIntent.AddFlags(ActivityFlags.SingleTop);
                 const int pendingIntentId = 0;
                 PendingIntent pendingIntent =
                     PendingIntent.GetActivity(this, pendingIntentId, notificationIntent, PendingIntentFlags.Immutable);
-                var notification = new Notification.Builder(this, Ixdavo.App.Droid.GcmService.FOREGROUND_SERVICE_CHANNEL_ID)
+                var notification = new Notification.Builder(this, Ixdavo.App.Droid.NotificationChannels.FOREGROUND_SERVICE_CHANNEL_ID)
                                                    .SetContentTitle("Ixdavo Driver")
                                                    .SetContentText("You have an active Ixdavo order.")
                                                    .SetStyle(new Notification.BigTextStyle().BigText("You have an active Ixdavo order. Providing order tracking to the customer and Ixdavo."))
@@ -129,7 +129,7 @@ namespace IxriLia.App.Droid.Services
         {
             _geoLocator.PositionChanged -= _positionChanged;
             _geoLocator.StopListeningAsync();
-            if ((int)global::Android.OS.Build.VERSION.SdkInt >= 26)
+            if (global::Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
                 StopForeground(true);
             }

@@ -57,7 +57,7 @@ namespace IxriLia.App.Droid.Services
                 if (message != null)
                 {
                     // Handle new message stored in message.Message
-                    PubNubMessage data = JsonHelper.Deserialize<PubNubMessage>(((object)message.Message).ToString());
+                    PubNubMessage data = JsonHelper.Deserialize<PubNubMessage>(message.Message.ToString());
 
                     // The message must be JSON that deserializes with pn_gcm.data set. The context
                     // and manager are the ones captured at the first initialisation and are reused
