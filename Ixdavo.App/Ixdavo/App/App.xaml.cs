@@ -95,7 +95,7 @@ namespace Ixdavo.App
         {
             base.OnResume();
             Task.Delay(200).Wait();
-            MessagingHelper.Send(this, MessagingHelper.Message.AppIsResuming, "");
+            MessagingHelper.Send(this, MessagingHelper.Message.OnResume, "");
         }
 
         protected override void OnStart()

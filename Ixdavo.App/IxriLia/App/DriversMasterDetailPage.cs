@@ -105,11 +105,11 @@ namespace IxriLia.App
 
             ShowMenuBar();
 
-            MessagingHelper.Subscribe<ViewModels.DriverMenuItem>(this, MessagingHelper.Message.NavigateTo, NavigateTo);
-            MessagingHelper.Subscribe<ViewModels.InvitePageViewModel>(this, MessagingHelper.Message.NavigateTo, NavigateTo);
-            MessagingHelper.Subscribe<object>(this, MessagingHelper.Message.NavigateTo, NavigateTo);
-            MessagingHelper.Subscribe<ViewModels.DeliveryDetailsViewModel>(this, MessagingHelper.Message.NavigateTo, NavigateTo);
-            MessagingHelper.Subscribe<object>(this, MessagingHelper.Message.HideSidebar, ToggleSidebar);
+            MessagingHelper.Subscribe<ViewModels.DriverMenuItem>(this, MessagingHelper.Message.DriverPageSelect, NavigateTo);
+            MessagingHelper.Subscribe<ViewModels.InvitePageViewModel>(this, MessagingHelper.Message.DriverPageSelect, NavigateTo);
+            MessagingHelper.Subscribe<object>(this, MessagingHelper.Message.DriverPageSelect, NavigateTo);
+            MessagingHelper.Subscribe<ViewModels.DeliveryDetailsViewModel>(this, MessagingHelper.Message.DriverPageSelect, NavigateTo);
+            MessagingHelper.Subscribe<object>(this, MessagingHelper.Message.ToggleDriverSidebar, ToggleSidebar);
             _firstLoad = false;
             base.OnAppearing();
         }
@@ -221,7 +221,7 @@ namespace IxriLia.App
                 _inviteViewModel.ShopLongitude = orderdetails.ShopLongitude;
                 _inviteViewModel.MapIsVisible = orderdetails.MapIsVisible;
 
-                MessagingHelper.Send<object>(this, MessagingHelper.Message.GoogleMapsRequested, "");
+                MessagingHelper.Send<object>(this, MessagingHelper.Message.RefreshInviteMap, "");
             }
             catch (Exception)
             {
@@ -239,11 +239,11 @@ namespace IxriLia.App
 
         public void UnsubscribeMessaging()
         {
-            MessagingHelper.Unsubscribe<ViewModels.DriverMenuItem>(this, MessagingHelper.Message.NavigateTo);
-            MessagingHelper.Unsubscribe<ViewModels.InvitePageViewModel>(this, MessagingHelper.Message.NavigateTo);
-            MessagingHelper.Unsubscribe<ViewModels.DeliveryDetailsViewModel>(this, MessagingHelper.Message.NavigateTo);
-            MessagingHelper.Unsubscribe<object>(this, MessagingHelper.Message.NavigateTo);
-            MessagingHelper.Unsubscribe<object>(this, MessagingHelper.Message.HideSidebar);
+            MessagingHelper.Unsubscribe<ViewModels.DriverMenuItem>(this, MessagingHelper.Message.DriverPageSelect);
+            MessagingHelper.Unsubscribe<ViewModels.InvitePageViewModel>(this, MessagingHelper.Message.DriverPageSelect);
+            MessagingHelper.Unsubscribe<ViewModels.DeliveryDetailsViewModel>(this, MessagingHelper.Message.DriverPageSelect);
+            MessagingHelper.Unsubscribe<object>(this, MessagingHelper.Message.DriverPageSelect);
+            MessagingHelper.Unsubscribe<object>(this, MessagingHelper.Message.ToggleDriverSidebar);
         }
 
         public void OnAnimationStarted(bool isPopAnimation)

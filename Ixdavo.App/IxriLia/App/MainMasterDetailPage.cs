@@ -25,8 +25,8 @@ namespace IxriLia.App
 
         protected override void OnAppearing()
         {
-            MessagingHelper.Subscribe<object>(this, MessagingHelper.Message.ShowSidebar, ShowSidebar);
-            MessagingHelper.Subscribe<object>(this, MessagingHelper.Message.HideOrderSidebar, CloseSidebar);
+            MessagingHelper.Subscribe<object>(this, MessagingHelper.Message.OpenMainSidebar, ShowSidebar);
+            MessagingHelper.Subscribe<object>(this, MessagingHelper.Message.CloseMainSidebar, CloseSidebar);
             base.OnAppearing();
         }
 
@@ -38,8 +38,8 @@ namespace IxriLia.App
 
         public void UnsubscribeMessaging()
         {
-            MessagingHelper.Unsubscribe<object>(this, MessagingHelper.Message.ShowSidebar);
-            MessagingHelper.Unsubscribe<object>(this, MessagingHelper.Message.HideOrderSidebar);
+            MessagingHelper.Unsubscribe<object>(this, MessagingHelper.Message.OpenMainSidebar);
+            MessagingHelper.Unsubscribe<object>(this, MessagingHelper.Message.CloseMainSidebar);
         }
 
         private void ShowSidebar(object arg1, string arg2)

@@ -20,7 +20,7 @@ namespace IxriLia.App
             Title = "Order";
             Detail = new OrderPageFactory().GetDefault();
 
-            MessagingHelper.Subscribe<object>(this, MessagingHelper.Message.ToggleSidebar, (sender, args) => { try { IsPresented = !IsPresented; } catch (Exception) { } });
+            MessagingHelper.Subscribe<object>(this, MessagingHelper.Message.ShowOrderMenu, (sender, args) => { try { IsPresented = !IsPresented; } catch (Exception) { } });
 
             NavigationPage.SetHasNavigationBar(this, false); //Android MD NPE protection
             NavigationPage.SetBackButtonTitle(this, ""); //ios title protection
@@ -28,8 +28,8 @@ namespace IxriLia.App
 
         protected override void OnAppearing()
         {
-            MessagingHelper.Subscribe<CategoryNavButton>(this, MessagingHelper.Message.NavigateToCategory, NavigateTo);
-            MessagingHelper.Subscribe<NavCategories>(this, MessagingHelper.Message.NavigateToCategory, NavigateTo);
+            MessagingHelper.Subscribe<CategoryNavButton>(this, MessagingHelper.Message.ChangePage, NavigateTo);
+            MessagingHelper.Subscribe<NavCategories>(this, MessagingHelper.Message.ChangePage, NavigateTo);
             MessagingHelper.Subscribe<object>(this, MessagingHelper.Message.HideSidebar, HideSidebar);
             base.OnAppearing();
         }
@@ -41,8 +41,8 @@ namespace IxriLia.App
         }
         public void UnsubscribeMessaging()
         {
-            MessagingHelper.Unsubscribe<CategoryNavButton>(this, MessagingHelper.Message.NavigateToCategory);
-            MessagingHelper.Unsubscribe<NavCategories>(this, MessagingHelper.Message.NavigateToCategory);
+            MessagingHelper.Unsubscribe<CategoryNavButton>(this, MessagingHelper.Message.ChangePage);
+            MessagingHelper.Unsubscribe<NavCategories>(this, MessagingHelper.Message.ChangePage);
             MessagingHelper.Unsubscribe<object>(this, MessagingHelper.Message.HideSidebar);
         }
 

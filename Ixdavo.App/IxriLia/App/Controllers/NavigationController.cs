@@ -29,12 +29,12 @@ namespace IxriLia.App.Controllers
 
         private void SubscribeToMessages()
         {
-            MessagingHelper.Subscribe<ShopDeliveryDetails>(this, MessagingHelper.Message.ChangeDriverArea, async (shopDetailsMenuItem, arg) =>
+            MessagingHelper.Subscribe<ShopDeliveryDetails>(this, MessagingHelper.Message.DeliveryDetails, async (shopDetailsMenuItem, arg) =>
             {
                 await PushDriverPage(new DeliveryItemsPageFactory().GetDefault(shopDetailsMenuItem.OrderId, shopDetailsMenuItem.ShopId));
             });
 
-            MessagingHelper.Subscribe<object>(this, MessagingHelper.Message.ShowDriversStartPage, async (sender, arg) =>
+            MessagingHelper.Subscribe<object>(this, MessagingHelper.Message.GoToPageAtRoot, async (sender, arg) =>
             {
                 // The argument is matched without regard to case, and any value other than
                 // "drivers" is ignored.
@@ -44,7 +44,7 @@ namespace IxriLia.App.Controllers
                 }
             });
 
-            MessagingHelper.Subscribe<object>(this, MessagingHelper.Message.PushNotificationPage, async (sender, arg) =>
+            MessagingHelper.Subscribe<object>(this, MessagingHelper.Message.PushPage, async (sender, arg) =>
             {
                 await PushNotificationPage(arg);
             });

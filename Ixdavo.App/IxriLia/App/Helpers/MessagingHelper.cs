@@ -8,8 +8,7 @@ namespace IxriLia.App.Helpers
 
         /// <summary>
         /// Member names become the MessagingCenter keys through ToString, so sender and subscriber
-        /// must use the same member, or members of the same value: an alias below joins a sender's
-        /// name to its receiver's.
+        /// must use the same member.
         /// </summary>
         public enum Message
         {
@@ -52,50 +51,7 @@ namespace IxriLia.App.Helpers
             ShowErrorMessage,
             OrderExecuteJavascript,
             MoreDeliveryItemsLoaded,
-            ShowSidebar,
-            ToggleSidebar,
-            HideOrderSidebar,
-            AddressLookupSuccess,
-            OnAppearing,
-            HideSidebar,
-            GoogleMapsRequested,
-            GetLocationPermission,
-            FocusPriceBox,
-            FocusNumberBox,
-            AskForSubstitution,
-            NotificationPageReceived,
-            NAVIGATE,
-            AppIsResuming,
-
-            // Aliases: a sender's name joined to its receiver's.
-            SelectShop = GoToShop,
-            MenuHide = HideOrderSidebar,
-            RefreshCategory = HideOrderSidebar,
-            CategoryButtonChangePage = ChangePage,
-            NavigateToCategory = ChangePage,
-            UpdateProductList = SearchProducts,
-            ProductCartAdd = AddToCart,
-            OrderProductUpdated = AddToCart,
-            ProductCartRemove = RemoveFromCart,
-            OrderProductRemoved = RemoveFromCart,
-            ScrollToAddress = AddressLookupSuccess,
-            NavigateTo = OnAppearing,
-            HideMenu = HideSidebar,
-            DriverMenuCommand = HideSidebar,
-            DisplayInvites = RefreshDriverMenu,
-            AddOrder = RefreshDriverMenu,
-            OrderAccepted = GoogleMapsRequested,
-            ShowHelpPageJavascriptCommand = GetLocationPermission,
-            ChangeDriverArea = DeliveryDetails,
-            ShowDeliveryOrderItems = DeliveryDetails,
-            EditItemPrice = EnterPrice,
-            ZoomImage = ZoomProductImage,
-            FocusOnEditBoxPrice = FocusPriceBox,
-            FocusOnEntryQuantity = FocusNumberBox,
-            FocusOnEntryBox = AskForSubstitution,
-            PushNotificationPage = NotificationPageReceived,
-            ShowDriversStartPage = NAVIGATE,
-            LocationSettingsAppThemeColorUpdated = AppIsResuming
+            HideSidebar
 
         }
 

@@ -166,7 +166,7 @@ namespace IxriLia.App.Pages
         
         private void SubscribeMessaging()
         {
-            MessagingHelper.Subscribe<object>(this, MessagingHelper.Message.ScrollToAddress, (o, s) =>
+            MessagingHelper.Subscribe<object>(this, MessagingHelper.Message.FocusAddressPicker, (o, s) =>
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
@@ -177,7 +177,7 @@ namespace IxriLia.App.Pages
 
         public void UnsubscribeMessaging()
         {
-            MessagingHelper.Unsubscribe<object>(this, MessagingHelper.Message.ScrollToAddress);
+            MessagingHelper.Unsubscribe<object>(this, MessagingHelper.Message.FocusAddressPicker);
         }
 
         public void OnAnimationStarted(bool isPopAnimation)

@@ -66,11 +66,11 @@ namespace IxriLia.App.Pages
 
         protected override void OnAppearing()
         {
-            MessagingHelper.Subscribe<CategoryNavButton>(this, MessagingHelper.Message.CategoryButtonChangePage, ChangePage);
+            MessagingHelper.Subscribe<CategoryNavButton>(this, MessagingHelper.Message.ChangePage, ChangePage);
             MessagingHelper.Subscribe<OrderMasterDetailPage>(this, MessagingHelper.Message.OrderExecuteJavascript, ExecuteJavascript);
             MessagingHelper.Subscribe<OrderPageViewModel>(this, MessagingHelper.Message.SearchProducts, SearchProducts);
-            MessagingHelper.Subscribe<Product>(this, MessagingHelper.Message.ProductCartAdd, ChangeCart);
-            MessagingHelper.Subscribe<Product>(this, MessagingHelper.Message.ProductCartRemove, ChangeCart);
+            MessagingHelper.Subscribe<Product>(this, MessagingHelper.Message.AddToCart, ChangeCart);
+            MessagingHelper.Subscribe<Product>(this, MessagingHelper.Message.RemoveFromCart, ChangeCart);
 
             RefreshProductListing();
 
@@ -89,11 +89,11 @@ namespace IxriLia.App.Pages
 
         public void UnsubscribeMessaging()
         {            
-            MessagingHelper.Unsubscribe<CategoryNavButton>(this, MessagingHelper.Message.CategoryButtonChangePage);
+            MessagingHelper.Unsubscribe<CategoryNavButton>(this, MessagingHelper.Message.ChangePage);
             MessagingHelper.Unsubscribe<OrderMasterDetailPage>(this, MessagingHelper.Message.OrderExecuteJavascript);
             MessagingHelper.Unsubscribe<OrderPageViewModel>(this, MessagingHelper.Message.SearchProducts);
-            MessagingHelper.Unsubscribe<Product>(this, MessagingHelper.Message.ProductCartAdd);
-            MessagingHelper.Unsubscribe<Product>(this, MessagingHelper.Message.ProductCartRemove);
+            MessagingHelper.Unsubscribe<Product>(this, MessagingHelper.Message.AddToCart);
+            MessagingHelper.Unsubscribe<Product>(this, MessagingHelper.Message.RemoveFromCart);
         }
 
         private void ChangeCart(Product product, string arg)
@@ -297,7 +297,7 @@ namespace IxriLia.App.Pages
         {
             MenuIcon.GestureRecognizers.Add(GetTapGestureRecogniser(  (sender, e) => 
             {
-                MessagingHelper.Send<object>(this, MessagingHelper.Message.ToggleSidebar, "");
+                MessagingHelper.Send<object>(this, MessagingHelper.Message.ShowOrderMenu, "");
             }));
         }
 

@@ -47,7 +47,7 @@ namespace IxriLia.App.Pages
 
 			MenuIcon.GestureRecognizers.Add(GetTapGestureRecogniser((sender, e) =>
 			{
-				MessagingHelper.Send<object>(this, MessagingHelper.Message.ShowSidebar, "");
+				MessagingHelper.Send<object>(this, MessagingHelper.Message.OpenMainSidebar, "");
 			}));
 
 			LocationSearch.GestureRecognizers.Add(GetTapGestureRecogniser(async (sender, e) =>
@@ -194,7 +194,7 @@ namespace IxriLia.App.Pages
 
 				if (e.Item is ShopSearchResults searchResult)
 				{
-					MessagingHelper.Send(searchResult, MessagingHelper.Message.SelectShop, "");
+					MessagingHelper.Send(searchResult, MessagingHelper.Message.GoToShop, "");
 				}
 			}
 			catch (Exception)

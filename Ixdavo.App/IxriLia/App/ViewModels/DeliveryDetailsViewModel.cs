@@ -319,12 +319,12 @@ namespace IxriLia.App.ViewModels
             if (success)
             {
                 await _navigationController.PopAsync();
-                MessagingHelper.Send<object>(this, MessagingHelper.Message.AddOrder, "");
+                MessagingHelper.Send<object>(this, MessagingHelper.Message.RefreshDriverMenu, "");
                 return;
             }
 
             await _alertController.ShowMessage("Something went wrong.  You may need to try again.");
-            MessagingHelper.Send<object>(this, MessagingHelper.Message.AddOrder, "");
+            MessagingHelper.Send<object>(this, MessagingHelper.Message.RefreshDriverMenu, "");
         }
 
         public Place Place { get; set; }
@@ -505,7 +505,7 @@ namespace IxriLia.App.ViewModels
         private void ResetTrackingTime()
         {
             _settings.TrackUntil = DateTime.Now.AddMinutes(-5);
-            MessagingHelper.Send<object>(this, MessagingHelper.Message.AddOrder, "");
+            MessagingHelper.Send<object>(this, MessagingHelper.Message.RefreshDriverMenu, "");
         }
 
         private async Task CheckOfflinePinValidity(string pin)

@@ -41,9 +41,9 @@ namespace IxriLia.App.ViewModels
             _settings = settings;
             EditPriceBoxViewModel = editPriceBoxViewModel;
 
-            MessagingHelper.Subscribe<DeliveryItemAndName>(this, MessagingHelper.Message.EditItemPrice, GetNewPrice);
+            MessagingHelper.Subscribe<DeliveryItemAndName>(this, MessagingHelper.Message.EnterPrice, GetNewPrice);
             MessagingHelper.Subscribe<DeliveryItemAndName>(this, MessagingHelper.Message.OutOfStock, SetOutOfStock);
-            MessagingHelper.Subscribe<DeliveryItemAndName>(this, MessagingHelper.Message.ZoomImage, ProductImageTap);
+            MessagingHelper.Subscribe<DeliveryItemAndName>(this, MessagingHelper.Message.ZoomProductImage, ProductImageTap);
         }
 
         public EditPriceBoxViewModel EditPriceBoxViewModel { get; set; }

@@ -31,7 +31,7 @@ namespace IxriLia.App.ViewModels
         {
             MenuCommand = new Command(()=>
             {
-                MessagingHelper.Send(this, MessagingHelper.Message.OnAppearing, "");
+                MessagingHelper.Send(this, MessagingHelper.Message.DriverPageSelect, "");
             });
         }
 

@@ -156,7 +156,7 @@ namespace IxriLia.App.ViewModels
                 return new Command(async () =>
                 {
                     _settings.Token = "";
-                    MessagingHelper.Send<object>(this, MessagingHelper.Message.HideMenu, "");
+                    MessagingHelper.Send<object>(this, MessagingHelper.Message.ToggleDriverSidebar, "");
                     if (Device.Idiom.ToString() == "Tablet")
                         await Task.Delay(150);
                     await _navigationController.GoToPageAtRoot(PageName.Welcome);
@@ -170,7 +170,7 @@ namespace IxriLia.App.ViewModels
             {
                 return new Command(async () =>
                 {
-                    MessagingHelper.Send<object>(this, MessagingHelper.Message.HideMenu, "");
+                    MessagingHelper.Send<object>(this, MessagingHelper.Message.ToggleDriverSidebar, "");
                     if (Device.Idiom.ToString() == "Tablet")
                         await Task.Delay(150);
                     await _navigationController.GoToPageAtRoot(PageName.Welcome);
@@ -184,8 +184,8 @@ namespace IxriLia.App.ViewModels
             {
                 return new Command(() =>
                 {
-                    MessagingHelper.Send(this, MessagingHelper.Message.GetLocationPermission, "");
-                    MessagingHelper.Send<object>(this, MessagingHelper.Message.HideMenu, "");
+                    MessagingHelper.Send(this, MessagingHelper.Message.DriverLocationHelp, "");
+                    MessagingHelper.Send<object>(this, MessagingHelper.Message.ToggleDriverSidebar, "");
                 });
             }
         }
@@ -216,9 +216,9 @@ namespace IxriLia.App.ViewModels
         private void SubscribeToMessages()
         {
             MessagingHelper.Subscribe<object>(this, MessagingHelper.Message.RefreshDriverMenu, RefreshDriverMenu);
-            MessagingHelper.Subscribe<DriverMenuItem>(this, MessagingHelper.Message.OnAppearing, DeselectOtherSide);
-            MessagingHelper.Subscribe<InvitePageViewModel>(this, MessagingHelper.Message.OnAppearing, DeselectOtherSide);
-            MessagingHelper.Subscribe<Ixdavo.App.App>(this, MessagingHelper.Message.LocationSettingsAppThemeColorUpdated, (app, s) => NotifyProperty(nameof(LocationWarningVisible)));
+            MessagingHelper.Subscribe<DriverMenuItem>(this, MessagingHelper.Message.DriverPageSelect, DeselectOtherSide);
+            MessagingHelper.Subscribe<InvitePageViewModel>(this, MessagingHelper.Message.DriverPageSelect, DeselectOtherSide);
+            MessagingHelper.Subscribe<Ixdavo.App.App>(this, MessagingHelper.Message.OnResume, (app, s) => NotifyProperty(nameof(LocationWarningVisible)));
         }
 
         private void DeselectOtherSide(object sender, string param)

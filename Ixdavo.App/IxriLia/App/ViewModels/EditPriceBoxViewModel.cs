@@ -295,7 +295,7 @@ namespace IxriLia.App.ViewModels
                             YesAction = () =>
                                         {
                                             ShowQuestion(3);
-                                            MessagingHelper.Send(this, MessagingHelper.Message.AskForSubstitution);
+                                            MessagingHelper.Send(this, MessagingHelper.Message.FocusSubstitutionName);
                                         },
                             NoAction = () => ShowQuestion(8)
                         };
@@ -322,7 +322,7 @@ namespace IxriLia.App.ViewModels
                             NoAction = () =>
                                        {
                                            ShowQuestion(5);
-                                           MessagingHelper.Send(this, MessagingHelper.Message.FocusNumberBox);
+                                           MessagingHelper.Send(this, MessagingHelper.Message.FocusQuantity);
                                        }
                         };
             Question5 = new QandA
@@ -341,7 +341,7 @@ namespace IxriLia.App.ViewModels
                                           ShowQuestion(quantity == 1 ? 7 : 6);
                                           Question5.Answer = PurchasedQuantity;
                                           if (quantity == 1)
-                                              MessagingHelper.Send(this, MessagingHelper.Message.FocusPriceBox);
+                                              MessagingHelper.Send(this, MessagingHelper.Message.FocusPrice);
                                       }
                         };
             Question6 = new QandA
@@ -358,7 +358,7 @@ namespace IxriLia.App.ViewModels
 
                                             Question6.Answer = "Total price";
                                             ShowQuestion(7);
-                                            MessagingHelper.Send(this, MessagingHelper.Message.FocusPriceBox);
+                                            MessagingHelper.Send(this, MessagingHelper.Message.FocusPrice);
                                         },
                             NoAction = () =>
                                        {
@@ -370,7 +370,7 @@ namespace IxriLia.App.ViewModels
 
                                            Question6.Answer = "Price per item";
                                            ShowQuestion(7);
-                                           MessagingHelper.Send(this, MessagingHelper.Message.FocusPriceBox);
+                                           MessagingHelper.Send(this, MessagingHelper.Message.FocusPrice);
                                        }
                         };
             Question7 = new QandA
@@ -379,7 +379,7 @@ namespace IxriLia.App.ViewModels
                             ResetAction = () =>
                                           {
                                               ShowQuestion(7);
-                                              MessagingHelper.Send(this, MessagingHelper.Message.FocusPriceBox);
+                                              MessagingHelper.Send(this, MessagingHelper.Message.FocusPrice);
                                           }
                         };
             Question8 = new QandA
@@ -406,7 +406,7 @@ namespace IxriLia.App.ViewModels
         {
             ShowQuestion(EditDeliveryItem.Quantity == 1 ? 7 : 4);
             if (EditDeliveryItem.Quantity == 1)
-                MessagingHelper.Send(this, MessagingHelper.Message.FocusPriceBox);
+                MessagingHelper.Send(this, MessagingHelper.Message.FocusPrice);
         }
 
         public void ShowQuestion(int q)

@@ -198,7 +198,7 @@ namespace IxriLia.App.ViewModels
             }
 
             _navigationController.PopAsync();
-            MessagingHelper.Send<object>(this, MessagingHelper.Message.DisplayInvites);
+            MessagingHelper.Send<object>(this, MessagingHelper.Message.RefreshDriverMenu);
         }
     }
 }

@@ -100,7 +100,7 @@ namespace IxriLia.App.ViewModels
                                                AddressOptions.Add(OtherAddressText);
                                                ShowAddressPicker = true;
                                                ShowAddressFields = false;
-                                               MessagingHelper.Send<object>(this, MessagingHelper.Message.AddressLookupSuccess, "");
+                                               MessagingHelper.Send<object>(this, MessagingHelper.Message.FocusAddressPicker, "");
                                            }
                                            else
                                            {

@@ -85,7 +85,7 @@ namespace IxriLia.App.ViewModels
             _orderDetailsViewModel = orderDetailsViewModel;
             SearchCommand = new Command(() =>
             {
-                MessagingHelper.Send(this, MessagingHelper.Message.UpdateProductList, this.SearchText);
+                MessagingHelper.Send(this, MessagingHelper.Message.SearchProducts, this.SearchText);
             });
             MessagingHelper.Subscribe<CategoryNavButton>(this, MessagingHelper.Message.RefreshOrderCategory, (category, s) => 
             {

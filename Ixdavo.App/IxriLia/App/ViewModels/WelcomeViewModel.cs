@@ -70,7 +70,7 @@ namespace IxriLia.App.ViewModels
             Loading = true;
             NoConnection = false;
 
-            MessagingHelper.Subscribe<ShopSearchResults>(this, MessagingHelper.Message.SelectShop, GoToShop);
+            MessagingHelper.Subscribe<ShopSearchResults>(this, MessagingHelper.Message.GoToShop, GoToShop);
         }
 
         public async Task<string> GetLocationTextAsync()
@@ -101,7 +101,7 @@ namespace IxriLia.App.ViewModels
             {
                 _selectedShop = value;
                 if (_selectedShop == null) return;
-                MessagingHelper.Send<ShopSearchResults>(value, MessagingHelper.Message.SelectShop);
+                MessagingHelper.Send<ShopSearchResults>(value, MessagingHelper.Message.GoToShop);
             }
         }
 
@@ -125,7 +125,7 @@ namespace IxriLia.App.ViewModels
                         IconSource = "orderarrow.png",
                         Command = new Command(() =>
                         {
-                            MessagingHelper.Send<object>(this, MessagingHelper.Message.RefreshCategory);
+                            MessagingHelper.Send<object>(this, MessagingHelper.Message.CloseMainSidebar);
                         })
                      },
                      new MasterPageItem

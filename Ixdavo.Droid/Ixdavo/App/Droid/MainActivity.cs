@@ -214,7 +214,7 @@ namespace Ixdavo.App.Droid
             String intentString = intent.GetStringExtra("Page");
             if (!string.IsNullOrEmpty(intentString))
             {
-                MessagingHelper.Send<object>(this, MessagingHelper.Message.NotificationPageReceived, intentString);
+                MessagingHelper.Send<object>(this, MessagingHelper.Message.PushPage, intentString);
             }
         }
 

@@ -96,7 +96,7 @@ namespace IxriLia.App.Droid
             {
                 _page = page;
 
-                MessagingHelper.Send<object>(this, MessagingHelper.Message.NAVIGATE, page);
+                MessagingHelper.Send<object>(this, MessagingHelper.Message.GoToPageAtRoot, page);
             }
         }
 

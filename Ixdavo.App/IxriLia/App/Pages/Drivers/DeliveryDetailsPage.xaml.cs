@@ -48,7 +48,7 @@ namespace IxriLia.App.Pages.Drivers
 
             if (shopDeliveryDetails != null && shopDeliveryDetails.OrderItems.Any())
             {
-                MessagingHelper.Send(shopDeliveryDetails, MessagingHelper.Message.ShowDeliveryOrderItems);
+                MessagingHelper.Send(shopDeliveryDetails, MessagingHelper.Message.DeliveryDetails);
             }
         }
 

@@ -21,7 +21,7 @@ namespace IxriLia.App.Pages.Drivers
 
 			MenuIcon.GestureRecognizers.Add(GetTapGestureRecogniser((sender, e) =>
 			{
-				MessagingHelper.Send<object>(this, MessagingHelper.Message.DriverMenuCommand, "");
+				MessagingHelper.Send<object>(this, MessagingHelper.Message.ToggleDriverSidebar, "");
 			}));
 		}
 
@@ -36,7 +36,7 @@ namespace IxriLia.App.Pages.Drivers
 		protected override void OnAppearing()
 		{
 			base.OnAppearing();
-			MessagingHelper.Subscribe<DriverMenuViewModel>(this, MessagingHelper.Message.ShowHelpPageJavascriptCommand, (model, s) =>
+			MessagingHelper.Subscribe<DriverMenuViewModel>(this, MessagingHelper.Message.DriverLocationHelp, (model, s) =>
 			{
 				WebViewAppHelp.InjectJavaScript("DriverLocationHelp();");
 			});
@@ -44,7 +44,7 @@ namespace IxriLia.App.Pages.Drivers
 
 		protected override void OnDisappearing()
 		{
-			MessagingHelper.Unsubscribe<DriverMenuViewModel>(this, MessagingHelper.Message.ShowHelpPageJavascriptCommand);
+			MessagingHelper.Unsubscribe<DriverMenuViewModel>(this, MessagingHelper.Message.DriverLocationHelp);
 			base.OnDisappearing();
 		}
 	}

@@ -25,18 +25,18 @@ namespace IxriLia.App.Pages.Drivers
         protected override void OnAppearing()
         {
             base.OnAppearing();
-            MessagingHelper.Subscribe<EditPriceBoxViewModel>(this, MessagingHelper.Message.FocusOnEntryBox, (sender, arg) =>
+            MessagingHelper.Subscribe<EditPriceBoxViewModel>(this, MessagingHelper.Message.FocusSubstitutionName, (sender, arg) =>
             {
                 SubstitutionName.Focus();
             });
 
-            MessagingHelper.Subscribe<EditPriceBoxViewModel>(this, MessagingHelper.Message.FocusOnEntryQuantity, async (sender, arg) =>
+            MessagingHelper.Subscribe<EditPriceBoxViewModel>(this, MessagingHelper.Message.FocusQuantity, async (sender, arg) =>
             {
                 Quantity.Focus();
 
             });
 
-            MessagingHelper.Subscribe<EditPriceBoxViewModel>(this, MessagingHelper.Message.FocusOnEditBoxPrice, async (sender, arg) =>
+            MessagingHelper.Subscribe<EditPriceBoxViewModel>(this, MessagingHelper.Message.FocusPrice, async (sender, arg) =>
             {
                 EditPriceEntry.Focus();
             });
@@ -44,11 +44,11 @@ namespace IxriLia.App.Pages.Drivers
 
         protected override void OnDisappearing()
         {
-            MessagingHelper.Unsubscribe<EditPriceBoxViewModel>(this, MessagingHelper.Message.FocusOnEntryBox);
+            MessagingHelper.Unsubscribe<EditPriceBoxViewModel>(this, MessagingHelper.Message.FocusSubstitutionName);
 
-            MessagingHelper.Unsubscribe<EditPriceBoxViewModel>(this, MessagingHelper.Message.FocusOnEntryQuantity);
+            MessagingHelper.Unsubscribe<EditPriceBoxViewModel>(this, MessagingHelper.Message.FocusQuantity);
 
-            MessagingHelper.Unsubscribe<EditPriceBoxViewModel>(this, MessagingHelper.Message.FocusOnEditBoxPrice);
+            MessagingHelper.Unsubscribe<EditPriceBoxViewModel>(this, MessagingHelper.Message.FocusPrice);
 
             base.OnDisappearing();
         }

@@ -19,7 +19,7 @@ namespace IxriLia.App.Pages.Drivers
             _inviteViewModel = inviteViewModel;
             BindingContext = inviteViewModel;
             InitializeComponent();
-            MessagingHelper.Subscribe<object>(this, MessagingHelper.Message.OrderAccepted, RefreshInviteMap);
+            MessagingHelper.Subscribe<object>(this, MessagingHelper.Message.RefreshInviteMap, RefreshInviteMap);
         }
 
         private async void RefreshInviteMap(object sender, string s) {
@@ -41,7 +41,7 @@ namespace IxriLia.App.Pages.Drivers
         }
 
         protected override void OnDisappearing() {
-            MessagingHelper.Unsubscribe<object>(this, MessagingHelper.Message.OrderAccepted);
+            MessagingHelper.Unsubscribe<object>(this, MessagingHelper.Message.RefreshInviteMap);
             base.OnDisappearing();
         }
 

@@ -27,7 +27,7 @@ namespace IxriLia.App.Pages.Main
             var recogniser = new TapGestureRecognizer();
             recogniser.Tapped += delegate 
                 {
-                    MessagingHelper.Send<object>(this, MessagingHelper.Message.MenuHide, "");
+                    MessagingHelper.Send<object>(this, MessagingHelper.Message.CloseMainSidebar, "");
                 };
             return recogniser;
         }

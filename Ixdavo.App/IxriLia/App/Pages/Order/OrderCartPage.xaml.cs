@@ -72,8 +72,8 @@ namespace IxriLia.App.Pages.Order
         {
             // Subscriptions here are paired with the unsubscribes in OnDisappearing, so cart
             // messages are only handled while the page is shown.
-            MessagingHelper.Subscribe<Product>(this, MessagingHelper.Message.OrderProductUpdated, ChangeCart);//Used by cart view buttons
-            MessagingHelper.Subscribe<Product>(this, MessagingHelper.Message.OrderProductRemoved, ChangeCart);
+            MessagingHelper.Subscribe<Product>(this, MessagingHelper.Message.AddToCart, ChangeCart);//Used by cart view buttons
+            MessagingHelper.Subscribe<Product>(this, MessagingHelper.Message.RemoveFromCart, ChangeCart);
 
             _orderViewModel.CheckoutButtonIsVisible = true;
             ShowCheckoutInfluenceProducts();
@@ -163,8 +163,8 @@ namespace IxriLia.App.Pages.Order
 
         protected override void OnDisappearing()
         {
-            MessagingHelper.Unsubscribe<Product>(this, MessagingHelper.Message.OrderProductUpdated);
-            MessagingHelper.Unsubscribe<Product>(this, MessagingHelper.Message.OrderProductRemoved);
+            MessagingHelper.Unsubscribe<Product>(this, MessagingHelper.Message.AddToCart);
+            MessagingHelper.Unsubscribe<Product>(this, MessagingHelper.Message.RemoveFromCart);
 
             // The cart list is bound to the inverse of this flag, so clearing it shows the list
             // again.
