@@ -5,7 +5,7 @@ namespace AuthService
 {
     public class AuthServiceClient
     {
-        readonly Ixdavo.App.Data.MockServices.RestService _client = new Ixdavo.App.Data.MockServices.RestService("api/AuthService/");
+        readonly Ixdavo.App.Data.Services.RestService _client = new Ixdavo.App.Data.Services.RestService("api/AuthService/");
         public async System.Threading.Tasks.Task<IxriLia.App.Model.Authentication.AuthResult> AuthenticateAsync(string email, string password, string deviceid)
         {
             return await _client.PostAsync<AuthResult>("Authenticate", new { email, password, deviceid }, null);

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Web;
-using Ixdavo.App.Data.MockServices;
+using Ixdavo.App.Data.Services;
 
 namespace DriverService
 {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Net.WebSockets;
 using System.Threading.Tasks;
-using Ixdavo.App.Data.MockServices;
+using Ixdavo.App.Data.Services;
 
 namespace OrderService
 {

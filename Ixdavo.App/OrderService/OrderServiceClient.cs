@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 using System.Web;
-using Ixdavo.App.Data.MockServices;
+using Ixdavo.App.Data.Services;
 
 namespace OrderService
 {

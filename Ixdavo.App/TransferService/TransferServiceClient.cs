@@ -1,4 +1,4 @@
-using Ixdavo.App.Data.MockServices;
+using Ixdavo.App.Data.Services;
 
 namespace TransferService
 {

@@ -14,7 +14,7 @@ namespace Ixdavo.Tests.Support
             var server = Server = new ServerProcess();
             AppDomain.CurrentDomain.ProcessExit += (s, e) => server.Dispose();
             Environment.SetEnvironmentVariable("IXDAVO_API", server.Address);
-            Ixdavo.App.Data.MockServices.RestService.Host = server.Address;
+            Ixdavo.App.Data.Services.RestService.Host = server.Address;
             var phone = new PhoneSession(Build.TempDir());
             phone.Start();
             return phone;

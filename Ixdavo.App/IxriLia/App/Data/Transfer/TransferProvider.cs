@@ -1,7 +1,7 @@
 using System;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
-using Ixdavo.App.Data.MockServices;
+using Ixdavo.App.Data.Services;
 using Newtonsoft.Json;
 using System.Net.Http;
 using IxriLia.App.Interfaces;

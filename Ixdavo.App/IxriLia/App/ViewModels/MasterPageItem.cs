@@ -1,4 +1,4 @@
-namespace Plugin.Geolocator.Abstractions
+namespace IxriLia.App.ViewModels
 {
     public class MasterPageItem
     {

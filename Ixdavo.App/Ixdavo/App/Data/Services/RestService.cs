@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using System.Text;
 using Newtonsoft.Json;
 
-namespace Ixdavo.App.Data.MockServices
+namespace Ixdavo.App.Data.Services
 {
 	public class RestService
 	{
