@@ -125,7 +125,7 @@ namespace IxriLia.App.Data.Models
         public string NavigateLink { get => _navigateLink; set => SetProperty(ref _navigateLink, value); }
 
         /// <summary>
-        /// ID of this delivery
+        /// The delivery pin with its hidden digits shown as _; a pin entered offline must match it
         /// </summary>
         public string PublicPin { get => _publicPin; set => SetProperty(ref _publicPin, value); }
 
@@ -205,7 +205,7 @@ namespace IxriLia.App.Data.Models
         }
 
         /// <summary>
-        /// Comma seperated filenames of all receipts
+        /// Semicolon-separated filenames of all receipts
         /// </summary>
         public string ReceiptFilenames { get => _receiptFilenames; set => SetProperty(ref _receiptFilenames, value); }
 

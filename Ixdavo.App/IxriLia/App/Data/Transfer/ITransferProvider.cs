@@ -9,7 +9,7 @@ namespace IxriLia.App.Data.Transfer
         /// <summary>
         /// uploadType is a plain int, and the bool reports the upload outcome.
         /// </summary>
-        Task<bool> UploadFile(byte[] request, string token, long orderId, string localFilename, int uploadType);
+        Task<bool> UploadFile(byte[] bitmapData, string token, long orderId, string localFilename, int uploadType);
 
     }
 }

@@ -8,11 +8,11 @@ namespace IxriLia.App.Model.Authentication
 {
     public class AuthenticationProvider : IAuthenticationProvider
     {
-        private readonly AuthService.AuthServiceClient _driverServiceClient;
+        private readonly AuthService.AuthServiceClient _authServiceClient;
 
         public AuthenticationProvider()
         {
-            _driverServiceClient = new AuthServiceClient();
+            _authServiceClient = new AuthServiceClient();
         }
 
         /// <summary>
@@ -50,7 +50,7 @@ namespace IxriLia.App.Model.Authentication
         {
             try
             {
-                var authResponse = await _driverServiceClient.AuthenticateAsync(username, password, deviceid);
+                var authResponse = await _authServiceClient.AuthenticateAsync(username, password, deviceid);
                 // Null response gives "Unknown". A rejected login always gets the fixed message,
                 // never the service's wording. Only a valid response carries the token.
                 return (authResponse == null)
@@ -69,7 +69,7 @@ namespace IxriLia.App.Model.Authentication
         {
             try
             {
-                var forgottenPasswordResult = await _driverServiceClient.ForgottenPasswordAsync(email);
+                var forgottenPasswordResult = await _authServiceClient.ForgottenPasswordAsync(email);
                 // A null response is replaced with an invalid one, so callers always get an object
                 // back.
                 return forgottenPasswordResult != null
@@ -98,7 +98,7 @@ namespace IxriLia.App.Model.Authentication
         {
             try
             {
-                var authResponse = await _driverServiceClient.RegisterAsync(username, password, firstname, surname, postcode, phone, deviceid, registerToDrive);
+                var authResponse = await _authServiceClient.RegisterAsync(username, password, firstname, surname, postcode, phone, deviceid, registerToDrive);
                 // Unlike Login, a rejected registration shows the service's own Message.
                 return (authResponse == null)
                     ? AuthResult.GetError("Unknown")

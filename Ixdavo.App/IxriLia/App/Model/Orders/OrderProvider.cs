@@ -165,15 +165,7 @@ namespace IxriLia.App.Model.Orders
         {
             try
             {
-                ShopSearchResults res = await _orderServiceClient.ShopByNameAsync(name);
-                if (res == null)
-                {
-                    return null;
-                }
-                else
-                {
-                    return res;
-                }
+                return await _orderServiceClient.ShopByNameAsync(name);
             }
             catch
             {

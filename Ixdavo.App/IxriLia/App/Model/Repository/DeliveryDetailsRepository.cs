@@ -84,8 +84,7 @@ namespace IxriLia.App.Model.Repository
                         return null;
                     }
 
-                    DeliveryDetails orderDeliveryDetails = dbConnection.GetWithChildren<DeliveryDetails>(orderId, true);
-                    return orderDeliveryDetails;
+                    return dbConnection.GetWithChildren<DeliveryDetails>(orderId, true);
 
                 }
             }
@@ -105,8 +104,7 @@ namespace IxriLia.App.Model.Repository
             {
                 using (SQLiteConnection dbConnection = DependencyService.Get<ISQLite>().GetConnection())
                 {
-                    List<DeliveryDetails> deliveryDetails = dbConnection.GetAllWithChildren<DeliveryDetails>(null, true);
-                    return deliveryDetails;
+                    return dbConnection.GetAllWithChildren<DeliveryDetails>(null, true);
                 }
 
             }
@@ -206,11 +204,8 @@ namespace IxriLia.App.Model.Repository
                 {
                     var order = dbConnection.GetWithChildren<DeliveryDetails>(orderId, true);
 
-                    bool pricesentered =
-                        order.ShopOrderDetails.SelectMany(s=>s.OrderItems).All(i => !(i.RequireNewPrice && i.NewTotalAmount == null) ||
+                    return order.ShopOrderDetails.SelectMany(s=>s.OrderItems).All(i => !(i.RequireNewPrice && i.NewTotalAmount == null) ||
                                !i.InStock);
-
-                    return pricesentered;
                 }
             }
         }
@@ -223,10 +218,10 @@ namespace IxriLia.App.Model.Repository
                 {
                     var order = dbConnection.GetWithChildren<DeliveryDetails>(orderId, true);
                     var valAll = order.ShopOrderDetails.Sum(s => s.OrderItems.Sum(oi => oi.MaxNewTotalPrice));
-                    var qtyAll = order.ShopOrderDetails.Sum(s => s.OrderItems.Sum(oi => (decimal)oi.Quantity));
+                    var qtyAll = order.ShopOrderDetails.Sum(s => s.OrderItems.Sum(oi => oi.Quantity));
                     var valTotal = valAll == 0 ? 0 : order.ShopOrderDetails.Sum(s => s.OrderItems.Where(oi => !oi.InStock).Sum(oi => oi.MaxNewTotalPrice)) /
                                    valAll;
-                    decimal qtyTotal = qtyAll == 0 ? 0 : order.ShopOrderDetails.Sum(s => s.OrderItems.Where(oi => !oi.InStock).Sum(oi => (decimal)oi.Quantity)) /
+                    decimal qtyTotal = qtyAll == 0 ? 0 : order.ShopOrderDetails.Sum(s => s.OrderItems.Where(oi => !oi.InStock).Sum(oi => oi.Quantity)) /
                                        qtyAll;
                     return valTotal > (decimal)0.25 || qtyTotal > (decimal)0.25;
 

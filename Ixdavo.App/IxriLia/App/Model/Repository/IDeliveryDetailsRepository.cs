@@ -13,7 +13,7 @@ namespace IxriLia.App.Model.Repository
 
 		DeliveryDetails Get(long orderId);
 
-		void StoreItems(long orderId, int shopId, IEnumerable<DeliveryItemAndName> deliveryDetails);
+		void StoreItems(long orderId, int shopId, IEnumerable<DeliveryItemAndName> items);
 
 		List<DeliveryDetails> GetAllDeliveryDetails();
 
