@@ -89,7 +89,7 @@ namespace IxriLia.App.Droid
         {
             base.OnNewIntent(intent);
 
-            // The Page extra is forwarded to the shared app as a NAVIGATE message.
+            // The Page extra is forwarded to the shared app as a GoToPageAtRoot message.
             var page = intent.GetStringExtra("Page");
 
             if (!string.IsNullOrEmpty(page))
